@@ -1,0 +1,36 @@
+using System;
+using System.Net.Http;
+
+namespace NORVEVIA.ObservationApi.Client.Core.Communication
+{
+	public class HttpClientInitalizer : IHttpClientInitalizer
+	{
+		private readonly string _sessionId;
+		private readonly int? _partIndex;
+		private readonly int? _totalPartCount;
+
+		public HttpClientInitalizer(string sessionid)
+		{
+			_sessionId = sessionid;
+		}
+		public HttpClientInitalizer(string sessionid, int partIndex, int totalPartCount)
+		{
+			_sessionId = sessionid;
+			_partIndex = partIndex;
+			_totalPartCount = totalPartCount;
+		}
+
+		public void Initialize(HttpClient httpClient)
+		{
+			httpClient.DefaultRequestHeaders.Add("X-Session-Id", _sessionId);
+			if (_partIndex != null)
+			{
+				httpClient.DefaultRequestHeaders.Add("X-Part-Index", string.Format("{0}", _partIndex));
+			}
+			if (_totalPartCount != null)
+			{
+				httpClient.DefaultRequestHeaders.Add("X-Total-Part-Count", string.Format("{0}", _totalPartCount));
+			}
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace NORVEVIA.ObservationApi.Client.Core.Models
+{
+  /// <summary>
+  /// Read-only from this interface.
+  /// </summary>
+  public interface IHasETag
+  {
+    string ETag { get; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace NORVEVIA.ObservationApi.DataTransferObjects
+{
+    public static class AppSettingsConstants
+    {
+        public const string ItemDisplayValueMaxLength = "item.displayvalue.maxlength";
+    }
+}

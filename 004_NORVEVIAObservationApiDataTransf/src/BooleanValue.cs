@@ -1,0 +1,11 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace NORVEVIA.ObservationApi.DataTransferObjects
+{
+    public class BooleanValue : Value
+    {
+        [Required]
+        public bool Boolean { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace NORVEVIA.ObservationApi.DataTransferObjects
+{
+	public enum DatetimePrecision { Date };
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace NORVEVIA.ObservationApi.DataTransferObjects
+{
+    public class DatetimeValue : Value
+    {
+        public DateTime Datetime { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+
+namespace NORVEVIA.ObservationApi.DataTransferObjects
+{
+    public class StringValue : Value
+    {
+        public string String { get; set; }
+    }
+}
