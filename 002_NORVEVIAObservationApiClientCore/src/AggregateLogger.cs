@@ -8,7 +8,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
     /// </summary>
     public class AggregateLogger : LoggerDecorator
     {
-        public AggregateLogger(ILogger[] loggers)
+        public AggregateLogger(params ILogger[] loggers)
         {
             if (loggers == null)
             {

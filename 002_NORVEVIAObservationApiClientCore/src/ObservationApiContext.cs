@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using NORVEVIA.ObservationApi.Client.Core.Communication;
 using NORVEVIA.ObservationApi.Client.Core.Database;
-using NORVEVIA.ObservationApi.Client.Core.EditScreen;
-using NORVEVIA.ObservationApi.Client.Core.Helpers;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;

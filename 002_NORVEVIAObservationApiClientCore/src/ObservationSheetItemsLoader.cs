@@ -1689,7 +1689,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			// The constant key only starts an ordered sequence so the later ThenBy calls can be
 			// added conditionally; ties keep the input order.
 			var orderedLisViewSheetItems = sheetItems.OrderBy(x => 1);
-			if (SortOptions.SubitemSortOrder == SubitemSortOrder.Subitems)
+			if (SortOptions.SubitemSortOrder == SubitemSortOrder.HasSubitems)
 			{
 				orderedLisViewSheetItems = orderedLisViewSheetItems.ThenByDescending(x => x.Item.HasSubitems);
 			}

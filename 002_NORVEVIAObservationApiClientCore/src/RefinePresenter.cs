@@ -187,7 +187,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
         {
             if (oldOptions.SortPropertyId != newOptions.SortPropertyId)
             {
-                newOptions.SortOrder = newOptions.SortPropertyId != null ? SortOrder.Asc : SortOrder.Default;
+                newOptions.SortOrder = newOptions.SortPropertyId != null ? SortOrder.Ascending : SortOrder.Default;
                 view.SetCurrentSortOptions(newOptions);
             }
         }

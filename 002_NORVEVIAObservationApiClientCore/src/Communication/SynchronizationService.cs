@@ -20,7 +20,8 @@ using Newtonsoft.Json;
 using Item = NORVEVIA.ObservationApi.Client.Core.Models.Item;
 using IFileSystem = NORVEVIA.ObservationApi.Client.Core.Interfaces.IFileSystem;
 using LogEntry = NORVEVIA.ObservationApi.Client.Core.Database.LogEntry;
-using LogLevel = NORVEVIA.ObservationApi.Client.Core.Database.LogLevel;
+using LogLevel = NORVEVIA.ObservationApi.Client.Core.Logging.LogLevel;
+using ItemPropertyPhoto = NORVEVIA.ObservationApi.Client.Core.Models.ItemPropertyPhoto;
 using PropertySet = NORVEVIA.ObservationApi.Client.Core.Models.PropertySet;
 using PropertyType = NORVEVIA.ObservationApi.Client.Core.Models.PropertyType;
 using User = NORVEVIA.ObservationApi.Client.Core.Models.User;
@@ -1050,18 +1051,26 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                 var crc = CreateBasicAuthenticationHttpClientFactory(userId);
 
                                 // begin download data
+                                Task<IEnumerable<DataTransferObjects.PropertyType>> propertyTypesTask;
+                                Task<IEnumerable<DataTransferObjects.PropertySet>> propertySetsTask;
+                                Task<IEnumerable<DataTransferObjects.Property>> propertiesTask;
+                                Task<IEnumerable<DataTransferObjects.CodeTable>> codeTablesTask;
+                                Task<IEnumerable<DataTransferObjects.ObservationRound>> observationRoundsTask;
+                                Task<IEnumerable<DataTransferObjects.Sheet>> sheetsTask;
+                                Task<IEnumerable<DataTransferObjects.Item>> itemsTask;
+                                Task<IEnumerable<DataTransferObjects.Photo>> photosTask;
                                 using (new SessionManager(crc, sessionId))
                                 {
                                     // All eight downloads are started at once and run in parallel.
                                     // Nothing is awaited until WaitAll below.
-                                    var propertyTypesTask = facade.PropertyTypes(crc);
-                                    var propertySetsTask = facade.PropertySets(crc);
-                                    var propertiesTask = facade.Properties(crc);
-                                    var codeTablesTask = facade.CodeTables(crc);
-                                    var observationRoundsTask = facade.ObservationRounds(crc);
-                                    var sheetsTask = facade.Sheets(crc);
-                                    var itemsTask = facade.Items(crc);
-                                    var photosTask = facade.Photos(crc);
+                                    propertyTypesTask = facade.PropertyTypes(crc);
+                                    propertySetsTask = facade.PropertySets(crc);
+                                    propertiesTask = facade.Properties(crc);
+                                    codeTablesTask = facade.CodeTables(crc);
+                                    observationRoundsTask = facade.ObservationRounds(crc);
+                                    sheetsTask = facade.Sheets(crc);
+                                    itemsTask = facade.Items(crc);
+                                    photosTask = facade.Photos(crc);
 
                                     synchronisationDialog.UpdateMessage("Downloading latest data from server...");
 

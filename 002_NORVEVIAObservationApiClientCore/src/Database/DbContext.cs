@@ -653,8 +653,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                         // Parameters are bound by position, 1 for UserId and 2 for
                         // PropertyValueId, which matches the order of the named parameters in the
                         // DELETE text.
-                        SQLite3.BindText(removePropertyValueFromTempTableStatement, 1, userId);
-                        SQLite3.BindText(removePropertyValueFromTempTableStatement, 2, pv.PropertyValueId);
+                        SQLite3.BindText(removePropertyValueFromTempTableStatement, 1, userId, -1, new IntPtr(-1));
+                        SQLite3.BindText(removePropertyValueFromTempTableStatement, 2, pv.PropertyValueId, -1, new IntPtr(-1));
                         SQLite3.Step(removePropertyValueFromTempTableStatement);
                         // Reset returns the statement to its start so the next iteration can bind
                         // and step it again. Without it the next Step would not run the statement
@@ -940,9 +940,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                         {
                             int bindColumn = 0;
 
-                            SQLite3.BindText(insertStatement, ++bindColumn, extraInfo.ItemId);
-                            SQLite3.BindText(insertStatement, ++bindColumn, extraInfo.ExtraInfoValuesJsonData);
-                            SQLite3.BindText(insertStatement, ++bindColumn, extraInfo.ETag);
+                            SQLite3.BindText(insertStatement, ++bindColumn, extraInfo.ItemId, -1, new IntPtr(-1));
+                            SQLite3.BindText(insertStatement, ++bindColumn, extraInfo.ExtraInfoValuesJsonData, -1, new IntPtr(-1));
+                            SQLite3.BindText(insertStatement, ++bindColumn, extraInfo.ETag, -1, new IntPtr(-1));
 
                             SQLite3.Step(insertStatement);
                             SQLite3.Reset(insertStatement);
@@ -968,7 +968,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         {
             // primary key value
             int bindingIndex = 0;
-            SQLite3.BindText(insertStatement, ++bindingIndex, propertyValue.PropertyValueId);
+            SQLite3.BindText(insertStatement, ++bindingIndex, propertyValue.PropertyValueId, -1, new IntPtr(-1));
 
             // non - pk values
             bindingIndex = BindPropertyValueToStatement(propertyValue, insertStatement, bindingIndex);
@@ -989,7 +989,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             bindingIndex = BindPropertyValueToStatement(propertyValue, updateStatement, bindingIndex);
 
             // also bind propertyvalueid for where clause
-            SQLite3.BindText(updateStatement, ++bindingIndex, propertyValue.PropertyValueId);
+            SQLite3.BindText(updateStatement, ++bindingIndex, propertyValue.PropertyValueId, -1, new IntPtr(-1));
 
             var insertResult = SQLite3.Step(updateStatement);
             SQLite3.Reset(updateStatement);
@@ -1002,22 +1002,22 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         /// </summary>
         private static int BindPropertyValueToStatement(PropertyValue pv, SQLitePCL.sqlite3_stmt stmt, int i)
         {
-            SQLite3.BindText(stmt, ++i, pv.ItemId);
-            SQLite3.BindText(stmt, ++i, pv.PropertyId);
-            SQLite3.BindText(stmt, ++i, pv.UserId);
+            SQLite3.BindText(stmt, ++i, pv.ItemId, -1, new IntPtr(-1));
+            SQLite3.BindText(stmt, ++i, pv.PropertyId, -1, new IntPtr(-1));
+            SQLite3.BindText(stmt, ++i, pv.UserId, -1, new IntPtr(-1));
             // A property value with no observation round is stored under the single value
             // container round, so its natural key (item, property, round) is never null.
-            SQLite3.BindText(stmt, ++i, pv.ObservationRoundId ?? SingleValuePropertyContainerId);
+            SQLite3.BindText(stmt, ++i, pv.ObservationRoundId ?? SingleValuePropertyContainerId, -1, new IntPtr(-1));
             // Positional binding: the order of these BindText calls has to match the order of the
             // named parameters in the insert and update SQL text.
-            SQLite3.BindText(stmt, ++i, pv.ObservationDateTime.ToString("yyyyDDmmTHHTHH:mm:ss"));
+            SQLite3.BindText(stmt, ++i, pv.ObservationDateTime.ToString("yyyyDDmmTHHTHH:mm:ss"), -1, new IntPtr(-1));
             // Flags are bound as the text "1" or "0". Column affinity stores them so that later
             // tests such as "IsNew = 1" and "WHERE pv.IsNew" still match.
-            SQLite3.BindText(stmt, ++i, pv.IsNew ? "1" : "0");
-            SQLite3.BindText(stmt, ++i, pv.IsChanged ? "1" : "0");
-            SQLite3.BindText(stmt, ++i, pv.IsDeleted ? "1" : "0");
-            SQLite3.BindText(stmt, ++i, pv.OriginalValueJson);
-            SQLite3.BindText(stmt, ++i, pv.ETag);
+            SQLite3.BindText(stmt, ++i, pv.IsNew ? "1" : "0", -1, new IntPtr(-1));
+            SQLite3.BindText(stmt, ++i, pv.IsChanged ? "1" : "0", -1, new IntPtr(-1));
+            SQLite3.BindText(stmt, ++i, pv.IsDeleted ? "1" : "0", -1, new IntPtr(-1));
+            SQLite3.BindText(stmt, ++i, pv.OriginalValueJson, -1, new IntPtr(-1));
+            SQLite3.BindText(stmt, ++i, pv.ETag, -1, new IntPtr(-1));
             return i;
         }
 

@@ -1,10 +1,8 @@
 using NORVEVIA.ObservationApi.Client.Core.Database;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
-using NORVEVIA.ObservationApi.Client.Core.Interfaces.Services;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
-using NORVEVIA.ObservationApi.DataTransferObjects;
 using System.Threading;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Presenters

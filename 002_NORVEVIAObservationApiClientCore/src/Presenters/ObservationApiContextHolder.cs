@@ -1,6 +1,5 @@
 using System;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
-using NORVEVIA.ObservationApi.Client.Core.Interfaces.Managers;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 {

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Database;
-using NORVEVIA.ObservationApi.Client.Core.Extensions;
-using NORVEVIA.ObservationApi.Client.Core.Helpers;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;

@@ -10,17 +10,13 @@ using System.Threading;
 using System.Threading.Tasks;
 using NORVEVIA.ObservationApi.Client.Core.Communication;
 using NORVEVIA.ObservationApi.Client.Core.Database;
-using NORVEVIA.ObservationApi.Client.Core.Exceptions;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Bluetooth;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
-using NORVEVIA.ObservationApi.Client.Core.Models.Enums;
-using NORVEVIA.ObservationApi.Client.Core.Models.Extensions;
 using NORVEVIA.ObservationApi.Client.Core.Validators;
-using NORVEVIA.ObservationApi.DataTransferObjects;
 using Norvevia.LogManager.DataTransferObjects;
 using NORVEVIA.ObservationApi.Client.Core.Bluetooth;
 

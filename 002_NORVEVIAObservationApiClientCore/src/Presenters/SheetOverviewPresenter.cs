@@ -10,9 +10,7 @@ using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
-using NORVEVIA.ObservationApi.Client.Core.Services;
 using NORVEVIA.ObservationApi.Client.Core.TipsModels;
-using NORVEVIA.ObservationApi.Client.Core.Views;
 using Norvevia.LogManager.DataTransferObjects;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Presenters

@@ -16,7 +16,7 @@ namespace Norvevia.ObservationApi.Client.Core.Droid.Bluetooth
         /// Shared by every instance; used only to report end-of-line codes that cannot be turned
         /// into a char.
         /// </summary>
-        private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
+        private static readonly ILogger Log = NORVEVIA.ObservationApi.Client.Core.Logging.LogManager.GetCurrentClassLogger();
         private BluetoothComponent.BluetoothDeviceConnector _connector;
         private string _endOfLineString;
 

@@ -1,13 +1,13 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using NORVEVIA.ObservationApi.Client.Core.Logging;
+using NORVEVIA.ObservationApi.DataTransferObjects;
+using AutoMapper;
+using Newtonsoft.Json;
+
 namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
 {
-  using System;
-  using System.Collections.Generic;
-  using System.Linq;
-  using NORVEVIA.ObservationApi.Client.Core.Logging;
-  using NORVEVIA.ObservationApi.DataTransferObjects;
-  using AutoMapper;
-  using Newtonsoft.Json;
-
   public class DtoMapper
   {
     private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
@@ -159,12 +159,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
         for (var i = 0; i < itemsCount; i++)
         {
           // ReSharper disable once ForCanBeConvertedToForeach
-          var itemPropertyValuesCount = items[i].PropertyValues.Length;
+          var itemPropertyValuesCount = items[i].PropertyValues.Count;
           // ReSharper disable once LoopCanBeConvertedToQuery
           // ReSharper disable once ForCanBeConvertedToForeach
           for (var j = 0; j < itemPropertyValuesCount; j++)
           {
-            var propertyValue = items[i].PropertyValues[j];
+            var propertyValue = items[i].PropertyValues.ElementAt(j);
             var localPropertyValue = new PropertyValue
                                      {
                                        PropertyValueId = propertyValue.PropertyValueId,
