@@ -1,9 +1,7 @@
-using System;
-
 namespace NORVEVIA.ObservationApi.Client.Core.Database
 {
     /// <summary>
-    /// Lets several providers add their details to one log entry, in the order they were given.
+    /// Lets each of several providers add its details, in the order given.
     /// </summary>
     public class AggregateLogEntryDetailsProvider : ILogEntryDetailsProvider
     {
@@ -11,45 +9,14 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
 
         public AggregateLogEntryDetailsProvider(params ILogEntryDetailsProvider[] providers)
         {
-            if (providers == null)
-            {
-                throw new ArgumentNullException("providers");
-            }
-            if (Array.IndexOf(providers, null) >= 0)
-            {
-                throw new ArgumentException("providers must not contain null", "providers");
-            }
-
-            _providers = (ILogEntryDetailsProvider[])providers.Clone();
+            _providers = providers;
         }
 
-        /// <summary>
-        /// Runs inside the logging call of an Error or Fatal entry, so a provider that throws is
-        /// skipped (and named in a detail) rather than letting the exception reach the code that
-        /// logged.
-        /// </summary>
         public void AttachDetailsTo(LogEntry logEntry)
         {
-            if (logEntry == null)
-            {
-                throw new ArgumentNullException("logEntry");
-            }
-
             foreach (var provider in _providers)
             {
-                try
-                {
-                    provider.AttachDetailsTo(logEntry);
-                }
-                catch (Exception e)
-                {
-                    logEntry.Details.Add(new LogEntryDetail
-                    {
-                        LogEntryDetailGuid = Guid.NewGuid().ToString(),
-                        Key = string.Format("Details provider failed ({0})", provider.GetType().Name),
-                        Value = e.Message,
-                    });
-                }
+                provider.AttachDetailsTo(logEntry);
             }
         }
     }
