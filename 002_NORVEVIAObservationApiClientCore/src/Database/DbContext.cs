@@ -1008,9 +1008,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             // A property value with no observation round is stored under the single value
             // container round, so its natural key (item, property, round) is never null.
             SQLite3.BindText(stmt, ++i, pv.ObservationRoundId ?? SingleValuePropertyContainerId, -1, new IntPtr(-1));
-            // Positional binding: the order of these BindText calls has to match the order of the
+            // Positional binding: the order of these Bind calls has to match the order of the
             // named parameters in the insert and update SQL text.
-            SQLite3.BindText(stmt, ++i, pv.ObservationDateTime.ToString("yyyyDDmmTHHTHH:mm:ss"), -1, new IntPtr(-1));
+            SQLite3.BindInt64(stmt, ++i, pv.ObservationDateTime.Ticks);
             // Flags are bound as the text "1" or "0". Column affinity stores them so that later
             // tests such as "IsNew = 1" and "WHERE pv.IsNew" still match.
             SQLite3.BindText(stmt, ++i, pv.IsNew ? "1" : "0", -1, new IntPtr(-1));

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Reflection;
 using AutoMapper;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
@@ -13,6 +15,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
       Mapper.Reset();
       Mapper.Initialize(cfg =>
       {
+        // AutoMapper 8 offers every extension method of Enumerable as a source member, the
+        // private ones included. On .NET 10 some of those have struct constraints, and closing
+        // them over a type such as Value (an IClonable<Value>) throws; only public ones can be
+        // meant.
+        var sourceExtensionMethods = (List<MethodInfo>)typeof(Profile).GetField("_sourceExtensionMethods", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(cfg);
+        sourceExtensionMethods.RemoveAll(m => !m.IsPublic);
         cfg.CreateMap<DataTransferObjects.User, User>();
         cfg.CreateMap<DataTransferObjects.PropertyType, PropertyType>();
         cfg.CreateMap<DataTransferObjects.PropertySet, PropertySet>();

@@ -1,0 +1,45 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using Microsoft.AspNetCore.Builder;
+
+namespace QuaviNor.Tests
+{
+    /// <summary>
+    /// The replacement Observation API server with its seed, in process on a free loopback port.
+    /// </summary>
+    public sealed class TestServer : IDisposable
+    {
+        public const string ApiKey = "K-123";
+        private readonly WebApplication _app;
+
+        public TestServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Uri = "http://127.0.0.1:" + port;
+            _app = ObservationApiServer.ObservationApiServer.Build(new[] { "--urls", Uri });
+            _app.StartAsync().Wait();
+        }
+
+        public string Uri { get; }
+
+        public string Get(string path)
+        {
+            using (var client = new HttpClient())
+            {
+                client.DefaultRequestHeaders.Add("X-Api-Key", ApiKey);
+                client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("alice:alice-pw")));
+                return client.GetStringAsync(Uri + "/" + path).Result;
+            }
+        }
+
+        public void Dispose()
+        {
+            _app.StopAsync().Wait();
+        }
+    }
+}
