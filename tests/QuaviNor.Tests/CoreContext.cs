@@ -14,13 +14,14 @@ namespace QuaviNor.Tests
     public sealed class CoreContext : IDisposable
     {
         /// <summary>
-        /// The log database is one per process, as in the app, since DbLoggerBuffer is.
+        /// The mappings and the log database are set up once per process, as the app does at start.
         /// </summary>
         public static readonly string LogDatabasePath = Path.Combine(Path.GetTempPath(), "quavinor-tests", "log-" + Environment.ProcessId + ".sqlite");
 
         static CoreContext()
         {
             Directory.CreateDirectory(Path.GetDirectoryName(LogDatabasePath));
+            MappingConfiguration.ConfigureMappings();
             DbLoggerBuffer.Instance.Initialize(new AndroidFileSystem(new Android.Content.ContextWrapper()), LogDatabasePath, new AggregateLogEntryDetailsProvider(), 3, 30, 1000);
         }
 
@@ -28,7 +29,6 @@ namespace QuaviNor.Tests
         {
             Folder = Path.Combine(Path.GetTempPath(), "quavinor-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Folder);
-            MappingConfiguration.ConfigureMappings();
             Settings = new TestSettings(Folder) { BackendUri = backendUri, ApiKey = apiKey };
             Context = new ObservationApiContext(
                 new AndroidFileSystem(new Android.Content.ContextWrapper()),

@@ -43,7 +43,7 @@ namespace QuaviNor.Tests
         [Fact]
         public void DtoMapperMapsDownloadedItemsWithTheirTypedValues()
         {
-            MappingConfiguration.ConfigureMappings();
+            new CoreContext().Dispose();
             var item = new Dto.Item
             {
                 ItemId = "i1", DisplayValue = "Tree 1", ETag = "e1",

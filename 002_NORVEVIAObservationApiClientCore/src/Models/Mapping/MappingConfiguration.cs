@@ -12,7 +12,6 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
   {
     public static void ConfigureMappings()
     {
-      Mapper.Reset();
       Mapper.Initialize(cfg =>
       {
         // AutoMapper 8 offers every extension method of Enumerable as a source member, the
