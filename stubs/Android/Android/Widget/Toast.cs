@@ -1,6 +1,7 @@
-// Stand-in for the Android host: toasts, recorded for the device's screen (Android cannot be had here).
-using System.Collections.Generic;
+// Stand-in for the Android host: toasts, recorded for the device's screen (Device.Toasts).
 using Android.Content;
+using Android.StandIn;
+using Android.Views;
 
 namespace Android.Widget
 {
@@ -10,31 +11,33 @@ namespace Android.Widget
         Long = 1,
     }
 
-    public partial class Toast : Java.Lang.Object
+    public class Toast : Java.Lang.Object
     {
-        /// <summary>
-        /// Toasts shown since the device last read them.
-        /// </summary>
-        public static readonly List<string> Shown = new List<string>();
-
-        private readonly string _text;
-
-        private Toast(string text)
+        private Toast(string text, ToastLength duration)
         {
-            _text = text;
+            Text = text;
+            Duration = duration;
         }
+
+        public string Text { get; }
+
+        public ToastLength Duration { get; }
+
+        public GravityFlags Gravity { get; private set; }
 
         public static Toast MakeText(Context context, string text, ToastLength duration)
         {
-            return new Toast(text);
+            return new Toast(text, duration);
+        }
+
+        public void SetGravity(GravityFlags gravity, int xOffset, int yOffset)
+        {
+            Gravity = gravity;
         }
 
         public void Show()
         {
-            lock (Shown)
-            {
-                Shown.Add(_text);
-            }
+            Device.ShowToast(this);
         }
     }
 }
