@@ -19,7 +19,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 	/// Reads every setting from the default shared preferences on each access, so changes made in
 	/// the settings screen are seen without recreating this object.
 	/// </summary>
-	public class AndroidObservationApiSettings : IObservationApiSettings
+	public abstract class AndroidObservationApiSettings : IObservationApiSettings
 	{
 		protected readonly Context _applicationContext;
 		private readonly string _applicationName;
@@ -70,6 +70,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 	            return remoteName;
 	        }
 	    }
+
+		public abstract string LoginBackgroundName { get; }
+
+		public abstract string LoginLogoName { get; }
 
 		public string LogManagerUri
 		{

@@ -7,6 +7,7 @@ using NORVEVIA.ObservationApi.Client.Core.Droid;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models.Mapping;
 using NORVEVIA.ObservationApi.Client.UI.Droid;
+using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation;
 using Norvevia.ObservationApi.Client.Core.Droid.Bluetooth;
 using Android.App;
 using Android.Content;

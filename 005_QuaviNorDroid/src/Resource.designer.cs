@@ -1930,11 +1930,132 @@ namespace QuaviNor.Droid {
 			// aapt resource value: 0x7F0A0027
 			public const int status_bar_notification_info_overflow = 2131165223;
 			
+			// aapt resource value: 0x7F070075
+			public const int connected = 2131165301;
+			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
 			
 			private String() {
+			}
+		}
+		
+		public partial class Array {
+			
+			// aapt resource value: 0x7F050000
+			public const int configuration_connection_timeout_dialog_entries = 2131034112;
+			
+			// aapt resource value: 0x7F050001
+			public const int configuration_connection_timeout_dialog_entryvalues = 2131034113;
+			
+			// aapt resource value: 0x7F050002
+			public const int configuration_min_property_view_width_titles = 2131034114;
+			
+			// aapt resource value: 0x7F050003
+			public const int configuration_min_property_view_width_values = 2131034115;
+			
+			static Array() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Array() {
+			}
+		}
+		
+		public partial class Color {
+			
+			// aapt resource value: 0x7F060000
+			public const int background_color = 2131099648;
+			
+			// aapt resource value: 0x7F060001
+			public const int background_color_darker = 2131099649;
+			
+			// aapt resource value: 0x7F060002
+			public const int black = 2131099650;
+			
+			// aapt resource value: 0x7F060003
+			public const int blue_focus = 2131099651;
+			
+			// aapt resource value: 0x7F060004
+			public const int codetable_highlight = 2131099652;
+			
+			// aapt resource value: 0x7F060005
+			public const int codetable_normal = 2131099653;
+			
+			// aapt resource value: 0x7F060006
+			public const int default_text_color = 2131099654;
+			
+			// aapt resource value: 0x7F060007
+			public const int defaults_active = 2131099655;
+			
+			// aapt resource value: 0x7F060008
+			public const int itemlist_highlight_background = 2131099656;
+			
+			// aapt resource value: 0x7F060009
+			public const int lightblack = 2131099657;
+			
+			// aapt resource value: 0x7F06000A
+			public const int red = 2131099658;
+			
+			// aapt resource value: 0x7F06000B
+			public const int white = 2131099659;
+			
+			static Color() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Color() {
+			}
+		}
+		
+		public partial class Drawable {
+			
+			// aapt resource value: 0x7F080000
+			public const int button_selector = 2131230720;
+			
+			// aapt resource value: 0x7F080001
+			public const int ic_action_search = 2131230721;
+			
+			// aapt resource value: 0x7F080002
+			public const int ic_sync = 2131230722;
+			
+			// aapt resource value: 0x7F080003
+			public const int item_background_selector = 2131230723;
+			
+			// aapt resource value: 0x7F080004
+			public const int item_background_selector_subitem = 2131230724;
+			
+			// aapt resource value: 0x7F080005
+			public const int obsapi_edittext_error = 2131230725;
+			
+			// aapt resource value: 0x7F080006
+			public const int obsapi_photo_indicator = 2131230726;
+			
+			// aapt resource value: 0x7F080007
+			public const int obsapi_photo_indicator_grey = 2131230727;
+			
+			// aapt resource value: 0x7F080008
+			public const int placeholder = 2131230728;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Xml {
+			
+			// aapt resource value: 0x7F100000
+			public const int preferences = 2131755008;
+			
+			static Xml() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Xml() {
 			}
 		}
 	}

@@ -27,7 +27,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
         /// The callback runs right away only if Bluetooth is already on. Otherwise the system
         /// dialog is shown and the caller has to continue in OnActivityResult.
         /// </summary>
-        public static void CheckBluetoothEnabled(Activity activity, Action onBluetoothEnabledAction)
+        public static void CheckBluetoothEnabled(Activity activity, Action onBluetoothEnabledAction = null)
         {
             var bluetoothAdapter = BluetoothAdapter.DefaultAdapter;
             if (bluetoothAdapter == null)

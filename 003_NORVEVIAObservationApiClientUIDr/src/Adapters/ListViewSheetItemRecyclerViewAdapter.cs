@@ -148,10 +148,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
         /// Replaces the list reference without copying it. Pass false only when the caller notifies
         /// the adapter itself, or the rows will show stale data.
         /// </summary>
-        public void SetSheetItems(List<ListViewSheetItem> sheetItems, bool triggerNotifyDataSetChanged = true)
+        public void SetSheetItems(List<ListViewSheetItem> sheetItems, bool forceUpdate = true)
         {
             _sheetItems = sheetItems;
-            if (triggerNotifyDataSetChanged)
+            if (forceUpdate)
             {
                 this.NotifyDataSetChanged();
             }

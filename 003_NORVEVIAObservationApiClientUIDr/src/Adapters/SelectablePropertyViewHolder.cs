@@ -37,7 +37,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             // itself.
             if (selectableProperty == null)
                 throw new ApplicationException(
-                    $"{nameof(SelectablePropertyViewHolder)}.{nameof(BindSelectableProperty)} - {nameof(selectableProperty)}.{nameof(SheetPropertyView.Property)} cannot be null");
+                    $"{nameof(SelectablePropertyViewHolder)}.{nameof(BindSelectableProperty)} - {nameof(selectableProperty)}.Property cannot be null");
 
 
             _refinableProperty = selectableProperty;
@@ -46,7 +46,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             // differs, so binding leaves the model untouched.
             _switchPropertyShowHide.Checked = selectableProperty.IsVisibleFor[_mode];
 
-            var showLastItemBorder = (_mode == PropertiesViewMode.TablePropertiesEditor) && selectableProperty.IsLastItemProperty;
+            var showLastItemBorder = (_mode == PropertiesViewMode.Overview) && selectableProperty.IsLastItemProperty;
 
             // only show last item border if this is the table properties editor and this is the last item
             _lastItemPropertyLine.Visibility = showLastItemBorder ? Android.Views.ViewStates.Visible : Android.Views.ViewStates.Gone;

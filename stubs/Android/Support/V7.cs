@@ -189,25 +189,33 @@ namespace Android.Support.V7.Widget
         }
 
         /// <summary>
-        /// The device's swipe: the rows from position show, and the scroll listeners hear of a
-        /// drag, the scroll and the list coming to rest.
+        /// The device's swipe (a move touch): the rows from position show, and the scroll
+        /// listeners hear of a drag, the scroll and the list coming to rest.
         /// </summary>
         public void SwipeTo(int position)
         {
+            DispatchTouchEvent(new MotionEvent(MotionEventActions.Move) { ScrollPosition = position });
+        }
+
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action != MotionEventActions.Move)
+                return base.OnTouchEvent(e);
             if (_layoutManager == null || _adapter == null)
-                return;
+                return false;
             var before = _layoutManager.FirstPosition;
             ScrollState = ScrollStateDragging;
             foreach (var listener in _scrollListeners.ToArray())
                 listener.OnScrollStateChanged(this, ScrollStateDragging);
-            _layoutManager.FirstPosition = Math.Max(0, Math.Min(position, _adapter.ItemCount - 1));
+            _layoutManager.FirstPosition = Math.Max(0, Math.Min(e.ScrollPosition, _adapter.ItemCount - 1));
             _dirty = true;
             Populate();
             foreach (var listener in _scrollListeners.ToArray())
-                listener.OnScrolled(this, 0, (_layoutManager.FirstPosition - before) * 100);
+                listener.OnScrolled(this, 0, (_layoutManager.FirstPosition - before) * 48);
             ScrollState = ScrollStateIdle;
             foreach (var listener in _scrollListeners.ToArray())
                 listener.OnScrollStateChanged(this, ScrollStateIdle);
+            return true;
         }
 
         /// <summary>

@@ -405,7 +405,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
                 builder.SetMessage(string.Format("Are you sure you want to synchronize and remove {0} {1}?", selectedSheetIds.Length, selectedSheetIds.Length == 1 ? "sheet" : "sheets"));
                 builder.SetPositiveButton("Yes", (sender, args) =>
 				{
-					SynchronizeSheetsImpl(SheetSynchronisationState.SynchronizeAndRemove, selectedSheetIds);
+					SynchronizeSheetsImpl(SheetSynchronisationState.Final, selectedSheetIds);
 					NotifyListViewDataSetChanged();
 					mode.Finish();
                 });

@@ -206,15 +206,23 @@ namespace Android.Views
         {
             if (!Enabled || Visibility != ViewStates.Visible)
                 return false;
-            var motionEvent = new MotionEvent(MotionEventActions.Up);
+            return DispatchTouchEvent(new MotionEvent(MotionEventActions.Up));
+        }
+
+        /// <summary>
+        /// A touch goes to the app's Touch handlers when it has any (they consume it), otherwise
+        /// to OnTouchEvent.
+        /// </summary>
+        public virtual bool DispatchTouchEvent(MotionEvent e)
+        {
             var handler = Touch;
             if (handler != null)
             {
-                var args = new TouchEventArgs(true, motionEvent);
+                var args = new TouchEventArgs(true, e);
                 handler(this, args);
                 return args.Handled;
             }
-            return OnTouchEvent(motionEvent);
+            return OnTouchEvent(e);
         }
 
         /// <summary>
@@ -385,6 +393,11 @@ namespace Android.Views
         }
 
         public MotionEventActions Action { get; }
+
+        /// <summary>
+        /// For a move (the device's swipe on a list): the list position it scrolls to.
+        /// </summary>
+        internal int ScrollPosition { get; set; }
     }
 
     public enum Keycode

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using NORVEVIA.ObservationApi.Client.Core;
-using NORVEVIA.ObservationApi.Client.Core.Helpers;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Presenters;
 using NORVEVIA.ObservationApi.Client.Core.Interfaces.Views;
-using NORVEVIA.ObservationApi.Client.Core.LocalStore.Accessors;
-using NORVEVIA.ObservationApi.Client.Core.LocalStore.Import;
 using NORVEVIA.ObservationApi.Client.Core.Logging;
 using NORVEVIA.ObservationApi.Client.Core.Models;
 using NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Refine;
@@ -220,7 +217,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
             var context = ObservationApiContextManager.Instance.GetContext(this.ContextId);
 
-            FindViewById<TextView>(Resource.Id.titleLabelItems).Text = context.Translator.Translate("items", capitalize: true);
+            FindViewById<TextView>(Resource.Id.titleLabelItems).Text = context.Translator.Translate("items", upperCaseFirstChar: true);
 
             string selectedItemId = Intent.GetStringExtra(ParameterSelectedItemId);
             if (!string.IsNullOrEmpty(selectedItemId))
@@ -1414,6 +1411,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
         public void SetDefaultsButtonVisible(bool isVisible)
         {
             this._btnSetDefaultPropertyValues.Visibility = isVisible ? ViewStates.Visible : ViewStates.Gone;
+        }
+
+        public void OnBluetoothDeviceConnected(Core.Bluetooth.ObservationBluetoothDevice device)
+        {
+            RunOnUiThread(InvalidateOptionsMenu);
+        }
+
+        public void OnBluetoothDeviceDisconnected()
+        {
+            RunOnUiThread(InvalidateOptionsMenu);
         }
 
         public void OnPropertyValueScanned(string scannedValue)

@@ -1,0 +1,194 @@
+// Resource ids of the UI library (NORVEVIA.ObservationApi.Client.UI.Droid), as Xamarin's resource
+// designer of a library would hold them: the names this library's code uses, with the values that
+// the app's designer (005 QuaviNor.Droid.Resource) gives them. The Android stand-in maps ids to
+// names through these classes and reads the resources from Resources/ (embedded in this assembly).
+namespace NORVEVIA.ObservationApi.Client.UI.Droid
+{
+    public partial class Resource
+    {
+        public partial class Array
+        {
+            public const int configuration_connection_timeout_dialog_entries = 2131034112;
+            public const int configuration_connection_timeout_dialog_entryvalues = 2131034113;
+            public const int configuration_min_property_view_width_titles = 2131034114;
+            public const int configuration_min_property_view_width_values = 2131034115;
+        }
+
+        public partial class Color
+        {
+            public const int background_color = 2131099648;
+            public const int background_color_darker = 2131099649;
+            public const int black = 2131099650;
+            public const int blue_focus = 2131099651;
+            public const int codetable_highlight = 2131099652;
+            public const int codetable_normal = 2131099653;
+            public const int default_text_color = 2131099654;
+            public const int defaults_active = 2131099655;
+            public const int itemlist_highlight_background = 2131099656;
+            public const int lightblack = 2131099657;
+            public const int red = 2131099658;
+            public const int white = 2131099659;
+        }
+
+        public partial class Drawable
+        {
+            public const int button_selector = 2131230720;
+            public const int ic_action_search = 2131230721;
+            public const int ic_sync = 2131230722;
+            public const int item_background_selector = 2131230723;
+            public const int item_background_selector_subitem = 2131230724;
+            public const int obsapi_edittext_error = 2131230725;
+            public const int obsapi_photo_indicator = 2131230726;
+            public const int obsapi_photo_indicator_grey = 2131230727;
+            public const int placeholder = 2131230728;
+        }
+
+        public partial class Id
+        {
+            public const int action_search = 2131296639;
+            public const int bluetoothDeviceRecyclerView = 2131296422;
+            public const int btnCancel = 2131296408;
+            public const int btnDisconnect = 2131296416;
+            public const int btnFind = 2131296528;
+            public const int btnOk = 2131296409;
+            public const int btnRefine = 2131296508;
+            public const int btnScan = 2131296406;
+            public const int btnSearchClear = 2131296576;
+            public const int btnSetDefaultPropertyValues = 2131296509;
+            public const int checkBox = 2131296621;
+            public const int coordinatorParent = 2131296524;
+            public const int currentItemDescriptionView = 2131296502;
+            public const int currentItemInfo = 2131296498;
+            public const int currentItemTextView = 2131296501;
+            public const int dateText = 2131296558;
+            public const int datetimeClear = 2131296568;
+            public const int datetimeValue = 2131296567;
+            public const int displayName = 2131296572;
+            public const int etSearch = 2131296527;
+            public const int etxtDisplayValue = 2131296401;
+            public const int etxtLabelId = 2131296405;
+            public const int etxtSearch = 2131296575;
+            public const int imgAddPhoto = 2131296578;
+            public const int itemList = 2131296577;
+            public const int lastItemPropertyLine = 2131296599;
+            public const int llBackgroundFlashCurrentItem = 2131296499;
+            public const int llConnectedDevice = 2131296413;
+            public const int llContent = 2131296513;
+            public const int llItemValuesContent = 2131296512;
+            public const int llLeft = 2131296530;
+            public const int llMain = 2131296529;
+            public const int llPropertyListView = 2131296573;
+            public const int llScanForValue = 2131296418;
+            public const int llSearch = 2131296574;
+            public const int llSearchHolder = 2131296507;
+            public const int llSelectedItemIndicator = 2131296514;
+            public const int llSelectedLine = 2131296596;
+            public const int llSubItemScrollViewContent = 2131296397;
+            public const int nextButton = 2131296504;
+            public const int observationItemsListItemDescription = 2131296506;
+            public const int observationItemsListItemDisplayValue = 2131296505;
+            public const int photoIndicatorView = 2131296489;
+            public const int placeholderLayout = 2131296563;
+            public const int prevButton = 2131296496;
+            public const int progressBar = 2131296562;
+            public const int propertyDecimal = 2131296570;
+            public const int propertyInteger = 2131296571;
+            public const int propertyNameText = 2131296487;
+            public const int propertyNotificationText = 2131296569;
+            public const int propertyString = 2131296581;
+            public const int propertyValueText = 2131296488;
+            public const int recyclerViewExtraInfoValues = 2131296449;
+            public const int rlParent = 2131296626;
+            public const int rvItems = 2131296453;
+            public const int rvProperties = 2131296432;
+            public const int rvThumbnails = 2131296580;
+            public const int scrollView = 2131296360;
+            public const int sheetListItemDescription = 2131296623;
+            public const int sheetListItemDisplayName = 2131296622;
+            public const int sheetListView = 2131296625;
+            public const int switchShowHide = 2131296598;
+            public const int swtScanForValue = 2131296420;
+            public const int sync = 2131296638;
+            public const int sync_remove = 2131296637;
+            public const int tabDots = 2131296627;
+            public const int thumbnailImage = 2131296561;
+            public const int titleLabelItems = 2131296532;
+            public const int toolbar = 2131296423;
+            public const int tvNumberOfItems = 2131296510;
+            public const int tvRefinementOptions = 2131296511;
+            public const int txtBluetoothDeviceListItemDescription = 2131296412;
+            public const int txtBluetoothDeviceListItemDisplayName = 2131296411;
+            public const int txtConnectedDeviceAddress = 2131296415;
+            public const int txtConnectedDeviceName = 2131296414;
+            public const int txtConnectionStatus = 2131296424;
+            public const int txtDefaultPropertyValuePropertyName = 2131296427;
+            public const int txtDefaultPropertyValueStringValue = 2131296428;
+            public const int txtDeviceListTitle = 2131296421;
+            public const int txtDisplayValue = 2131296404;
+            public const int txtKey = 2131296450;
+            public const int txtNoPhotos = 2131296579;
+            public const int txtParentDisplayValue = 2131296400;
+            public const int txtResults = 2131296425;
+            public const int txtSelectablePropertyName = 2131296597;
+            public const int txtSubitemId = 2131296399;
+            public const int txtTabText = 2131296595;
+            public const int txtTitle = 2131296395;
+            public const int txtValue = 2131296451;
+            public const int viewPager = 2131296535;
+            public const int vpTips = 2131296628;
+        }
+
+        public partial class Layout
+        {
+            public const int AddSubitemDialogView = 2130903066;
+            public const int BluetoothDeviceListItemView = 2130903067;
+            public const int BluetoothDeviceSelectorDialogView = 2130903068;
+            public const int BluetoothDeviceTestView = 2130903069;
+            public const int DefaultPropertyValueDisplayItem = 2130903071;
+            public const int ItemInfoDialog = 2130903089;
+            public const int ItemInfoListItemView = 2130903090;
+            public const int ItemSelectionDialogView = 2130903091;
+            public const int OberservationPropertiesListItemView = 2130903108;
+            public const int ObservationItemNavigationView = 2130903111;
+            public const int ObservationItemsView = 2130903113;
+            public const int ObservationOverviewItemsValueView = 2130903114;
+            public const int ObservationOverviewItemView = 2130903115;
+            public const int ObservationOverviewView = 2130903118;
+            public const int ObservationPropertiesView = 2130903119;
+            public const int PhotoThumbnailTitleView = 2130903123;
+            public const int PhotoThumbnailView = 2130903124;
+            public const int PhotoViewAddFromGalleryPlaceholder = 2130903125;
+            public const int PhotoViewAddImageListItem = 2130903126;
+            public const int PropertyDatetimeView = 2130903127;
+            public const int PropertyDecimalView = 2130903128;
+            public const int PropertyIntegerView = 2130903129;
+            public const int PropertyListItemView = 2130903130;
+            public const int PropertyListView = 2130903131;
+            public const int PropertyPhotoView = 2130903132;
+            public const int PropertyStringView = 2130903133;
+            public const int RefineDialogTab = 2130903137;
+            public const int RefineSelectablePropertyListItemView = 2130903138;
+            public const int SheetOverviewListItemView = 2130903144;
+            public const int SheetOverviewView = 2130903145;
+            public const int TipsView = 2130903147;
+        }
+
+        public partial class Menu
+        {
+            public const int CABSheetOverview = 2131689472;
+            public const int SearchMenu = 2131689473;
+        }
+
+        public partial class String
+        {
+            public const int configuration_scan_intent_action_default = 2131165284;
+            public const int configuration_scan_intent_extra_barcode_name_default = 2131165286;
+            public const int connected = 2131165301;
+        }
+
+        public partial class Xml
+        {
+            public const int preferences = 2131755008;
+        }
+    }
+}
