@@ -508,6 +508,7 @@ namespace Android.StandIn
 
         internal static void AddDialog(Dialog dialog)
         {
+            KeyboardShown = false;
             lock (Gate)
                 OpenDialogs.Add(dialog);
         }
@@ -581,6 +582,7 @@ namespace Android.StandIn
 
         private static void Hide(Activity activity)
         {
+            KeyboardShown = false;
             if (activity.State == Activity.LifecycleState.Resumed)
                 activity.PerformPause();
             if (activity.State == Activity.LifecycleState.Started)
