@@ -24,6 +24,10 @@ namespace QuaviNor.Droid
     {
         private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
         private const string LogManagerUri = "https://test.logs.example/MockLogManager/api/";
+        /// <summary>
+        /// A shared preference that points the log uploads at another log manager for a run.
+        /// </summary>
+        public const string LogManagerUriPreferenceKey = "log_manager_uri";
         private const string LogDatabaseFileName = "logging.sqlite";
         public const string DalmeliaFieldContextId = "dalmelia-field";
 
@@ -66,7 +70,7 @@ namespace QuaviNor.Droid
                                                                     Application.Context,
                                                                     "DalmeLiaField",
                                                                     VersionInfo.CurrentVersion.VersionString,
-                                                                    LogManagerUri,
+                                                                    PreferenceManager.GetDefaultSharedPreferences(ApplicationContext).GetString(LogManagerUriPreferenceKey, LogManagerUri),
                                                                     publicPath);
 
             // The id, database path and log database path here must match the ones used by the
