@@ -184,6 +184,38 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int configuration_scan_intent_action_default = 2131165284;
             public const int configuration_scan_intent_extra_barcode_name_default = 2131165286;
             public const int connected = 2131165301;
+            public const int Login_RememberUsername = 2131165302;
+            public const int Login_Configuration = 2131165303;
+            public const int configuration_scan_for_value_title = 2131165304;
+            public const int configuration_scan_for_value_summary = 2131165305;
+            public const int Button_Ok = 2131165306;
+            public const int Button_Cancel = 2131165307;
+            public const int Button_Save = 2131165308;
+            public const int Button_Scan = 2131165309;
+            public const int Button_Clear = 2131165310;
+            public const int Button_Find = 2131165311;
+            public const int Button_Disconnect = 2131165312;
+            public const int Bluetooth_ScanForValue = 2131165313;
+            public const int AddSubitem_LabelId_Hint = 2131165314;
+            public const int Defaults_Title = 2131165315;
+            public const int Photo_TakePhoto = 2131165316;
+            public const int Photo_AddFromGallery = 2131165317;
+            public const int Photo_NoImage = 2131165318;
+            public const int Refine_Title = 2131165319;
+            public const int Refine_Show = 2131165320;
+            public const int Refine_ShowItems = 2131165321;
+            public const int Refine_ShowSubitems = 2131165322;
+            public const int Refine_ShowBoth = 2131165323;
+            public const int Refine_SelectAll = 2131165324;
+            public const int Refine_DeselectAll = 2131165325;
+            public const int Refine_SortTitle = 2131165326;
+            public const int Refine_Reset = 2131165327;
+            public const int Refine_Sort_HasSubitems = 2131165328;
+            public const int Refine_Sort_NoSubitems = 2131165329;
+            public const int Refine_Sort_Asc = 2131165330;
+            public const int Refine_Sort_Desc = 2131165331;
+            public const int Refine_Sort_HasPhoto = 2131165332;
+            public const int Refine_Sort_NoPhoto = 2131165333;
         }
 
         public partial class Xml

@@ -1939,6 +1939,102 @@ namespace QuaviNor.Droid {
 			
 			private String() {
 			}
+			
+			// aapt resource value: 0x7F070076
+			public const int Login_RememberUsername = 2131165302;
+			
+			// aapt resource value: 0x7F070077
+			public const int Login_Configuration = 2131165303;
+			
+			// aapt resource value: 0x7F070078
+			public const int configuration_scan_for_value_title = 2131165304;
+			
+			// aapt resource value: 0x7F070079
+			public const int configuration_scan_for_value_summary = 2131165305;
+			
+			// aapt resource value: 0x7F07007A
+			public const int Button_Ok = 2131165306;
+			
+			// aapt resource value: 0x7F07007B
+			public const int Button_Cancel = 2131165307;
+			
+			// aapt resource value: 0x7F07007C
+			public const int Button_Save = 2131165308;
+			
+			// aapt resource value: 0x7F07007D
+			public const int Button_Scan = 2131165309;
+			
+			// aapt resource value: 0x7F07007E
+			public const int Button_Clear = 2131165310;
+			
+			// aapt resource value: 0x7F07007F
+			public const int Button_Find = 2131165311;
+			
+			// aapt resource value: 0x7F070080
+			public const int Button_Disconnect = 2131165312;
+			
+			// aapt resource value: 0x7F070081
+			public const int Bluetooth_ScanForValue = 2131165313;
+			
+			// aapt resource value: 0x7F070082
+			public const int AddSubitem_LabelId_Hint = 2131165314;
+			
+			// aapt resource value: 0x7F070083
+			public const int Defaults_Title = 2131165315;
+			
+			// aapt resource value: 0x7F070084
+			public const int Photo_TakePhoto = 2131165316;
+			
+			// aapt resource value: 0x7F070085
+			public const int Photo_AddFromGallery = 2131165317;
+			
+			// aapt resource value: 0x7F070086
+			public const int Photo_NoImage = 2131165318;
+			
+			// aapt resource value: 0x7F070087
+			public const int Refine_Title = 2131165319;
+			
+			// aapt resource value: 0x7F070088
+			public const int Refine_Show = 2131165320;
+			
+			// aapt resource value: 0x7F070089
+			public const int Refine_ShowItems = 2131165321;
+			
+			// aapt resource value: 0x7F07008A
+			public const int Refine_ShowSubitems = 2131165322;
+			
+			// aapt resource value: 0x7F07008B
+			public const int Refine_ShowBoth = 2131165323;
+			
+			// aapt resource value: 0x7F07008C
+			public const int Refine_SelectAll = 2131165324;
+			
+			// aapt resource value: 0x7F07008D
+			public const int Refine_DeselectAll = 2131165325;
+			
+			// aapt resource value: 0x7F07008E
+			public const int Refine_SortTitle = 2131165326;
+			
+			// aapt resource value: 0x7F07008F
+			public const int Refine_Reset = 2131165327;
+			
+			// aapt resource value: 0x7F070090
+			public const int Refine_Sort_HasSubitems = 2131165328;
+			
+			// aapt resource value: 0x7F070091
+			public const int Refine_Sort_NoSubitems = 2131165329;
+			
+			// aapt resource value: 0x7F070092
+			public const int Refine_Sort_Asc = 2131165330;
+			
+			// aapt resource value: 0x7F070093
+			public const int Refine_Sort_Desc = 2131165331;
+			
+			// aapt resource value: 0x7F070094
+			public const int Refine_Sort_HasPhoto = 2131165332;
+			
+			// aapt resource value: 0x7F070095
+			public const int Refine_Sort_NoPhoto = 2131165333;
 		}
 		
 		public partial class Array {
