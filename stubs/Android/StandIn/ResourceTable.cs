@@ -184,5 +184,18 @@ namespace Android.StandIn
                 }
             }
         }
+
+        /// <summary>
+        /// The id of a named resource of a kind, or 0 when no Resource designer has it (unlike
+        /// GetId, no id is made up).
+        /// </summary>
+        public static int FindId(string kind, string name)
+        {
+            lock (Gate)
+            {
+                Scan();
+                return IdsByKind.TryGetValue(kind, out var ids) && ids.TryGetValue(name, out var id) ? id : 0;
+            }
+        }
     }
 }

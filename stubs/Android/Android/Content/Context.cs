@@ -187,6 +187,17 @@ namespace Android.Content
         {
             return $"Intent {{ act={Action} cmp={Component?.FullName} dat={Data} }}";
         }
+
+        public Intent PutExtra(string name, bool value)
+        {
+            Extras[name] = value;
+            return this;
+        }
+
+        public bool GetBooleanExtra(string name, bool defaultValue)
+        {
+            return Extras.TryGetValue(name, out var value) && value is bool b ? b : defaultValue;
+        }
     }
 
     public class IntentFilter : Java.Lang.Object

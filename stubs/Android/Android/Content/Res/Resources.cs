@@ -81,5 +81,14 @@ namespace Android.Content.Res
             {
             }
         }
+
+        /// <summary>
+        /// The id of a resource by name and kind ("drawable", "string", ...), or 0 when no
+        /// Resource designer of the app has it; the package is the app's own.
+        /// </summary>
+        public int GetIdentifier(string name, string defType, string defPackage)
+        {
+            return ResourceTable.FindId(defType, name);
+        }
     }
 }
