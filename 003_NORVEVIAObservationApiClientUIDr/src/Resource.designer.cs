@@ -56,6 +56,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int btnSearchClear = 2131296576;
             public const int btnSetDefaultPropertyValues = 2131296509;
             public const int checkBox = 2131296621;
+            public const int ckbRememberUsername = 2131296463;
             public const int coordinatorParent = 2131296524;
             public const int currentItemDescriptionView = 2131296502;
             public const int currentItemInfo = 2131296498;
@@ -69,6 +70,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int etxtLabelId = 2131296405;
             public const int etxtSearch = 2131296575;
             public const int imgAddPhoto = 2131296578;
+            public const int imgFullScreenImage = 2131296448;
+            public const int imgTipImage = 2131296630;
             public const int itemList = 2131296577;
             public const int lastItemPropertyLine = 2131296599;
             public const int llBackgroundFlashCurrentItem = 2131296499;
@@ -84,7 +87,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int llSelectedItemIndicator = 2131296514;
             public const int llSelectedLine = 2131296596;
             public const int llSubItemScrollViewContent = 2131296397;
+            public const int logEntryList = 2131296633;
+            public const int loginBackground = 2131296454;
+            public const int loginButton = 2131296465;
+            public const int loginConfigurationButton = 2131296466;
+            public const int loginErrorMessageLabel = 2131296464;
+            public const int loginLogo = 2131296457;
+            public const int loginPasswordEdit = 2131296461;
+            public const int loginUsernameEdit = 2131296460;
             public const int nextButton = 2131296504;
+            public const int noConnectionsErrorLabel = 2131296467;
             public const int observationItemsListItemDescription = 2131296506;
             public const int observationItemsListItemDisplayValue = 2131296505;
             public const int photoIndicatorView = 2131296489;
@@ -125,9 +137,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int txtDefaultPropertyValueStringValue = 2131296428;
             public const int txtDeviceListTitle = 2131296421;
             public const int txtDisplayValue = 2131296404;
+            public const int txtFullText = 2131296629;
             public const int txtKey = 2131296450;
             public const int txtNoPhotos = 2131296579;
             public const int txtParentDisplayValue = 2131296400;
+            public const int txtRemember = 2131296462;
             public const int txtResults = 2131296425;
             public const int txtSelectablePropertyName = 2131296597;
             public const int txtSubitemId = 2131296399;
@@ -144,10 +158,13 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int BluetoothDeviceListItemView = 2130903067;
             public const int BluetoothDeviceSelectorDialogView = 2130903068;
             public const int BluetoothDeviceTestView = 2130903069;
+            public const int ConfigurationView = 2130903070;
             public const int DefaultPropertyValueDisplayItem = 2130903071;
+            public const int FullScreenImageView = 2130903088;
             public const int ItemInfoDialog = 2130903089;
             public const int ItemInfoListItemView = 2130903090;
             public const int ItemSelectionDialogView = 2130903091;
+            public const int LoginView = 2130903092;
             public const int OberservationPropertiesListItemView = 2130903108;
             public const int ObservationItemNavigationView = 2130903111;
             public const int ObservationItemsView = 2130903113;
@@ -171,6 +188,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int SheetOverviewListItemView = 2130903144;
             public const int SheetOverviewView = 2130903145;
             public const int TipsView = 2130903147;
+            public const int TipView = 2130903148;
+            public const int ViewLogView = 2130903151;
         }
 
         public partial class Menu
@@ -184,6 +203,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int configuration_scan_intent_action_default = 2131165284;
             public const int configuration_scan_intent_extra_barcode_name_default = 2131165286;
             public const int connected = 2131165301;
+            public const int Login_Error_UnableToSignIn = 2131165229;
+            public const int Login_Error_WrongUsernameOrPassword = 2131165230;
         }
 
         public partial class Xml
