@@ -78,14 +78,14 @@ namespace DeviceProgram
         }
 
         /// <summary>
-        /// Boots the device: its folders (the app's files folder is the user's Personal folder),
-        /// the UI thread, the preferences given, then the app as the launcher starts it.
+        /// Boots the device: its folders (the app's files folder is the Personal folder, which
+        /// .NET finds as Documents under HOME), the UI thread, the preferences given, then the
+        /// app as the launcher starts it.
         /// </summary>
         private static void Start(string dataFolder, List<string> preferences, string link)
         {
-            var filesFolder = Path.Combine(dataFolder, "files");
-            Directory.CreateDirectory(filesFolder);
-            System.Environment.SetEnvironmentVariable("HOME", filesFolder);
+            Directory.CreateDirectory(Path.Combine(dataFolder, "Documents"));
+            System.Environment.SetEnvironmentVariable("HOME", dataFolder);
             Device.DataFolder = dataFolder;
             _ui = new UiLoop();
             UiThread.Context = _ui;
@@ -198,7 +198,7 @@ namespace DeviceProgram
                     BluetoothAdapter.DefaultAdapter.IsEnabled = true;
                     break;
                 case "wait":
-                    Settle(TimeSpan.FromSeconds(30), 10);
+                    Settle(TimeSpan.FromSeconds(30), 50);
                     break;
                 default:
                     throw new InvalidOperationException(Commands);
@@ -376,7 +376,7 @@ namespace DeviceProgram
 
         private static void Print()
         {
-            Settle(TimeSpan.FromSeconds(30), 5);
+            Settle(TimeSpan.FromSeconds(30), 15);
             if (_ui.Crash != null)
             {
                 var crash = _ui.Crash;

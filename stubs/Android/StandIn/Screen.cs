@@ -29,7 +29,7 @@ namespace Android.StandIn
                 foreach (var fragment in activity.FragmentManager.Fragments.OfType<PreferenceFragment>())
                 {
                     foreach (var preference in PreferenceFragment.All(fragment.PreferenceScreen))
-                        text.AppendLine($"  preference {preference.Key} \"{preference.Title}\" {preference.Summary}{(preference.Enabled ? string.Empty : " (disabled)")}");
+                        text.AppendLine($"  preference {preference.Key} \"{preference.Title}\" {preference.Summary}{PreferenceValue(preference)}{(preference.Enabled ? string.Empty : " (disabled)")}");
                 }
                 DescribeView(text, activity.Window.DecorView, 1, null);
             }
@@ -59,6 +59,21 @@ namespace Android.StandIn
             if (Device.KeyboardShown)
                 text.AppendLine("keyboard shown");
             return text.ToString();
+        }
+
+        private static string PreferenceValue(Preference preference)
+        {
+            switch (preference)
+            {
+                case EditTextPreference editText:
+                    return $" = \"{editText.Text}\"";
+                case ListPreference list:
+                    return $" = \"{list.Value}\"";
+                case CheckBoxPreference checkBox:
+                    return checkBox.Checked ? " [x]" : " [ ]";
+                default:
+                    return string.Empty;
+            }
         }
 
         private static void DescribeMenu(StringBuilder text, string kind, IMenu menu)
