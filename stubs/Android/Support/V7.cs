@@ -29,6 +29,13 @@ namespace Android.Support.V7.App
         {
             HomeButtonEnabled = enabled;
         }
+
+        public bool DisplayShowTitleEnabled { get; private set; } = true;
+
+        public void SetDisplayShowTitleEnabled(bool showTitle)
+        {
+            DisplayShowTitleEnabled = showTitle;
+        }
     }
 
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity

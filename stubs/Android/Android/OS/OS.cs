@@ -19,6 +19,16 @@ namespace Android.OS
         {
             return _values.TryGetValue(key, out var value) ? value as string : null;
         }
+
+        public void PutInt(string key, int value)
+        {
+            _values[key] = value;
+        }
+
+        public int GetInt(string key)
+        {
+            return _values.TryGetValue(key, out var value) && value is int number ? number : 0;
+        }
     }
 
     public static class Environment
