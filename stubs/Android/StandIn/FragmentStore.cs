@@ -74,8 +74,9 @@ namespace Android.StandIn
             fragment.Store = this;
             fragment.Container = parent;
             _fragments.Add(fragment);
+            // While the host is still being created (State below ViewCreated) the fragment keeps
+            // the view it made here; the host's next move takes it on from there.
             Move(fragment, Math.Max(State, ViewCreated));
-            Move(fragment, State);
             if (fragment.View != null)
                 fragment.View.Id = id;
         }
