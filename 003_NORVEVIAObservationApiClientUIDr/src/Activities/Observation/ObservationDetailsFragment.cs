@@ -190,7 +190,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         }
 
         /// <summary>
-        /// Shows the page number of the shown pager, e.g. "2 / 3".
+        /// Shows the page number of the shown pager, e.g. "2 / 3": the page of the last property
+        /// in view, so the last page counts as such even where it overlaps the one before.
         /// </summary>
         private void UpdatePagingText()
         {
@@ -203,7 +204,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
                 return;
             }
 
-            var page = adapter.GetPageForViewPagerPosition(viewPager.CurrentItem);
+            var lastPositionInView = Math.Min(viewPager.CurrentItem + adapter.FragmentsPerPage - 1, adapter.Count - 1);
+            var page = adapter.GetPageForViewPagerPosition(lastPositionInView);
             var pageCount = adapter.GetPageForViewPagerPosition(adapter.Count - 1);
             _pagingTextView.Text = string.Format("{0} / {1}", page, pageCount);
         }
