@@ -46,6 +46,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
         public partial class Id
         {
             public const int action_search = 2131296639;
+            public const int actionbarSubtitleView = 2131296491;
+            public const int actionbarTitleView = 2131296490;
             public const int bluetoothDeviceRecyclerView = 2131296422;
             public const int btnCancel = 2131296408;
             public const int btnDisconnect = 2131296416;
@@ -65,6 +67,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int datetimeClear = 2131296568;
             public const int datetimeValue = 2131296567;
             public const int displayName = 2131296572;
+            public const int drawer_layout = 2131296545;
             public const int etSearch = 2131296527;
             public const int etxtDisplayValue = 2131296401;
             public const int etxtLabelId = 2131296405;
@@ -73,10 +76,13 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int imgFullScreenImage = 2131296448;
             public const int imgTipImage = 2131296630;
             public const int itemList = 2131296577;
+            public const int itemViewPager = 2131296494;
             public const int lastItemPropertyLine = 2131296599;
+            public const int left_drawer = 2131296547;
             public const int llBackgroundFlashCurrentItem = 2131296499;
             public const int llConnectedDevice = 2131296413;
             public const int llContent = 2131296513;
+            public const int llCurrentItem = 2131296500;
             public const int llItemValuesContent = 2131296512;
             public const int llLeft = 2131296530;
             public const int llMain = 2131296529;
@@ -99,15 +105,20 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int noConnectionsErrorLabel = 2131296467;
             public const int observationItemsListItemDescription = 2131296506;
             public const int observationItemsListItemDisplayValue = 2131296505;
+            public const int pagingTextView = 2131296552;
             public const int photoIndicatorView = 2131296489;
+            public const int photoIndicatorViewProperty = 2131296587;
+            public const int photoLayout = 2131296590;
             public const int placeholderLayout = 2131296563;
             public const int prevButton = 2131296496;
             public const int progressBar = 2131296562;
             public const int propertyDecimal = 2131296570;
             public const int propertyInteger = 2131296571;
+            public const int propertyLabel = 2131296584;
             public const int propertyNameText = 2131296487;
             public const int propertyNotificationText = 2131296569;
             public const int propertyString = 2131296581;
+            public const int propertyValue = 2131296591;
             public const int propertyValueText = 2131296488;
             public const int recyclerViewExtraInfoValues = 2131296449;
             public const int rlParent = 2131296626;
@@ -118,11 +129,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int sheetListItemDescription = 2131296623;
             public const int sheetListItemDisplayName = 2131296622;
             public const int sheetListView = 2131296625;
+            public const int subItemViewPager = 2131296495;
             public const int switchShowHide = 2131296598;
             public const int swtScanForValue = 2131296420;
             public const int sync = 2131296638;
             public const int sync_remove = 2131296637;
             public const int tabDots = 2131296627;
+            public const int tabItems = 2131296549;
+            public const int tabProperties = 2131296550;
             public const int thumbnailImage = 2131296561;
             public const int titleLabelItems = 2131296532;
             public const int toolbar = 2131296423;
@@ -142,6 +156,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int txtNoPhotos = 2131296579;
             public const int txtParentDisplayValue = 2131296400;
             public const int txtRemember = 2131296462;
+            public const int txtPropertyName = 2131296429;
+            public const int txtReadOnlyText = 2131296593;
             public const int txtResults = 2131296425;
             public const int txtSelectablePropertyName = 2131296597;
             public const int txtSubitemId = 2131296399;
@@ -166,12 +182,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int ItemSelectionDialogView = 2130903091;
             public const int LoginView = 2130903092;
             public const int OberservationPropertiesListItemView = 2130903108;
+            public const int ObservationActionBarTitleView = 2130903109;
+            public const int ObservationDetailsView = 2130903110;
             public const int ObservationItemNavigationView = 2130903111;
             public const int ObservationItemsView = 2130903113;
             public const int ObservationOverviewItemsValueView = 2130903114;
             public const int ObservationOverviewItemView = 2130903115;
             public const int ObservationOverviewView = 2130903118;
             public const int ObservationPropertiesView = 2130903119;
+            public const int ObservationView = 2130903121;
+            public const int ObservationViewFixedPane = 2130903122;
             public const int PhotoThumbnailTitleView = 2130903123;
             public const int PhotoThumbnailView = 2130903124;
             public const int PhotoViewAddFromGalleryPlaceholder = 2130903125;
@@ -183,6 +203,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int PropertyListView = 2130903131;
             public const int PropertyPhotoView = 2130903132;
             public const int PropertyStringView = 2130903133;
+            public const int PropertyView = 2130903134;
+            public const int ReadOnlyPropertyView = 2130903136;
             public const int RefineDialogTab = 2130903137;
             public const int RefineSelectablePropertyListItemView = 2130903138;
             public const int SheetOverviewListItemView = 2130903144;
