@@ -41,6 +41,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             public const int obsapi_photo_indicator = 2131230726;
             public const int obsapi_photo_indicator_grey = 2131230727;
             public const int placeholder = 2131230728;
+            public const int tip_bluetooth = 2131230729;
+            public const int tip_photos = 2131230730;
+            public const int tip_refine = 2131230731;
+            public const int tip_sync = 2131230732;
         }
 
         public partial class Id

@@ -2134,6 +2134,24 @@ namespace QuaviNor.Droid {
 			// aapt resource value: 0x7F080008
 			public const int placeholder = 2131230728;
 			
+			// aapt resource value: 0x7F080009
+			public const int tip_bluetooth = 2131230729;
+			
+			// aapt resource value: 0x7F08000A
+			public const int tip_photos = 2131230730;
+			
+			// aapt resource value: 0x7F08000B
+			public const int tip_refine = 2131230731;
+			
+			// aapt resource value: 0x7F08000C
+			public const int tip_sync = 2131230732;
+			
+			// aapt resource value: 0x7F08000D
+			public const int login_background = 2131230733;
+			
+			// aapt resource value: 0x7F08000E
+			public const int login_logo = 2131230734;
+			
 			static Drawable() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}

@@ -193,6 +193,7 @@ namespace DeviceProgram
                     break;
                 case "bt-off":
                     BluetoothAdapter.DefaultAdapter.IsEnabled = false;
+                    BluetoothComponent.BluetoothDeviceConnector.DisconnectAll("Bluetooth is off");
                     break;
                 case "bt-on":
                     BluetoothAdapter.DefaultAdapter.IsEnabled = true;
@@ -233,7 +234,7 @@ namespace DeviceProgram
 
         private static void Type(string name, string text)
         {
-            var view = Device.FindView(name);
+            var view = Device.FindView(name) ?? FindActionView(name);
             if (view == null)
             {
                 var preference = RequirePreference(name);
@@ -304,6 +305,19 @@ namespace DeviceProgram
                 throw new InvalidOperationException(name + " does not scroll");
         }
 
+        /// <summary>
+        /// The action view (such as a search box) of an options menu item, expanded as a tap on
+        /// the item does.
+        /// </summary>
+        private static View FindActionView(string name)
+        {
+            var item = Device.CurrentActivity?.OptionsMenu is IMenu menu ? Enumerable.Range(0, menu.Size()).Select(menu.GetItem).FirstOrDefault(i => ResourceTable.IdName(i.ItemId) == name) : null;
+            if (item?.ActionView == null)
+                return null;
+            (item as MenuItem)?.ExpandActionView();
+            return item.ActionView;
+        }
+
         private static IMenuItem FindMenuItem(string name)
         {
             var menus = new List<IMenu>();
@@ -361,7 +375,8 @@ namespace DeviceProgram
 
         /// <summary>
         /// Lets the app finish what the command started: the UI queue, the stand-in's background
-        /// work and the app's HTTP calls, until all have been idle for a while.
+        /// work, the app's HTTP calls and any progress dialog, until all have been idle for a
+        /// while.
         /// </summary>
         private static void Settle(TimeSpan longest, int quietRounds)
         {
@@ -370,7 +385,7 @@ namespace DeviceProgram
             while (quiet < quietRounds && DateTime.UtcNow < deadline)
             {
                 Thread.Sleep(20);
-                quiet = _ui.Pending == 0 && Device.BackgroundWork == 0 ? quiet + 1 : 0;
+                quiet = _ui.Pending == 0 && Device.BackgroundWork == 0 && !Device.Dialogs.OfType<ProgressDialog>().Any() ? quiet + 1 : 0;
             }
         }
 

@@ -54,6 +54,22 @@ namespace QuaviNor.Tests
             Server = null;
         }
 
+        /// <summary>
+        /// Starts the server again at the same address, from the shipped seed with its text
+        /// changed as given (a new start forgets what was posted).
+        /// </summary>
+        protected void RestartServer(string seedText = null, string replacement = null)
+        {
+            Server?.Dispose();
+            string seed = null;
+            if (seedText != null)
+            {
+                seed = Path.Combine(DataFolder, "seed.json");
+                File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")).Replace(seedText, replacement));
+            }
+            Server = new TestServer(ServerUri, seed);
+        }
+
         public void Dispose()
         {
             Server?.Dispose();

@@ -14,14 +14,21 @@ namespace QuaviNor.Tests
         public const string ApiKey = "K-123";
         private readonly WebApplication _app;
 
-        public TestServer()
+        /// <summary>
+        /// A server on a free port, or on the address given (a restart), from the shipped seed or
+        /// the seed given.
+        /// </summary>
+        public TestServer(string uri = null, string seed = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Uri = "http://127.0.0.1:" + port;
-            _app = ObservationApiServer.ObservationApiServer.Build(new[] { "--urls", Uri });
+            if (uri == null)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                uri = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+            }
+            Uri = uri;
+            _app = ObservationApiServer.ObservationApiServer.Build(seed == null ? new[] { "--urls", Uri } : new[] { "--urls", Uri, "--seed", seed });
             _app.StartAsync().Wait();
         }
 

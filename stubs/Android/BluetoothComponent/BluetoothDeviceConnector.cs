@@ -83,11 +83,17 @@ namespace BluetoothComponent
             Connected?.Invoke(sender, EventArgs.Empty);
         }
 
+        /// <summary>
+        /// Closes the connection; a connection that was up reports its disconnect.
+        /// </summary>
         public void Stop()
         {
             lock (Live)
                 Live.Remove(this);
+            var wasConnected = State == ConnectionState.Connected;
             State = ConnectionState.None;
+            if (wasConnected)
+                Disconnected?.Invoke(new BluetoothDeviceInfo(_device), new DisconnectEventArgs { Reason = "Connection stopped" });
         }
 
         /// <summary>
