@@ -223,7 +223,7 @@ namespace DeviceProgram
 
         private static void Tap(string name)
         {
-            var view = Device.FindView(name);
+            var view = FindView(name);
             if (view != null)
             {
                 view.Tap();
@@ -234,7 +234,7 @@ namespace DeviceProgram
 
         private static void Type(string name, string text)
         {
-            var view = Device.FindView(name) ?? FindActionView(name);
+            var view = FindView(name) ?? FindActionView(name);
             if (view == null)
             {
                 var preference = RequirePreference(name);
@@ -259,7 +259,7 @@ namespace DeviceProgram
 
         private static void Check(string name)
         {
-            var view = Device.FindView(name);
+            var view = FindView(name);
             if (view is CompoundButton button)
             {
                 button.Tap();
@@ -358,7 +358,20 @@ namespace DeviceProgram
 
         private static View Require(string name)
         {
-            return Device.FindView(name) ?? throw new InvalidOperationException("no view " + name + " on the screen");
+            return FindView(name) ?? throw new InvalidOperationException("no view " + name + " on the screen");
+        }
+
+        /// <summary>
+        /// A shown view by its id name; ID/N/M... names a view without an id by the child
+        /// positions below a view with one (e.g. llSearchHolder/0).
+        /// </summary>
+        private static View FindView(string name)
+        {
+            var path = name.Split('/');
+            var view = Device.FindView(path[0]);
+            foreach (var index in path.Skip(1))
+                view = (view as ViewGroup)?.GetChildAt(int.Parse(index));
+            return view;
         }
 
         private static Preference RequirePreference(string key)

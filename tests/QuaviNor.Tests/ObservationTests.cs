@@ -1,0 +1,64 @@
+using Xunit;
+
+namespace QuaviNor.Tests
+{
+    /// <summary>
+    /// The observation screen of a seeded sheet, through the device against the replacement
+    /// server.
+    /// </summary>
+    public class ObservationTests : AppTestBase
+    {
+        private DeviceSession NorthField()
+        {
+            var device = SignedIn();
+            device.Do("menu Synchronize");
+            device.Do("row sheetListView 0");
+            return device;
+        }
+
+        [Fact]
+        public void TheItemsAndPropertiesOfTheSheetAreListedAndBrowsed()
+        {
+            using (var device = NorthField())
+            {
+                var screen = device.Screen;
+                Assert.Contains("TextView#tvNumberOfItems \"4 items & subitems\"", screen);
+                Assert.Contains("TextView#observationItemsListItemDisplayValue \"Plant 001 shoot A\"", screen);
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 (0001)\"", screen);
+                Assert.Contains("EditTextHideKeyboardAction#propertyInteger \"42\"", screen);
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A\"", device.Do("tap nextButton"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("tap nextButton"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A\"", device.Do("tap prevButton"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("row rvItems 3"));
+            }
+        }
+
+        [Fact]
+        public void AValidValueIsSavedAndUploadedAndAnInvalidOneIsRefused()
+        {
+            using (var device = NorthField())
+            {
+                Assert.Contains("\"Cannot be larger than 500\"", device.Do("type propertyInteger 900"));
+                device.Do("type propertyInteger 120");
+                Assert.DoesNotContain("Cannot be larger", device.Do("tap nextButton"));
+                Assert.Contains("EditTextHideKeyboardAction#propertyInteger \"120\"", device.Do("tap prevButton"));
+                device.Do("back");
+                device.Do("menu Synchronize");
+                device.Do("menu sync");
+                Assert.Contains("\"Integer\":120", Server.Get("v2/items"));
+            }
+        }
+
+        [Fact]
+        public void SearchAndBarcodesJumpToTheMatchingItem()
+        {
+            using (var device = NorthField())
+            {
+                Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("type llSearchHolder/0 003"));
+                Assert.Contains("scanner open", device.Do("menu Scan barcode"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("scan 0002"));
+                Assert.Contains("No item found with barcode 'BC-9'", device.Do("broadcast quavinor.droid.SCAN barcode BC-9"));
+            }
+        }
+    }
+}
