@@ -362,16 +362,27 @@ namespace DeviceProgram
         }
 
         /// <summary>
-        /// A shown view by its id name; ID/N/M... names a view without an id by the child
-        /// positions below a view with one (e.g. llSearchHolder/0).
+        /// A shown view by its id name; ID@N is the N-th shown view with that id (from 0, in
+        /// screen order) and ID/N/M... names a view without an id by the child positions below
+        /// a view with one (e.g. llSearchHolder/0).
         /// </summary>
         private static View FindView(string name)
         {
             var path = name.Split('/');
-            var view = Device.FindView(path[0]);
+            var nth = path[0].Split('@');
+            var view = nth.Length == 1 ? Device.FindView(path[0]) : ShownViews(nth[0]).ElementAtOrDefault(int.Parse(nth[1]));
             foreach (var index in path.Skip(1))
                 view = (view as ViewGroup)?.GetChildAt(int.Parse(index));
             return view;
+        }
+
+        private static IEnumerable<View> ShownViews(string idName)
+        {
+            var id = ResourceTable.GetId("id", idName);
+            var roots = Device.Dialogs.Reverse().Select(d => (View)d.Window.DecorView).ToList();
+            if (Device.CurrentActivity != null)
+                roots.Add(Device.CurrentActivity.Window.DecorView);
+            return roots.SelectMany(Device.Descendants).Where(v => v.Id == id && v.IsShown);
         }
 
         private static Preference RequirePreference(string key)
