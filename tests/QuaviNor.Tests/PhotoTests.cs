@@ -39,6 +39,37 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
+        public void AServerPhotoIsDownloadedWhenOpenedAndShownFullScreen()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("row rvThumbnails@1 3");
+                device.Do("wait");
+                Assert.Contains("ImageView#imgFullScreenImage bitmap", device.Do("row rvThumbnails@1 3"));
+            }
+        }
+
+        [Fact]
+        public void APictureChosenFromTheGalleryIsRecorded()
+        {
+            using (var device = NorthField())
+            {
+                Assert.Contains("waiting for another app: android.intent.action.CHOOSER", device.Do("row rvThumbnails@1 0"));
+                Assert.Contains($"TextView#dateText \"{DateTime.Now:MM/dd/yyyy}\"", device.Do("pick " + PictureFile()));
+            }
+        }
+
+        private string PictureFile()
+        {
+            var path = Path.Combine(DataFolder, "picture.jpg");
+            using (var bitmap = new SkiaSharp.SKBitmap(64, 48))
+            using (var data = bitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, 80))
+            using (var stream = File.Create(path))
+                data.SaveTo(stream);
+            return path;
+        }
+
+        [Fact]
         public void ACancelledCameraRecordsNothing()
         {
             using (var device = NorthField())
