@@ -48,6 +48,17 @@ namespace QuaviNor.Tests
             return device;
         }
 
+        /// <summary>
+        /// Signed in and synchronised, with the observation screen of the North field open.
+        /// </summary>
+        protected DeviceSession NorthField()
+        {
+            var device = SignedIn();
+            device.Do("menu Synchronize");
+            device.Do("row sheetListView 0");
+            return device;
+        }
+
         protected void StopServer()
         {
             Server.Dispose();

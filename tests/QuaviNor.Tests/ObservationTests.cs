@@ -8,14 +8,6 @@ namespace QuaviNor.Tests
     /// </summary>
     public class ObservationTests : AppTestBase
     {
-        private DeviceSession NorthField()
-        {
-            var device = SignedIn();
-            device.Do("menu Synchronize");
-            device.Do("row sheetListView 0");
-            return device;
-        }
-
         [Fact]
         public void TheItemsAndPropertiesOfTheSheetAreListedAndBrowsed()
         {

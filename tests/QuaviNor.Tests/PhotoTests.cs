@@ -11,14 +11,6 @@ namespace QuaviNor.Tests
     /// </summary>
     public class PhotoTests : AppTestBase
     {
-        private DeviceSession NorthField()
-        {
-            var device = SignedIn();
-            device.Do("menu Synchronize");
-            device.Do("row sheetListView 0");
-            return device;
-        }
-
         [Fact]
         public void APhotoTakenIsShownByDayAndUploaded()
         {
