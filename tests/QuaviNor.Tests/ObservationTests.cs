@@ -52,5 +52,25 @@ namespace QuaviNor.Tests
                 Assert.Contains("No item found with barcode 'BC-9'", device.Do("broadcast quavinor.droid.SCAN barcode BC-9"));
             }
         }
+
+        [Fact]
+        public void ASubitemIsAddedOnceAndUploaded()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("menu Add subitem");
+                device.Do("type etxtDisplayValue 009");
+                Assert.Contains("TextView#observationItemsListItemDisplayValue \"Plant 001.009 *\"", device.Do("tap btnOk"));
+
+                device.Do("menu Add subitem");
+                device.Do("type etxtDisplayValue 009");
+                Assert.Contains("toast \"Unable to add subitem:", device.Do("tap btnOk"));
+                device.Do("tap btnCancel");
+                device.Do("back");
+                device.Do("menu Synchronize");
+                device.Do("menu sync");
+                Assert.Contains("009", Server.Get("v2/items"));
+            }
+        }
     }
 }
