@@ -105,6 +105,8 @@ namespace Android.StandIn
                 line.Append(' ').Append(image.Drawable);
             if (!view.Enabled)
                 line.Append(" (disabled)");
+            if (view.Selected)
+                line.Append(" (selected)");
             if (view.IsFocused)
                 line.Append(" (focused)");
             if (!(view is DecorView))

@@ -329,6 +329,53 @@ namespace Android.Support.V4.App
         {
             return Store.FindById(id) as Fragment;
         }
+
+        public FragmentTransaction BeginTransaction()
+        {
+            return new FragmentTransaction(Store);
+        }
+    }
+
+    /// <summary>
+    /// Collects fragment operations and runs them on Commit (at once; Android runs them on its
+    /// next pass of the UI thread).
+    /// </summary>
+    public class FragmentTransaction : Java.Lang.Object
+    {
+        private readonly FragmentStore _store;
+        private readonly List<System.Action> _operations = new List<System.Action>();
+
+        internal FragmentTransaction(FragmentStore store)
+        {
+            _store = store;
+        }
+
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment)
+        {
+            return Replace(containerViewId, fragment, null);
+        }
+
+        /// <summary>
+        /// Removes the fragments in the container and adds the given one there.
+        /// </summary>
+        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
+        {
+            _operations.Add(() =>
+            {
+                foreach (var existing in _store.Fragments.Where(f => f.ContainerId == containerViewId).ToList())
+                    _store.Remove(existing);
+                _store.Add(fragment, containerViewId, tag);
+            });
+            return this;
+        }
+
+        public int Commit()
+        {
+            foreach (var operation in _operations)
+                operation();
+            _operations.Clear();
+            return 0;
+        }
     }
 
     /// <summary>

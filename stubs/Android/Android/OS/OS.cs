@@ -29,6 +29,26 @@ namespace Android.OS
         {
             return _values.TryGetValue(key, out var value) && value is int number ? number : 0;
         }
+
+        public void PutBoolean(string key, bool value)
+        {
+            _values[key] = value;
+        }
+
+        public bool GetBoolean(string key)
+        {
+            return _values.TryGetValue(key, out var value) && value is bool b && b;
+        }
+
+        public void PutStringArray(string key, string[] value)
+        {
+            _values[key] = value;
+        }
+
+        public string[] GetStringArray(string key)
+        {
+            return _values.TryGetValue(key, out var value) ? value as string[] : null;
+        }
     }
 
     public static class Environment

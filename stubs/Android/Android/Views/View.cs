@@ -338,6 +338,12 @@ namespace Android.Views
 
             public bool HasFocus { get; }
         }
+
+        /// <summary>
+        /// The selected state (a chosen option among several buttons); the device's screen shows
+        /// it.
+        /// </summary>
+        public bool Selected { get; set; }
     }
 
     public class ViewTreeObserver : Java.Lang.Object

@@ -157,6 +157,22 @@ namespace Android.Widget
             public int Position { get; }
             public long Id { get; }
         }
+
+        public class ItemSelectedEventArgs : EventArgs
+        {
+            public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id)
+            {
+                Parent = parent;
+                View = view;
+                Position = position;
+                Id = id;
+            }
+
+            public AdapterView Parent { get; }
+            public View View { get; }
+            public int Position { get; }
+            public long Id { get; }
+        }
     }
 
     public class AbsListView : AdapterView
@@ -315,6 +331,39 @@ namespace Android.Widget
 
         public ListView(Context context) : base(context)
         {
+        }
+    }
+
+    /// <summary>
+    /// A drop-down choice: it shows its adapter's rows; the device's tap on a row selects it
+    /// (ItemSelected is raised when the selection changes, also for SetSelection).
+    /// </summary>
+    public class Spinner : AbsListView
+    {
+        public Spinner(Context context) : base(context)
+        {
+        }
+
+        public Spinner(Context context, IAttributeSet attrs) : base(context)
+        {
+        }
+
+        public event EventHandler<ItemSelectedEventArgs> ItemSelected;
+
+        public int SelectedItemPosition { get; private set; } = ListView.InvalidPosition;
+
+        public void SetSelection(int position)
+        {
+            if (position == SelectedItemPosition)
+                return;
+            SelectedItemPosition = position;
+            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, null, position, position));
+        }
+
+        public override bool PerformItemClick(View view, int position, long id)
+        {
+            SetSelection(position);
+            return true;
         }
     }
 }
