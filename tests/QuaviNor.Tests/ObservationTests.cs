@@ -72,5 +72,26 @@ namespace QuaviNor.Tests
                 Assert.Contains("009", Server.Get("v2/items"));
             }
         }
+
+        [Fact]
+        public void RefineFiltersSubitemsAndSortsItemsByAProperty()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("menu Refine");
+                device.Do("tap btnShowSubItems");
+                var screen = device.Do("tap btnSave");
+                Assert.Contains("TextView#observationItemsListItemDisplayValue \"Plant 001 shoot A\"", screen);
+                Assert.DoesNotContain("\"Plant 002\"", screen);
+
+                device.Do("menu Refine");
+                device.Do("tap btnShowItems");
+                device.Do("row spnProperties 3");
+                device.Do("tap btnPropertySortAsc");
+                screen = device.Do("tap btnSave");
+                Assert.Contains("TextView#tvNumberOfItems \"3 items\"", screen);
+                Assert.True(screen.IndexOf("\"Plant 002\"") < screen.IndexOf("\"Plant 001\""), screen);
+            }
+        }
     }
 }
