@@ -74,6 +74,24 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
+        public void DefaultValuesAreGivenToNewSubitems()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("tap btnSetDefaultPropertyValues");
+                device.Do("row rvProperties 0");
+                device.Do("type propertyInteger 11");
+                Assert.Contains("TextView#txtValueDisplayName \"11\"", device.Do("tap btnOk"));
+                device.Do("tap btnSave");
+                device.Do("menu Add subitem");
+                device.Do("type etxtDisplayValue 078");
+                var screen = device.Do("tap btnOk");
+                Assert.Contains("TextView#currentItemTextView \"Plant 001.078\"", screen);
+                Assert.Contains("EditTextHideKeyboardAction#propertyInteger \"11\"", screen);
+            }
+        }
+
+        [Fact]
         public void RefineFiltersSubitemsAndSortsItemsByAProperty()
         {
             using (var device = NorthField())
