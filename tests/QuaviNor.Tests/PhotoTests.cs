@@ -62,6 +62,20 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
+        public void ANewPhotoIsDeletedFromFullScreenWithItsFiles()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("row rvThumbnails@0 1");
+                device.Do("photo");
+                Assert.Contains("menu 123151 \"Delete photo\"", device.Do("row rvThumbnails@0 3"));
+                Assert.Contains("Are you sure you want to delete this photo?", device.Do("menu Delete photo"));
+                Assert.Contains("TextView#propertyLabel \"Species\"\n                ImageView#photoIndicatorViewProperty drawable/obsapi_photo_indicator_grey", device.Do("dialog Delete").Replace("\r", ""));
+                Assert.Empty(Directory.GetFiles(Path.Combine(DataFolder, "sdcard"), "*.jpg", SearchOption.AllDirectories));
+            }
+        }
+
+        [Fact]
         public void ACancelledCameraRecordsNothing()
         {
             using (var device = NorthField())
