@@ -50,6 +50,12 @@ namespace QuaviNor.Tests
                 Assert.Contains("scanner open", device.Do("menu Scan barcode"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("scan 0002"));
                 Assert.Contains("No item found with barcode 'BC-9'", device.Do("broadcast quavinor.droid.SCAN barcode BC-9"));
+                device.Do("dialog OK");
+
+                device.Do("bt-pair Scanner 00:11:22:33:44:55");
+                device.Do("menu Select bluetooth device");
+                Assert.Contains("\"Connected with 'Scanner'\"", device.Do("row bluetoothDeviceRecyclerView 0"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 (0001)\"", device.Do("bt 0001"));
             }
         }
 
