@@ -62,7 +62,7 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void ANewPhotoIsDeletedFromFullScreenWithItsFiles()
+        public void ANewPhotoIsDeletedFromFullScreenOrByALongPressWithItsFiles()
         {
             using (var device = NorthField())
             {
@@ -71,6 +71,13 @@ namespace QuaviNor.Tests
                 Assert.Contains("menu 123151 \"Delete photo\"", device.Do("row rvThumbnails@0 3"));
                 Assert.Contains("Are you sure you want to delete this photo?", device.Do("menu Delete photo"));
                 Assert.Contains("TextView#propertyLabel \"Species\"\n                ImageView#photoIndicatorViewProperty drawable/obsapi_photo_indicator_grey", device.Do("dialog Delete").Replace("\r", ""));
+                Assert.Empty(Directory.GetFiles(Path.Combine(DataFolder, "sdcard"), "*.jpg", SearchOption.AllDirectories));
+
+                device.Do("row rvThumbnails@0 1");
+                device.Do("photo");
+                device.Do("longtap rvThumbnails@0 3");
+                Assert.Contains("Are you sure you want to delete this photo?", device.Do("dialog 0"));
+                device.Do("dialog Delete");
                 Assert.Empty(Directory.GetFiles(Path.Combine(DataFolder, "sdcard"), "*.jpg", SearchOption.AllDirectories));
             }
         }
