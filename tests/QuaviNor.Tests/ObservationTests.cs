@@ -42,6 +42,25 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
+        public void TheDatePickerSetsAndClearsADateAndLeavingWithAnInvalidValueIsStopped()
+        {
+            using (var device = NorthField())
+            {
+                Assert.Contains("EditText#datetimeValue \"04/15/2024\"", device.Do("swipe itemViewPager 1"));
+                Assert.Contains("date 2024-04-15", device.Do("tap datetimeValue"));
+                device.Do("date 2024-06-01");
+                Assert.Contains("EditText#datetimeValue \"06/01/2024\"", device.Do("dialog OK"));
+                Assert.Contains("EditText#datetimeValue hint \"Date\"", device.Do("tap datetimeClear"));
+
+                device.Do("swipe itemViewPager 0");
+                device.Do("type propertyInteger 900");
+                var screen = device.Do("back");
+                Assert.StartsWith("activity ObservationActivity", screen);
+                Assert.Contains("dialog AlertDialog \"Error in property value(s)\"", screen);
+            }
+        }
+
+        [Fact]
         public void SearchAndBarcodesJumpToTheMatchingItem()
         {
             using (var device = NorthField())
