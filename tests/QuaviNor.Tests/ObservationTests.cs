@@ -79,7 +79,7 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void ASubitemIsAddedOnceAndUploaded()
+        public void ASubitemIsAddedOnceUploadedEditedAndDeleted()
         {
             using (var device = NorthField())
             {
@@ -95,6 +95,16 @@ namespace QuaviNor.Tests
                 device.Do("menu Synchronize");
                 device.Do("menu sync");
                 Assert.Contains("009", Server.Get("v2/items"));
+
+                device.Do("row sheetListView 0");
+                device.Do("menu Add subitem");
+                device.Do("type etxtDisplayValue 301");
+                device.Do("tap btnOk");
+                device.Do("menu Edit subitem");
+                device.Do("type etxtDisplayValue 302");
+                Assert.Contains("TextView#currentItemTextView \"Plant 001.302\"", device.Do("tap btnOk"));
+                Assert.Contains("Are you sure you want to delete 'Plant 001.302'", device.Do("menu Delete subitem"));
+                Assert.DoesNotContain("Plant 001.302", device.Do("dialog Yes"));
             }
         }
 
