@@ -18,9 +18,9 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView#observationItemsListItemDisplayValue \"Plant 001 shoot A\"", screen);
                 Assert.Contains("TextView#currentItemTextView \"Plant 001 (0001)\"", screen);
                 Assert.Contains("EditTextHideKeyboardAction#propertyInteger \"42\"", screen);
-                Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A\"", device.Do("tap nextButton"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A (0003)\"", device.Do("tap nextButton"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("tap nextButton"));
-                Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A\"", device.Do("tap prevButton"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A (0003)\"", device.Do("tap prevButton"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("row rvItems 3"));
             }
         }
@@ -68,6 +68,9 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("type llSearchHolder/0 003"));
                 Assert.Contains("scanner open", device.Do("menu Scan barcode"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("scan 0002"));
+                device.Do("menu Scan barcode");
+                Assert.Contains("TextView#txtTitle \"2 items found for barcode '0003'\"", device.Do("scan 0003"));
+                Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("row rvItems 1"));
                 Assert.Contains("No item found with barcode 'BC-9'", device.Do("broadcast quavinor.droid.SCAN barcode BC-9"));
                 device.Do("dialog OK");
 
