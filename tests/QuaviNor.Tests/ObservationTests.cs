@@ -130,7 +130,7 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void RefineFiltersSubitemsAndSortsItemsByAProperty()
+        public void RefineFiltersSortsAndChoosesTheVisibleProperties()
         {
             using (var device = NorthField())
             {
@@ -147,6 +147,12 @@ namespace QuaviNor.Tests
                 screen = device.Do("tap btnSave");
                 Assert.Contains("TextView#tvNumberOfItems \"3 items\"", screen);
                 Assert.True(screen.IndexOf("\"Plant 002\"") < screen.IndexOf("\"Plant 001\""), screen);
+
+                Assert.Contains("TextView#propertyLabel \"Species\"", screen);
+                device.Do("menu Refine");
+                device.Do("tap tabRefineItemProperties");
+                device.Do("check switchShowHide@0");
+                Assert.DoesNotContain("TextView#propertyLabel \"Species\"", device.Do("tap btnSave"));
             }
         }
     }
