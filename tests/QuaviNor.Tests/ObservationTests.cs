@@ -112,7 +112,7 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void DefaultValuesAreGivenToNewSubitems()
+        public void DefaultValuesAreGivenToNewSubitemsAndShownOnOpeningWhenSet()
         {
             using (var device = NorthField())
             {
@@ -126,6 +126,16 @@ namespace QuaviNor.Tests
                 var screen = device.Do("tap btnOk");
                 Assert.Contains("TextView#currentItemTextView \"Plant 001.078\"", screen);
                 Assert.Contains("EditTextHideKeyboardAction#propertyInteger \"11\"", screen);
+
+                while (!device.Screen.StartsWith("activity LoginActivity"))
+                    device.Do("back");
+                device.Do("tap loginConfigurationButton");
+                device.Do("check show_defaults_on_sheet_open");
+                device.Do("back");
+                device.Do("type loginUsernameEdit alice");
+                device.Do("type loginPasswordEdit alice-pw");
+                device.Do("tap loginButton");
+                Assert.Contains("TextView#txtTitle \"Default values\"", device.Do("row sheetListView 0"));
             }
         }
 
