@@ -22,6 +22,9 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("tap nextButton"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 001 shoot A (0003)\"", device.Do("tap prevButton"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("row rvItems 3"));
+                device.Do("row rvItems 0");
+                screen = device.Do("tap tabProperties");
+                Assert.Contains("TextView#propertyNameText \"Height (cm)\"\n          TextView#propertyValueText \"42\"\n          ImageView#photoIndicatorView drawable/obsapi_photo_indicator\n", screen.Replace("\r", ""));
             }
         }
 
