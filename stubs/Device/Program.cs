@@ -147,6 +147,8 @@ namespace DeviceProgram
                     OnUi(() => Swipe(swipe[0], int.Parse(swipe[1])));
                     break;
                 case "menu":
+                    if (Device.Dialogs.Any())
+                        throw new InvalidOperationException("a dialog covers the menu");
                     OnUi(() => Device.SelectMenuItem(FindMenuItem(rest)));
                     break;
                 case "back":
@@ -370,19 +372,21 @@ namespace DeviceProgram
         {
             var path = name.Split('/');
             var nth = path[0].Split('@');
-            var view = nth.Length == 1 ? Device.FindView(path[0]) : ShownViews(nth[0]).ElementAtOrDefault(int.Parse(nth[1]));
+            var view = ShownViews(nth[0]).ElementAtOrDefault(nth.Length == 1 ? 0 : int.Parse(nth[1]));
             foreach (var index in path.Skip(1))
                 view = (view as ViewGroup)?.GetChildAt(int.Parse(index));
             return view;
         }
 
+        /// <summary>
+        /// The shown views with an id in the window on top: the newest dialog, which covers the
+        /// screen below it as on a device, or else the top activity.
+        /// </summary>
         private static IEnumerable<View> ShownViews(string idName)
         {
             var id = ResourceTable.GetId("id", idName);
-            var roots = Device.Dialogs.Reverse().Select(d => (View)d.Window.DecorView).ToList();
-            if (Device.CurrentActivity != null)
-                roots.Add(Device.CurrentActivity.Window.DecorView);
-            return roots.SelectMany(Device.Descendants).Where(v => v.Id == id && v.IsShown);
+            var root = Device.Dialogs.LastOrDefault()?.Window.DecorView ?? Device.CurrentActivity?.Window.DecorView;
+            return root == null ? Enumerable.Empty<View>() : Device.Descendants(root).Where(v => v.Id == id && v.IsShown);
         }
 
         private static Preference RequirePreference(string key)
