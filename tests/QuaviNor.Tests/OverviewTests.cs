@@ -34,5 +34,22 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("back"));
             }
         }
+
+        [Fact]
+        public void SearchBarcodesAndRefineWorkOnTheGridAsOnTheObservationScreen()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("menu Overview");
+                Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 003\"", device.Do("type etSearch 003").Replace("\r", ""));
+                device.Do("menu Scan barcode");
+                Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 002\"", device.Do("scan 0002").Replace("\r", ""));
+                device.Do("tap btnRefine");
+                device.Do("tap btnShowSubItems");
+                var screen = device.Do("tap btnSave");
+                Assert.Contains("\"Plant 001 shoot A\"", screen);
+                Assert.DoesNotContain("\"Plant 002\"", screen);
+            }
+        }
     }
 }
