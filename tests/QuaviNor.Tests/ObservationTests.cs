@@ -29,7 +29,7 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void AValidValueIsSavedAndUploadedAndAnInvalidOneIsRefused()
+        public void AValidValueIsSavedAClearedOneDeletedBothUploadedAndAnInvalidOneRefused()
         {
             using (var device = NorthField())
             {
@@ -37,10 +37,14 @@ namespace QuaviNor.Tests
                 device.Do("type propertyInteger 120");
                 Assert.DoesNotContain("Cannot be larger", device.Do("tap nextButton"));
                 Assert.Contains("EditTextHideKeyboardAction#propertyInteger \"120\"", device.Do("tap prevButton"));
+                Assert.Contains("EditTextHideKeyboardAction#propertyDecimal hint", device.Do("type propertyDecimal"));
+                device.Do("tap nextButton");
                 device.Do("back");
                 device.Do("menu Synchronize");
                 device.Do("menu sync");
-                Assert.Contains("\"Integer\":120", Server.Get("v2/items"));
+                var items = Server.Get("v2/items");
+                Assert.Contains("\"Integer\":120", items);
+                Assert.DoesNotContain("\"pv-2\"", items);
             }
         }
 
