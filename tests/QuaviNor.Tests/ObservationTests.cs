@@ -25,6 +25,7 @@ namespace QuaviNor.Tests
                 device.Do("row rvItems 0");
                 screen = device.Do("tap tabProperties");
                 Assert.Contains("TextView#propertyNameText \"Height (cm)\"\n          TextView#propertyValueText \"42\"\n          ImageView#photoIndicatorView drawable/obsapi_photo_indicator\n", screen.Replace("\r", ""));
+                Assert.Contains("TextView#pagingTextView \"2 / 2\"", device.Do("row rvProperties 6"));
             }
         }
 

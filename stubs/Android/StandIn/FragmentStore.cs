@@ -77,7 +77,8 @@ namespace Android.StandIn
             // While the host is still being created (State below ViewCreated) the fragment keeps
             // the view it made here; the host's next move takes it on from there.
             Move(fragment, Math.Max(State, ViewCreated));
-            if (fragment.View != null)
+            // The fragment element's id, where it has one, names the fragment's view.
+            if (fragment.View != null && id != 0)
                 fragment.View.Id = id;
         }
 
