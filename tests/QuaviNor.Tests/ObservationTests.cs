@@ -14,6 +14,7 @@ namespace QuaviNor.Tests
             using (var device = NorthField())
             {
                 var screen = device.Screen;
+                Assert.Contains("TextView#actionbarSubtitleView \"May round\"", screen);
                 Assert.Contains("TextView#tvNumberOfItems \"4 items & subitems\"", screen);
                 Assert.Contains("TextView#observationItemsListItemDisplayValue \"Plant 001 shoot A\"", screen);
                 Assert.Contains("TextView#currentItemTextView \"Plant 001 (0001)\"", screen);
@@ -26,6 +27,7 @@ namespace QuaviNor.Tests
                 screen = device.Do("tap tabProperties");
                 Assert.Contains("TextView#propertyNameText \"Height (cm)\"\n          TextView#propertyValueText \"42\"\n          ImageView#photoIndicatorView drawable/obsapi_photo_indicator\n", screen.Replace("\r", ""));
                 Assert.Contains("TextView#pagingTextView \"2 / 2\"", device.Do("row rvProperties 6"));
+                Assert.Contains("TextView#txtKey \"Label ID\"\n        TextView#txtValue \"0001\"", device.Do("menu Show item info").Replace("\r", ""));
             }
         }
 
