@@ -51,5 +51,24 @@ namespace QuaviNor.Tests
                 Assert.DoesNotContain("\"Plant 002\"", screen);
             }
         }
+
+        [Fact]
+        public void SubitemsItemInfoAndTheBluetoothScannerWorkOnTheGrid()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("menu Overview");
+                device.Do("menu Add subitem");
+                device.Do("type etxtDisplayValue 555");
+                device.Do("tap btnOk");
+                Assert.Contains("TextView#txtDisplayValue \"Plant 001.555 *\"", device.Do("menu Show item info"));
+                device.Do("back");
+                device.Do("bt-pair Scanner 00:11:22:33:44:55");
+                device.Do("menu Select bluetooth device");
+                Assert.Contains("\"Connected with 'Scanner'\"", device.Do("row bluetoothDeviceRecyclerView 0"));
+                device.Do("bt 0002");
+                Assert.Contains("TextView#currentItemTextView \"Plant 002 (0002)\"", device.Do("back"));
+            }
+        }
     }
 }
