@@ -147,7 +147,7 @@ namespace DeviceProgram
                     OnUi(() => Swipe(swipe[0], int.Parse(swipe[1])));
                     break;
                 case "menu":
-                    if (Device.Dialogs.Any())
+                    if (ShownDialogs().Any())
                         throw new InvalidOperationException("a dialog covers the menu");
                     OnUi(() => Device.SelectMenuItem(FindMenuItem(rest)));
                     break;
@@ -355,7 +355,7 @@ namespace DeviceProgram
 
         private static T LastDialog<T>() where T : Dialog
         {
-            return Device.Dialogs.OfType<T>().LastOrDefault() ?? throw new InvalidOperationException("no such dialog open");
+            return ShownDialogs().OfType<T>().LastOrDefault() ?? throw new InvalidOperationException("no such dialog open");
         }
 
         private static View Require(string name)
@@ -385,8 +385,16 @@ namespace DeviceProgram
         private static IEnumerable<View> ShownViews(string idName)
         {
             var id = ResourceTable.GetId("id", idName);
-            var root = Device.Dialogs.LastOrDefault()?.Window.DecorView ?? Device.CurrentActivity?.Window.DecorView;
+            var root = ShownDialogs().LastOrDefault()?.Window.DecorView ?? Device.CurrentActivity?.Window.DecorView;
             return root == null ? Enumerable.Empty<View>() : Device.Descendants(root).Where(v => v.Id == id && v.IsShown);
+        }
+
+        /// <summary>
+        /// The open dialogs of the top activity (those of an activity below it are covered).
+        /// </summary>
+        private static IEnumerable<Dialog> ShownDialogs()
+        {
+            return Device.Dialogs.Where(d => d.Context == Device.CurrentActivity);
         }
 
         private static Preference RequirePreference(string key)

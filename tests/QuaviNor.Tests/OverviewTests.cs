@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 
 namespace QuaviNor.Tests
@@ -49,6 +50,22 @@ namespace QuaviNor.Tests
                 var screen = device.Do("tap btnSave");
                 Assert.Contains("\"Plant 001 shoot A\"", screen);
                 Assert.DoesNotContain("\"Plant 002\"", screen);
+            }
+        }
+
+        [Fact]
+        public void AFullScreenDeleteFromACellRemovesThePhoto()
+        {
+            using (var device = NorthField())
+            {
+                device.Do("menu Overview");
+                device.Do("tap recyclerView/0/3");
+                device.Do("row rvThumbnails 1");
+                device.Do("photo");
+                Assert.Contains("menu 123151 \"Delete photo\"", device.Do("row rvThumbnails 3"));
+                device.Do("menu Delete photo");
+                Assert.StartsWith("activity ObservationOverviewActivity", device.Do("dialog Delete"));
+                Assert.Empty(Directory.GetFiles(Path.Combine(DataFolder, "sdcard"), "*.jpg", SearchOption.AllDirectories));
             }
         }
 
