@@ -157,6 +157,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Refine
             for (int i = 0; i < _tabs.Count; i++)
             {
                 _tabs[i].SetSelected(i == position);
+                _tabs[i].Selected = i == position;
             }
         }
 
