@@ -147,7 +147,7 @@ namespace DeviceProgram
                     OnUi(() => Swipe(swipe[0], int.Parse(swipe[1])));
                     break;
                 case "menu":
-                    if (ShownDialogs().Any())
+                    if (Device.ShownDialogs.Any())
                         throw new InvalidOperationException("a dialog covers the menu");
                     OnUi(() => Device.SelectMenuItem(FindMenuItem(rest)));
                     break;
@@ -355,7 +355,7 @@ namespace DeviceProgram
 
         private static T LastDialog<T>() where T : Dialog
         {
-            return ShownDialogs().OfType<T>().LastOrDefault() ?? throw new InvalidOperationException("no such dialog open");
+            return Device.ShownDialogs.OfType<T>().LastOrDefault() ?? throw new InvalidOperationException("no such dialog open");
         }
 
         private static View Require(string name)
@@ -372,29 +372,10 @@ namespace DeviceProgram
         {
             var path = name.Split('/');
             var nth = path[0].Split('@');
-            var view = ShownViews(nth[0]).ElementAtOrDefault(nth.Length == 1 ? 0 : int.Parse(nth[1]));
+            var view = Device.ShownViews(nth[0]).ElementAtOrDefault(nth.Length == 1 ? 0 : int.Parse(nth[1]));
             foreach (var index in path.Skip(1))
                 view = (view as ViewGroup)?.GetChildAt(int.Parse(index));
             return view;
-        }
-
-        /// <summary>
-        /// The shown views with an id in the window on top: the newest dialog, which covers the
-        /// screen below it as on a device, or else the top activity.
-        /// </summary>
-        private static IEnumerable<View> ShownViews(string idName)
-        {
-            var id = ResourceTable.GetId("id", idName);
-            var root = ShownDialogs().LastOrDefault()?.Window.DecorView ?? Device.CurrentActivity?.Window.DecorView;
-            return root == null ? Enumerable.Empty<View>() : Device.Descendants(root).Where(v => v.Id == id && v.IsShown);
-        }
-
-        /// <summary>
-        /// The open dialogs of the top activity (those of an activity below it are covered).
-        /// </summary>
-        private static IEnumerable<Dialog> ShownDialogs()
-        {
-            return Device.Dialogs.Where(d => d.Context == Device.CurrentActivity);
         }
 
         private static Preference RequirePreference(string key)

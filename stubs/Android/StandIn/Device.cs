@@ -355,22 +355,19 @@ namespace Android.StandIn
         }
 
         /// <summary>
-        /// The shown view with this id name, searched in the newest dialog first, then in the top
-        /// activity; null when none.
+        /// The open dialogs of the top activity; those of an activity below it are covered.
         /// </summary>
-        public static View FindView(string idName)
+        public static IEnumerable<Dialog> ShownDialogs => Dialogs.Where(d => d.Context == CurrentActivity);
+
+        /// <summary>
+        /// The shown views with this id name in the window on top: the newest dialog, which
+        /// covers the screen below it, or else the top activity; in tree order.
+        /// </summary>
+        public static IEnumerable<View> ShownViews(string idName)
         {
             var id = ResourceTable.GetId("id", idName);
-            var roots = Dialogs.Reverse().Select(d => (View)d.Window.DecorView).ToList();
-            if (CurrentActivity != null)
-                roots.Add(CurrentActivity.Window.DecorView);
-            foreach (var root in roots)
-            {
-                var found = Descendants(root).FirstOrDefault(v => v.Id == id && v.IsShown);
-                if (found != null)
-                    return found;
-            }
-            return null;
+            var root = ShownDialogs.LastOrDefault()?.Window.DecorView ?? CurrentActivity?.Window.DecorView;
+            return root == null ? Enumerable.Empty<View>() : Descendants(root).Where(v => v.Id == id && v.IsShown);
         }
 
         /// <summary>

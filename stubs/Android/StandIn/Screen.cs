@@ -33,7 +33,7 @@ namespace Android.StandIn
                 }
                 DescribeView(text, activity.Window.DecorView, 1, null);
             }
-            foreach (var dialog in Device.Dialogs.Where(d => d.Context == activity))
+            foreach (var dialog in Device.ShownDialogs)
             {
                 var alert = dialog as AlertDialog;
                 text.AppendLine($"dialog {dialog.GetType().Name} \"{dialog.Title}\" {alert?.Message}");
