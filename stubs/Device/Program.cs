@@ -201,7 +201,7 @@ namespace DeviceProgram
                     BluetoothAdapter.DefaultAdapter.IsEnabled = true;
                     break;
                 case "wait":
-                    Settle(TimeSpan.FromSeconds(30), 50);
+                    Settle(TimeSpan.FromSeconds(30), 50, TimeSpan.FromSeconds(30));
                     break;
                 default:
                     throw new InvalidOperationException(Commands);
@@ -393,22 +393,26 @@ namespace DeviceProgram
         /// <summary>
         /// Lets the app finish what the command started: the UI queue, the stand-in's background
         /// work, the app's HTTP calls and any progress dialog, until all have been idle for a
-        /// while.
+        /// while. A progress dialog whose button may still be tapped (a synchronisation's Cancel)
+        /// is waited for only until patience runs out; then the screen shows it.
         /// </summary>
-        private static void Settle(TimeSpan longest, int quietRounds)
+        private static void Settle(TimeSpan longest, int quietRounds, TimeSpan patience)
         {
-            var deadline = DateTime.UtcNow + longest;
+            var start = DateTime.UtcNow;
             var quiet = 0;
-            while (quiet < quietRounds && DateTime.UtcNow < deadline)
+            while (quiet < quietRounds && DateTime.UtcNow < start + longest)
             {
                 Thread.Sleep(20);
-                quiet = _ui.Pending == 0 && Device.BackgroundWork == 0 && !Device.Dialogs.OfType<ProgressDialog>().Any() ? quiet + 1 : 0;
+                var progress = Device.Dialogs.OfType<ProgressDialog>().ToList();
+                if (DateTime.UtcNow > start + patience && _ui.Pending == 0 && progress.Count > 0 && progress.All(d => d.Buttons.Any(b => b.Enabled)))
+                    return;
+                quiet = _ui.Pending == 0 && Device.BackgroundWork == 0 && progress.Count == 0 ? quiet + 1 : 0;
             }
         }
 
         private static void Print()
         {
-            Settle(TimeSpan.FromSeconds(30), 15);
+            Settle(TimeSpan.FromSeconds(30), 15, TimeSpan.FromSeconds(5));
             if (_ui.Crash != null)
             {
                 var crash = _ui.Crash;

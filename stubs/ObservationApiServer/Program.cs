@@ -17,8 +17,9 @@ using Norvevia.LogManager.DataTransferObjects;
 
 namespace ObservationApiServer
 {
-    // The replacement server. Options: --urls (default http://127.0.0.1:5080) and
-    // --seed FILE (default: seed.json beside the assembly). Everything posted is kept in memory.
+    // The replacement server. Options: --urls (default http://127.0.0.1:5080), --seed FILE
+    // (default: seed.json beside the assembly) and --delay MS (each answer comes that much later,
+    // as over a slow connection; default 0). Everything posted is kept in memory.
     public class ObservationApiServer
     {
         public static void Main(string[] args)
@@ -43,6 +44,7 @@ namespace ObservationApiServer
             }
             var store = ObservationStore.Load(Path.GetFullPath(seedPath));
             builder.Services.AddSingleton(store);
+            int.TryParse(builder.Configuration["delay"], out var delay);
 
             var app = builder.Build();
             var prefix = "/" + store.PathPrefix.Trim('/');
@@ -60,6 +62,7 @@ namespace ObservationApiServer
                     path = "/logentries";
                 }
                 ctx.Request.Path = new PathString(path);
+                await Task.Delay(delay);
                 await next(ctx);
                 var session = ctx.Request.Headers["X-Session-Id"].ToString();
                 var part = ctx.Request.Headers["X-Part-Index"].ToString();

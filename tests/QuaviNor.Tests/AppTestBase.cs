@@ -67,9 +67,9 @@ namespace QuaviNor.Tests
 
         /// <summary>
         /// Starts the server again at the same address, from the shipped seed with its text
-        /// changed as given (a new start forgets what was posted).
+        /// changed as given (a new start forgets what was posted), answering after delay ms.
         /// </summary>
-        protected void RestartServer(string seedText = null, string replacement = null)
+        protected void RestartServer(string seedText = null, string replacement = null, int delay = 0)
         {
             Server?.Dispose();
             string seed = null;
@@ -78,7 +78,7 @@ namespace QuaviNor.Tests
                 seed = Path.Combine(DataFolder, "seed.json");
                 File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")).Replace(seedText, replacement));
             }
-            Server = new TestServer(ServerUri, seed);
+            Server = new TestServer(ServerUri, seed, delay);
         }
 
         public void Dispose()

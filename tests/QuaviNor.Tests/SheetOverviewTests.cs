@@ -74,6 +74,20 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
+        public void CancelStopsARunningSynchronisationBeforeAnythingIsStored()
+        {
+            using (var device = SignedIn())
+            {
+                RestartServer(delay: 3000);
+                var screen = device.Do("menu Synchronize");
+                Assert.Contains("dialog ProgressDialog \"Synchronizing, please wait...\"", screen);
+                screen = device.Do("dialog Cancel");
+                Assert.DoesNotContain("ProgressDialog", screen);
+                Assert.DoesNotContain("North field", screen);
+            }
+        }
+
+        [Fact]
         public void TappingASheetOpensItsObservationScreenAndBackReturns()
         {
             using (var device = SignedIn())

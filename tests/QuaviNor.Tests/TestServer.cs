@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -16,9 +17,9 @@ namespace QuaviNor.Tests
 
         /// <summary>
         /// A server on a free port, or on the address given (a restart), from the shipped seed or
-        /// the seed given.
+        /// the seed given, answering after delay ms.
         /// </summary>
-        public TestServer(string uri = null, string seed = null)
+        public TestServer(string uri = null, string seed = null, int delay = 0)
         {
             if (uri == null)
             {
@@ -28,7 +29,8 @@ namespace QuaviNor.Tests
                 listener.Stop();
             }
             Uri = uri;
-            _app = ObservationApiServer.ObservationApiServer.Build(seed == null ? new[] { "--urls", Uri } : new[] { "--urls", Uri, "--seed", seed });
+            var args = new[] { "--urls", Uri, "--delay", delay.ToString() };
+            _app = ObservationApiServer.ObservationApiServer.Build(seed == null ? args : args.Concat(new[] { "--seed", seed }).ToArray());
             _app.StartAsync().Wait();
         }
 
