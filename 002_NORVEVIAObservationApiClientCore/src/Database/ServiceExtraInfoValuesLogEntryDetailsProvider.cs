@@ -4,8 +4,8 @@ using NORVEVIA.ObservationApi.Client.Core.Logging;
 namespace NORVEVIA.ObservationApi.Client.Core.Database
 {
     /// <summary>
-    /// Adds the extra info values the service sent at sign-in to error and fatal entries, each key
-    /// with the given prefix. The context is looked up when an entry is logged, since the provider
+    /// Adds the extra info values the service sent at sign-in to the entries it is given (the log
+    /// buffer gives it error and fatal entries), each key with the given prefix. The context is looked up when an entry is logged, since the provider
     /// is made before the context is registered.
     /// </summary>
     public class ServiceExtraInfoValuesLogEntryDetailsProvider : ILogEntryDetailsProvider
@@ -24,7 +24,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             var context = ObservationApiContextManager.Instance.GetContext(_contextId);
             // Without a context or a database there is no service information yet; a log call
             // must not create the database.
-            if (logEntry.LevelId < (int)LogLevel.Error || context == null || !context.FileSystem.FileExists(context.DatabasePath))
+            if (context == null || !context.FileSystem.FileExists(context.DatabasePath))
             {
                 return;
             }

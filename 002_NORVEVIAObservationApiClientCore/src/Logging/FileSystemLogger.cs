@@ -13,7 +13,6 @@ namespace NORVEVIA.ObservationApi.Client.Core.Logging
     public class FileSystemLogger : LoggerBase
     {
         private static readonly object FileLock = new object();
-        private readonly IFileSystem _fileSystem;
         private readonly string _logDirectory;
 
         public FileSystemLogger(IFileSystem fileSystem, string name, string logDirectory)
@@ -21,8 +20,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Logging
         {
             if (fileSystem == null)
                 throw new ArgumentNullException("fileSystem");
-            _fileSystem = fileSystem;
             _logDirectory = logDirectory;
+            lock (FileLock)
+            {
+                fileSystem.EnsureDirectoryExists(_logDirectory, true);
+            }
         }
 
         public override void Debug(Action<FormatMessageHandler> formatMessageCallback) => Write(LogLevel.Debug, formatMessageCallback, null);
@@ -52,7 +54,6 @@ namespace NORVEVIA.ObservationApi.Client.Core.Logging
                 var path = Path.Combine(_logDirectory, now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + ".log");
                 lock (FileLock)
                 {
-                    _fileSystem.EnsureDirectoryExists(path, false);
                     File.AppendAllText(path, line);
                 }
             });

@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using NORVEVIA.ObservationApi.Client.Core.Database;
 
 namespace NORVEVIA.ObservationApi.Client.Core.Logging
 {
@@ -21,12 +20,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Logging
         }
 
         /// <summary>
-        /// The app is about to end, so the buffered log entries are written out at once.
+        /// The app is about to end; the database logger writes a fatal entry out at once, with the
+        /// entries buffered before it.
         /// </summary>
         public static void LogFatalUnhandledException(ILogger log, Exception e)
         {
             log.Fatal(m => m("Unhandled exception: {0}", e.Message), e);
-            DbLoggerBuffer.Instance.Flush();
         }
 
         private sealed class TimedDebugLogScope : IDisposable
