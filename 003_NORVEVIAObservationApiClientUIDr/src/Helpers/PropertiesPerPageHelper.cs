@@ -6,14 +6,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Helpers
     public static class PropertiesPerPageHelper
     {
         /// <summary>
-        /// Columns of the overview grid (the item column plus the property columns) that fit in
-        /// the width when each gets at least the presenter's minimum width (in dp). Never fewer
-        /// than two, so a page always holds a property column.
+        /// Columns (or property pages) that fit in the width when each gets at least the
+        /// presenter's minimum width (in dp), and never fewer than minimum. The overview grid's
+        /// default of two (the item column and a property column) keeps a property on each page.
         /// </summary>
-        public static int CalculatePropertiesPerPage(IObservationPresenterBase presenter, int availableWidthPx)
+        public static int CalculatePropertiesPerPage(IObservationPresenterBase presenter, int availableWidthPx, int minimum = 2)
         {
             var minimumWidthPx = Math.Max(1, (int)DpConverter.DpToPixels(presenter.MinimumPropertyViewWidth));
-            return Math.Max(2, availableWidthPx / minimumWidthPx);
+            return Math.Max(minimum, availableWidthPx / minimumWidthPx);
         }
     }
 }

@@ -141,8 +141,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         private int CalculateFragmentsPerPage()
         {
-            var minimumWidthPx = Math.Max(1, (int)DpConverter.DpToPixels(Presenter.MinimumPropertyViewWidth));
-            return Math.Max(1, View.Width / minimumWidthPx);
+            return PropertiesPerPageHelper.CalculatePropertiesPerPage(Presenter, View.Width, 1);
         }
 
         private void SetFragmentsPerPage(ObservationViewPager viewPager, int fragmentsPerPage)
@@ -345,8 +344,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         public void UnfocusFocusedView()
         {
-            _itemViewPager.UnfocusFocusedView();
-            _subItemViewPager.UnfocusFocusedView();
+            HideKeyboardAndClearFocus();
         }
 
         /// <summary>

@@ -90,11 +90,6 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         /// </summary>
         public IPropertyValueView PropertyValueView { get { return _propertyValueView; } }
 
-        /// <summary>
-        /// Null when the property has no photos at its level.
-        /// </summary>
-        public IPropertyPhotoView PropertyPhotoView { get { return _propertyPhotoView; } }
-
         private IObservationPresenterBase Presenter
         {
             get
