@@ -283,7 +283,7 @@ namespace DeviceProgram
                 if (longTap)
                     list.PerformItemLongClick(position);
                 else
-                    list.PerformItemClick(list.GetChildAt(position - list.FirstVisiblePosition), position, position);
+                    list.PerformItemClick(list.GetChildAt(position), position, position);
                 return;
             }
             var recycler = view as Android.Support.V7.Widget.RecyclerView ?? throw new InvalidOperationException(name + " has no rows");

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
@@ -168,7 +169,6 @@ namespace Android.StandIn
         public static Application StartApplication(Type applicationType)
         {
             var application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
-            Application = application;
             application.OnCreate();
             return application;
         }
@@ -199,7 +199,7 @@ namespace Android.StandIn
         {
             Run(() =>
             {
-                var dialog = Dialogs.LastOrDefault();
+                var dialog = ShownDialogs.LastOrDefault();
                 var window = dialog?.Window ?? CurrentActivity?.Window;
                 var focused = window?.CurrentFocus;
                 if (KeyboardShown && focused != null)
@@ -345,8 +345,8 @@ namespace Android.StandIn
                     roots.Add(top.Window.DecorView);
                 roots.AddRange(Dialogs.Select(d => d.Window.DecorView));
                 var changed = false;
-                foreach (var root in roots)
-                    changed |= PopulateTree(root);
+                foreach (var view in roots.SelectMany(Descendants))
+                    changed |= view.Populate();
                 foreach (var root in roots)
                     changed |= root.ObserverIfAny?.DispatchOnGlobalLayout() ?? false;
                 if (!changed)
@@ -577,6 +577,31 @@ namespace Android.StandIn
             Interlocked.Decrement(ref _backgroundWork);
         }
 
+        /// <summary>
+        /// Runs work on a thread of the pool, counted as background work. An exception in it
+        /// crashes the app on Android: it goes to the UI thread, where the device sees it.
+        /// </summary>
+        internal static void RunInBackground(Action work)
+        {
+            BackgroundWorkStarted();
+            Task.Run(() =>
+            {
+                try
+                {
+                    work();
+                }
+                catch (Exception e)
+                {
+                    var captured = ExceptionDispatchInfo.Capture(e);
+                    UiThread.Post(captured.Throw);
+                }
+                finally
+                {
+                    BackgroundWorkEnded();
+                }
+            });
+        }
+
         private static void Hide(Activity activity)
         {
             KeyboardShown = false;
@@ -605,17 +630,6 @@ namespace Android.StandIn
                 RemoveDialog(dialog);
             lock (Gate)
                 Requests.RemoveAll(r => r.Caller == activity);
-        }
-
-        private static bool PopulateTree(View view)
-        {
-            var changed = view.Populate();
-            if (view is ViewGroup group)
-            {
-                for (int i = 0; i < group.ChildCount; i++)
-                    changed |= PopulateTree(group.GetChildAt(i));
-            }
-            return changed;
         }
     }
 

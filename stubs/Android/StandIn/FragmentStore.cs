@@ -115,11 +115,6 @@ namespace Android.StandIn
             return _fragments.LastOrDefault(f => f.Tag == tag);
         }
 
-        public IHostedFragment FindById(int id)
-        {
-            return _fragments.LastOrDefault(f => f.ContainerId == id);
-        }
-
         private void Move(IHostedFragment fragment, int target)
         {
             while (fragment.State < target)

@@ -62,7 +62,7 @@ namespace Android.StandIn
                     continue;
                 var id = (string)element.Attribute(A + "id");
                 var order = (string)element.Attribute(A + "orderInCategory");
-                var item = (MenuItem)menu.Add(0, id == null ? 0 : ResourceTable.GetIdOfReference(id), order == null ? 0 : int.Parse(order, CultureInfo.InvariantCulture), Text((string)element.Attribute(A + "title")));
+                var item = (MenuItem)menu.Add(0, id == null ? 0 : ResourceTable.GetIdOfReference(id), order == null ? 0 : int.Parse(order, CultureInfo.InvariantCulture), Resources.Text((string)element.Attribute(A + "title")));
                 var icon = (string)element.Attribute(A + "icon");
                 if (icon != null)
                     item.SetIcon(ResourceTable.GetIdOfReference(icon));
@@ -176,7 +176,7 @@ namespace Android.StandIn
                         view.Enabled = value != "false";
                         break;
                     case "contentDescription":
-                        view.ContentDescription = Text(value);
+                        view.ContentDescription = Resources.Text(value);
                         break;
                     case "background":
                         if (value.StartsWith("@", StringComparison.Ordinal))
@@ -184,11 +184,11 @@ namespace Android.StandIn
                         break;
                     case "text":
                         if (view is TextView textView)
-                            textView.Text = Text(value);
+                            textView.Text = Resources.Text(value);
                         break;
                     case "hint":
                         if (view is TextView hinted)
-                            hinted.Hint = Text(value);
+                            hinted.Hint = Resources.Text(value);
                         break;
                     case "imeOptions":
                         if (view is TextView ime)
@@ -264,14 +264,6 @@ namespace Android.StandIn
             var number = new string(text.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
             var value = float.Parse(number, CultureInfo.InvariantCulture);
             return (int)(text.EndsWith("px", StringComparison.Ordinal) ? value : value * Device.Density);
-        }
-
-        /// <summary>
-        /// A literal, or the value of a "@string/x" reference.
-        /// </summary>
-        private static string Text(string value)
-        {
-            return value != null && value.StartsWith("@string/", StringComparison.Ordinal) ? Resources.ResolveString(value) : value;
         }
 
         private static View Construct(Type type, Context context, IAttributeSet attributes)

@@ -36,8 +36,6 @@ namespace Android.Support.Design.Widget
 
         public Android.Support.V4.View.ViewPager ViewPager { get; private set; }
 
-        public int TabCount => ViewPager?.Adapter?.Count ?? 0;
-
         public void SetupWithViewPager(Android.Support.V4.View.ViewPager viewPager)
         {
             ViewPager = viewPager;
@@ -47,7 +45,6 @@ namespace Android.Support.Design.Widget
     public class Snackbar : Java.Lang.Object
     {
         public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
         public const int LengthLong = 0;
 
         private Action<View> _action;

@@ -33,8 +33,6 @@ namespace Android.Support.V4.App
 
         public int Id { get; private set; }
 
-        public bool IsAdded => Activity != null;
-
         public FragmentManager FragmentManager => ((IHostedFragment)this).Store == null ? null : new FragmentManager(((IHostedFragment)this).Store);
 
         /// <summary>
@@ -45,7 +43,10 @@ namespace Android.Support.V4.App
             get
             {
                 if (_childFragmentManager == null)
+                {
                     _childFragmentManager = new FragmentManager(new FragmentStore(Activity, id => View?.FindViewById(id)));
+                    _childFragmentManager.Store.MoveTo(((IHostedFragment)this).State);
+                }
                 return _childFragmentManager;
             }
         }
@@ -194,7 +195,6 @@ namespace Android.Support.V4.App
 
     public class DialogFragment : Fragment
     {
-        public const int StyleNormal = 0;
         public const int StyleNoTitle = 1;
 
         private bool _dismissed;
@@ -323,11 +323,6 @@ namespace Android.Support.V4.App
         public Fragment FindFragmentByTag(string tag)
         {
             return Store.FindByTag(tag) as Fragment;
-        }
-
-        public Fragment FindFragmentById(int id)
-        {
-            return Store.FindById(id) as Fragment;
         }
 
         public FragmentTransaction BeginTransaction()

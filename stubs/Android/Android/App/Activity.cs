@@ -51,8 +51,6 @@ namespace Android.App
 
         public bool IsFinishing { get; internal set; }
 
-        public bool IsDestroyed => State == LifecycleState.Destroyed;
-
         public string Title { get; set; }
 
         public LayoutInflater LayoutInflater => LayoutInflater.From(this);

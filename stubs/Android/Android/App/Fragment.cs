@@ -24,8 +24,6 @@ namespace Android.App
 
         public int Id { get; private set; }
 
-        public bool IsAdded => Activity != null;
-
         int IHostedFragment.State { get; set; }
         int IHostedFragment.ContainerId { get => Id; set => Id = value; }
         string IHostedFragment.Tag { get => Tag; set => Tag = value; }
@@ -154,11 +152,6 @@ namespace Android.App
         public Fragment FindFragmentByTag(string tag)
         {
             return Store.FindByTag(tag) as Fragment;
-        }
-
-        public Fragment FindFragmentById(int id)
-        {
-            return Store.FindById(id) as Fragment;
         }
     }
 }

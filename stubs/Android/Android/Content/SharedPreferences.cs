@@ -103,7 +103,7 @@ namespace Android.Content
                 _listeners.Remove(listener);
         }
 
-        private void Write(Dictionary<string, object> changes, bool clearFirst)
+        private void Write(Dictionary<string, object> changes)
         {
             var changed = new List<string>();
             lock (_values)
@@ -168,7 +168,7 @@ namespace Android.Content
 
             public bool Commit()
             {
-                _owner.Write(_changes, false);
+                _owner.Write(_changes);
                 _changes.Clear();
                 return true;
             }

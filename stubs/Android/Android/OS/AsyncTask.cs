@@ -1,8 +1,6 @@
 // Stand-in for the Android host: AsyncTask runs its background part on the thread pool and its
 // pre and post parts on the UI thread (Android cannot be had here).
 using System;
-using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
 using Android.StandIn;
 
 namespace Android.OS
@@ -30,26 +28,11 @@ namespace Android.OS
         public AsyncTask<TParams, TProgress, TResult> Execute(params TParams[] @params)
         {
             OnPreExecute();
-            Device.BackgroundWorkStarted();
-            Task.Run(() =>
+            Device.RunInBackground(() =>
             {
-                try
-                {
-                    var result = RunInBackground(@params);
-                    if (!IsCancelled)
-                        UiThread.Post(() => OnPostExecute(result));
-                }
-                catch (Exception e)
-                {
-                    // An exception in the background part crashes the app on Android: it goes
-                    // to the UI thread, where the device sees it.
-                    var captured = ExceptionDispatchInfo.Capture(e);
-                    UiThread.Post(captured.Throw);
-                }
-                finally
-                {
-                    Device.BackgroundWorkEnded();
-                }
+                var result = RunInBackground(@params);
+                if (!IsCancelled)
+                    UiThread.Post(() => OnPostExecute(result));
             });
             return this;
         }

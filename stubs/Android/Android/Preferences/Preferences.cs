@@ -220,19 +220,14 @@ namespace Android.Preferences
             var preference = (Preference)Activator.CreateInstance(type, Activity);
             var android = ResourceTable.AndroidNs;
             preference.Key = (string)element.Attribute(android + "key");
-            preference.Title = Text((string)element.Attribute(android + "title"));
-            preference.Summary = Text((string)element.Attribute(android + "summary"));
-            preference.DefaultValue = Text((string)element.Attribute(android + "defaultValue"));
+            preference.Title = Resources.Text((string)element.Attribute(android + "title"));
+            preference.Summary = Resources.Text((string)element.Attribute(android + "summary"));
+            preference.DefaultValue = Resources.Text((string)element.Attribute(android + "defaultValue"));
             preference.Enabled = (string)element.Attribute(android + "enabled") != "false";
             preference.ReadAttributes(element);
             if (preference is PreferenceGroup group)
                 group.Preferences.AddRange(element.Elements().Select(Create));
             return preference;
-        }
-
-        private static string Text(string value)
-        {
-            return value != null && value.StartsWith("@string/", StringComparison.Ordinal) ? Resources.ResolveString(value) : value;
         }
     }
 }

@@ -365,11 +365,6 @@ namespace Android.Views
             _listeners.Remove(listener);
         }
 
-        public void RemoveOnGlobalLayoutListener(IOnGlobalLayoutListener listener)
-        {
-            _listeners.Remove(listener);
-        }
-
         /// <summary>
         /// Tells the listeners that a layout pass ended; false when there were none.
         /// </summary>

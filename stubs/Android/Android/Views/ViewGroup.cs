@@ -37,7 +37,7 @@ namespace Android.Views
             if (child.Parent != null)
                 throw new InvalidOperationException("The specified child already has a parent. You must call removeView() on the child's parent first.");
             if (child.LayoutParameters == null)
-                child.LayoutParameters = GenerateDefaultLayoutParams();
+                child.LayoutParameters = GenerateLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
             child.Parent = this;
             if (index < 0 || index > _children.Count)
                 _children.Add(child);
@@ -66,11 +66,6 @@ namespace Android.Views
         public virtual void RequestChildFocus(View child, View focused)
         {
             Parent?.RequestChildFocus(this, focused);
-        }
-
-        internal virtual LayoutParams GenerateDefaultLayoutParams()
-        {
-            return new MarginLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
         }
 
         /// <summary>
@@ -122,7 +117,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)

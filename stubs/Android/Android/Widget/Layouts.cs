@@ -48,11 +48,6 @@ namespace Android.Widget
 
         public Orientation Orientation { get; set; }
 
-        internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
-        {
-            return new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-        }
-
         internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height)
         {
             return new LayoutParams(width, height);
@@ -79,11 +74,6 @@ namespace Android.Widget
         {
         }
 
-        internal override ViewGroup.LayoutParams GenerateDefaultLayoutParams()
-        {
-            return new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-        }
-
         internal override ViewGroup.LayoutParams GenerateLayoutParams(int width, int height)
         {
             return new LayoutParams(width, height);
@@ -91,20 +81,17 @@ namespace Android.Widget
 
         public new class LayoutParams : MarginLayoutParams
         {
-            private readonly int[] _rules = new int[22];
-
             public LayoutParams(int width, int height) : base(width, height)
             {
             }
 
+            // Rules only place views on a real screen; the stand-in places none.
             public void AddRule(LayoutRules verb)
             {
-                _rules[(int)verb] = -1;
             }
 
             public void AddRule(LayoutRules verb, int subject)
             {
-                _rules[(int)verb] = subject;
             }
         }
     }

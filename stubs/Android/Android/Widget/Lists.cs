@@ -4,8 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
 using Android.Content;
 using Android.OS;
 using Android.StandIn;
@@ -95,23 +93,10 @@ namespace Android.Widget
 
         public void InvokeFilter(ICharSequence constraint)
         {
-            Device.BackgroundWorkStarted();
-            Task.Run(() =>
+            Device.RunInBackground(() =>
             {
-                try
-                {
-                    var results = PerformFiltering(constraint);
-                    UiThread.Post(() => PublishResults(constraint, results));
-                }
-                catch (System.Exception e)
-                {
-                    var captured = ExceptionDispatchInfo.Capture(e);
-                    UiThread.Post(captured.Throw);
-                }
-                finally
-                {
-                    Device.BackgroundWorkEnded();
-                }
+                var results = PerformFiltering(constraint);
+                UiThread.Post(() => PublishResults(constraint, results));
             });
         }
 
@@ -213,8 +198,6 @@ namespace Android.Widget
 
         public SparseBooleanArray CheckedItemPositions { get; } = new SparseBooleanArray();
 
-        public int FirstVisiblePosition { get; private set; }
-
         internal IMultiChoiceModeListener MultiChoiceModeListener { get; private set; }
 
         public void SetMultiChoiceModeListener(IMultiChoiceModeListener listener)
@@ -252,9 +235,11 @@ namespace Android.Widget
             MarkDirty();
         }
 
+        /// <summary>
+        /// Every row is laid out and on the device's screen, so there is nothing to scroll.
+        /// </summary>
         public void SmoothScrollToPosition(int position)
         {
-            FirstVisiblePosition = System.Math.Max(0, position);
         }
 
         /// <summary>
@@ -279,14 +264,6 @@ namespace Android.Widget
                 return false;
             SetItemChecked(position, true);
             return true;
-        }
-
-        /// <summary>
-        /// The row position a child view shows, or -1.
-        /// </summary>
-        public int GetPositionForView(View view)
-        {
-            return IndexOfChild(view);
         }
 
         internal void OnActionModeFinished(ActionMode mode)

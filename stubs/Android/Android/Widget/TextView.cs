@@ -287,11 +287,6 @@ namespace Android.Widget
         {
             Drawable = Resources.GetDrawable(resId);
         }
-
-        public void SetImageDrawable(Drawable drawable)
-        {
-            Drawable = drawable;
-        }
     }
 
     public class ImageButton : ImageView

@@ -47,6 +47,14 @@ namespace Android.Content.Res
             return new Drawable(entry.Kind + "/" + entry.Name);
         }
 
+        /// <summary>
+        /// A literal, or the value of a "@string/x" reference.
+        /// </summary>
+        internal static string Text(string value)
+        {
+            return value != null && value.StartsWith("@string/", StringComparison.Ordinal) ? ResolveString(value) : value;
+        }
+
         internal static string ResolveString(string text)
         {
             if (text.StartsWith("@string/", StringComparison.Ordinal))
