@@ -2,6 +2,7 @@
 // of its own, installed as the stand-in's UiThread context.
 using System;
 using System.Collections.Concurrent;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 
 namespace DeviceProgram
@@ -61,7 +62,7 @@ namespace DeviceProgram
                 }, null);
                 done.Wait();
                 if (error != null)
-                    throw new InvalidOperationException(error.Message, error);
+                    ExceptionDispatchInfo.Capture(error).Throw();
             }
         }
 

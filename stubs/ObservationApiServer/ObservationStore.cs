@@ -459,7 +459,7 @@ namespace ObservationApiServer
 
         private static IEnumerable<string> SetIdsOf(IEnumerable<Sheet> sheets)
         {
-            return sheets.SelectMany(s => new[] { s.PropertySetId, s.SubitemPropertySetId }).Where(id => id != null).Distinct();
+            return sheets.SelectMany(SetIds).Distinct();
         }
 
         private IEnumerable<Property> PropertiesOf(IEnumerable<Sheet> sheets)

@@ -25,7 +25,7 @@ namespace QuaviNor.Tests
                 Assert.Contains("configuration_connection_backenduri \"Server address\" " + ServerUri, device.Screen);
                 Assert.Contains("configuration_api_key \"API key\" " + TestServer.ApiKey, device.Screen);
                 Assert.Contains("configuration_app_info_version \"App version\" 1.0.0", device.Screen);
-                Assert.Contains("configuration_image_compression \"Compress images\" Make photos smaller before they are stored [x]\n", device.Screen.Replace("\r", ""));
+                Assert.Contains("configuration_image_compression \"Compress images\" Make photos smaller before they are stored [x]\n", device.Screen);
                 Assert.Contains("\"Connection timeout\" 30 minutes", device.Do("type configuration_connection_timeout 30"));
                 Assert.Contains("\"Minimum property width\" Large (250)", device.Do("type configuration_min_property_view_width 250"));
                 Assert.Contains("config_scan_intent_extra_barcode \"Barcode extra name\"  = \"code\"", device.Do("type config_scan_intent_extra_barcode code"));

@@ -76,7 +76,7 @@ namespace QuaviNor.Tests
                         throw new InvalidOperationException("The device program ended:\n" + screen + _errors);
                 }
                 if (!line.StartsWith("> "))
-                    screen.AppendLine(line);
+                    screen.Append(line).Append('\n');
             }
             return screen.ToString();
         }

@@ -42,9 +42,9 @@ namespace QuaviNor.Tests
             using (var device = NorthField())
             {
                 device.Do("menu Overview");
-                Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 003\"", device.Do("type etSearch 003").Replace("\r", ""));
+                Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 003\"", device.Do("type etSearch 003"));
                 device.Do("menu Scan barcode");
-                Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 002\"", device.Do("scan 0002").Replace("\r", ""));
+                Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 002\"", device.Do("scan 0002"));
                 device.Do("tap btnRefine");
                 device.Do("tap btnShowSubItems");
                 var screen = device.Do("tap btnSave");

@@ -70,7 +70,7 @@ namespace QuaviNor.Tests
                 device.Do("photo");
                 Assert.Contains("menu 123151 \"Delete photo\"", device.Do("row rvThumbnails@0 3"));
                 Assert.Contains("Are you sure you want to delete this photo?", device.Do("menu Delete photo"));
-                Assert.Contains("TextView#propertyLabel \"Species\"\n                ImageView#photoIndicatorViewProperty drawable/obsapi_photo_indicator_grey", device.Do("dialog Delete").Replace("\r", ""));
+                Assert.Contains("TextView#propertyLabel \"Species\"\n                ImageView#photoIndicatorViewProperty drawable/obsapi_photo_indicator_grey", device.Do("dialog Delete"));
                 Assert.Empty(Directory.GetFiles(Path.Combine(DataFolder, "sdcard"), "*.jpg", SearchOption.AllDirectories));
 
                 device.Do("row rvThumbnails@0 1");

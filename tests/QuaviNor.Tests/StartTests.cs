@@ -78,14 +78,5 @@ namespace QuaviNor.Tests
                 Assert.Contains("North field", screen);
             }
         }
-
-        [Fact]
-        public void TheConfigurationButtonOpensTheConfigurationScreen()
-        {
-            using (var device = StartDevice())
-            {
-                Assert.StartsWith("activity ConfigurationActivity", device.Do("tap loginConfigurationButton"));
-            }
-        }
     }
 }

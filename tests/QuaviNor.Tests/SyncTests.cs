@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using NORVEVIA.ObservationApi.Client.Core;
@@ -151,11 +150,8 @@ namespace QuaviNor.Tests
 
         private class SynchronisationDialog : ISynchronisationDialog
         {
-            public readonly List<string> Messages = new List<string>();
-
             public void UpdateMessage(string format, params object[] args)
             {
-                Messages.Add(string.Format(format, args));
             }
 
             public void SetCancelRequestedMessage(string cancellingText)
