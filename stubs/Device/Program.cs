@@ -26,7 +26,7 @@ namespace DeviceProgram
 
         private const string Usage = "usage: Device DATA-FOLDER [--pref KEY=VALUE]... [--open URL]";
 
-        private const string Commands = "commands: tap ID | type ID TEXT | check ID | row ID N | longtap ID [N] | swipe ID N | menu ITEM | back | up | dialog BUTTON|N | date YYYY-MM-DD | open URL | scan TEXT | broadcast ACTION EXTRA TEXT | photo | pick FILE | bt-pair NAME MAC | bt TEXT | bt-off | bt-on | wait | quit";
+        private const string Commands = "commands: tap ID | type ID TEXT | check ID | row ID N | longtap ID [N] | swipe ID N | menu ITEM | back | up | dialog BUTTON|N | date YYYY-MM-DD | open URL | scan TEXT | broadcast ACTION EXTRA TEXT | snackbar | photo | pick FILE | bt-pair NAME MAC | bt TEXT | bt-lost | bt-off | bt-on | wait | quit";
 
         private static UiLoop _ui;
 
@@ -185,6 +185,9 @@ namespace DeviceProgram
                     if (!Device.PickFile(Path.GetFullPath(rest)))
                         throw new InvalidOperationException("no app asked for a picture");
                     break;
+                case "snackbar":
+                    OnUi(() => (Device.Snackbars.LastOrDefault(b => b.ActionText != null) ?? throw new InvalidOperationException("no snackbar with an action")).PerformAction());
+                    break;
                 case "bt-pair":
                     var pair = rest.Split(' ');
                     BluetoothAdapter.DefaultAdapter.Pair(pair[0], pair[1]);
@@ -196,6 +199,9 @@ namespace DeviceProgram
                 case "bt-off":
                     BluetoothAdapter.DefaultAdapter.IsEnabled = false;
                     BluetoothComponent.BluetoothDeviceConnector.DisconnectAll("Bluetooth is off");
+                    break;
+                case "bt-lost":
+                    BluetoothComponent.BluetoothDeviceConnector.DisconnectAll("Connection lost");
                     break;
                 case "bt-on":
                     BluetoothAdapter.DefaultAdapter.IsEnabled = true;

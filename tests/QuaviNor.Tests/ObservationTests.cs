@@ -25,9 +25,9 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("row rvItems 3"));
                 device.Do("row rvItems 0");
                 screen = device.Do("tap tabProperties");
-                Assert.Contains("TextView#propertyNameText \"Height (cm)\"\n          TextView#propertyValueText \"42\"\n          ImageView#photoIndicatorView drawable/obsapi_photo_indicator\n", screen.Replace("\r", ""));
+                Assert.Contains("TextView#propertyNameText \"Height (cm)\"\n          TextView#propertyValueText \"42\"\n          ImageView#photoIndicatorView drawable/obsapi_photo_indicator\n", screen);
                 Assert.Contains("TextView#pagingTextView \"2 / 2\"", device.Do("row rvProperties 6"));
-                Assert.Contains("TextView#txtKey \"Label ID\"\n        TextView#txtValue \"0001\"", device.Do("menu Show item info").Replace("\r", ""));
+                Assert.Contains("TextView#txtKey \"Label ID\"\n        TextView#txtValue \"0001\"", device.Do("menu Show item info"));
             }
         }
 
@@ -71,7 +71,7 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void SearchAndBarcodesJumpToTheMatchingItem()
+        public void SearchAndBarcodesJumpToTheMatchingItemAndALostScannerReconnects()
         {
             using (var device = NorthField())
             {
@@ -88,6 +88,8 @@ namespace QuaviNor.Tests
                 device.Do("menu Select bluetooth device");
                 Assert.Contains("\"Connected with 'Scanner'\"", device.Do("row bluetoothDeviceRecyclerView 0"));
                 Assert.Contains("TextView#currentItemTextView \"Plant 001 (0001)\"", device.Do("bt 0001"));
+                Assert.Contains("snackbar \"Bluetooth device disconnected unexpectingly\" [Reconnect]", device.Do("bt-lost"));
+                Assert.Contains("\"Connected with 'Scanner'\"", device.Do("snackbar"));
             }
         }
 
