@@ -18,6 +18,9 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView \"Height (cm)\"", screen);
                 Assert.Contains("TextView \"Leaf spots\"", screen);
 
+                Assert.Contains("TextView#txtReadOnlyText \"AB-001\"\n    LinearLayout#propertyValue\n    Button#btnOk", device.Do("tap recyclerView/0/1"));
+                device.Do("tap btnOk");
+
                 Assert.Contains("TextView#propertyLabel \"Height (cm)\"", device.Do("tap recyclerView/0/2"));
                 device.Do("type propertyInteger 999");
                 Assert.Contains("Properties with value errors:", device.Do("tap btnOk"));
@@ -30,6 +33,10 @@ namespace QuaviNor.Tests
                 screen = device.Do("swipe viewPager 1");
                 Assert.Contains("TextView \"Sown on\"", screen);
                 Assert.Contains("TextView \"04/15/2024\"", screen);
+                screen = device.Do("tap recyclerView/0/0");
+                Assert.Contains("TextView#propertyLabel \"OK\"\n    LinearLayout#propertyValue", screen);
+                Assert.Contains("TextView#displayName \"No\"\n    Button#btnOk", screen);
+                device.Do("back");
 
                 device.Do("row rvItems 3");
                 Assert.Contains("TextView#currentItemTextView \"Plant 003 (0003)\"", device.Do("back"));
@@ -64,7 +71,10 @@ namespace QuaviNor.Tests
                 device.Do("photo");
                 Assert.Contains("menu 123151 \"Delete photo\"", device.Do("row rvThumbnails 3"));
                 device.Do("menu Delete photo");
-                Assert.StartsWith("activity ObservationOverviewActivity", device.Do("dialog Delete"));
+                var screen = device.Do("dialog Delete");
+                Assert.StartsWith("activity ObservationOverviewActivity", screen);
+                Assert.Contains("ImageView#photoIndicatorViewProperty drawable/obsapi_photo_indicator_grey", screen);
+                Assert.DoesNotContain("thumbnailImage", screen);
                 Assert.Empty(Directory.GetFiles(Path.Combine(DataFolder, "sdcard"), "*.jpg", SearchOption.AllDirectories));
             }
         }

@@ -15,6 +15,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
     /// <summary>
     /// Edits one property value of the selected item in a dialog: the value view that the
     /// context's IGetViewType chooses for the property type, with the property's photos below it.
+    /// A cell follows PropertyFragment's rules for its item's level: a read-only value shows as
+    /// text, and the photos only where they are available.
     /// Used for a cell of the overview grid (the overview presenter decides on closing whether the
     /// value is saved or the dialog must stay open) and for a default value in the defaults dialog
     /// (closing reloads that dialog's list; no photos). Shown with the tag "PropertyDialog", which
@@ -59,10 +61,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         private bool IsDefaultValue { get { return Arguments.GetBoolean(ArgsIsDefaultValue); } }
 
+        /// <summary>
+        /// Null for a read-only value.
+        /// </summary>
         public IPropertyValueView PropertyValueView { get { return _propertyValueView; } }
 
         /// <summary>
-        /// Null for a default value, which is edited without photos.
+        /// Null for a default value, which is edited without photos, and where photos are not
+        /// available.
         /// </summary>
         public IPropertyPhotoView PropertyPhotoView { get { return _propertyPhotoView; } }
 
@@ -130,17 +136,29 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
             view.FindViewById<TextView>(Resource.Id.propertyLabel).Text = Presenter.GetPropertyName(property);
 
-            // The value view gets the activity as its context, because it finds its presenter
-            // there. Every value view has the constructor (context, contextId, propertyId,
-            // userId, sheetId).
-            var context = ObservationApiContextManager.Instance.GetContext(ContextId);
-            var viewType = context.GetViewType.GetViewTypeForPropertyTypeId(property.PropertyTypeId);
-            _propertyValueView = (PropertyValueViewBase)Activator.CreateInstance(viewType, Activity, ContextId, PropertyId, UserId, SheetId);
-            view.FindViewById<ViewGroup>(Resource.Id.propertyValue).AddView(_propertyValueView);
+            // Defaults apply to new subitems, so they follow the subitem level, as in the core.
+            var propertyType = IsDefaultValue || !Presenter.IsCurrentItemParentItem() ? PropertyFragmentPropertyType.SubitemProperty : PropertyFragmentPropertyType.ItemProperty;
+            var isReadOnly = PropertyFragment.IsReadOnly(property, propertyType);
+            if (isReadOnly)
+            {
+                var txtReadOnlyText = view.FindViewById<TextView>(Resource.Id.txtReadOnlyText);
+                txtReadOnlyText.Text = PropertyFragment.GetReadOnlyText(Presenter, PropertyId);
+                txtReadOnlyText.Visibility = ViewStates.Visible;
+            }
+            else
+            {
+                // The value view gets the activity as its context, because it finds its presenter
+                // there. Every value view has the constructor (context, contextId, propertyId,
+                // userId, sheetId).
+                var context = ObservationApiContextManager.Instance.GetContext(ContextId);
+                var viewType = context.GetViewType.GetViewTypeForPropertyTypeId(property.PropertyTypeId);
+                _propertyValueView = (PropertyValueViewBase)Activator.CreateInstance(viewType, Activity, ContextId, PropertyId, UserId, SheetId);
+                view.FindViewById<ViewGroup>(Resource.Id.propertyValue).AddView(_propertyValueView);
+            }
 
             _photoIndicator = view.FindViewById<ImageView>(Resource.Id.photoIndicatorViewProperty);
             var photoLayout = view.FindViewById<ViewGroup>(Resource.Id.photoLayout);
-            if (IsDefaultValue)
+            if (IsDefaultValue || !PropertyFragment.ArePhotosAvailable(property, propertyType))
             {
                 _photoIndicator.Visibility = ViewStates.Gone;
                 photoLayout.Visibility = ViewStates.Gone;
@@ -148,7 +166,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             else
             {
                 var observationRoundId = Presenter.GetPropertyObservationRoundId(PropertyId);
-                _propertyPhotoView = new PropertyPhotoView(Activity, ContextId, UserId, SheetId, PropertyId, observationRoundId, false);
+                _propertyPhotoView = new PropertyPhotoView(Activity, ContextId, UserId, SheetId, PropertyId, observationRoundId, isReadOnly);
                 photoLayout.AddView(_propertyPhotoView);
             }
 
@@ -164,7 +182,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
             // Binds the editor to the selected item's value; the caller has selected the item (or
             // the defaults container) before showing the dialog.
-            _propertyValueView.InitializeForItemId();
+            _propertyValueView?.InitializeForItemId();
 
             if (_propertyPhotoView != null)
             {
@@ -174,7 +192,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
             // Text editors take the focus with the keyboard shown; list and date editors ask for
             // none.
-            var focusView = _propertyValueView.RequestsFocusInDialogView;
+            var focusView = _propertyValueView?.RequestsFocusInDialogView;
             if (focusView != null)
             {
                 focusView.RequestFocus();
@@ -188,7 +206,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         /// </summary>
         public void UpdateHasPhotoIndicator()
         {
-            if (_photoIndicator == null || IsDefaultValue)
+            if (_propertyPhotoView == null)
             {
                 return;
             }
@@ -219,7 +237,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
                 return true;
             }
 
-            _propertyValueView.UpdatePropertyValue();
+            _propertyValueView?.UpdatePropertyValue();
 
             if (IsDefaultValue)
             {

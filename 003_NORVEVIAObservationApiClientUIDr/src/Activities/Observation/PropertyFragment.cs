@@ -106,7 +106,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             var property = Presenter.GetProperty(PropertyId);
-            var isReadOnly = IsReadOnly(property);
+            var isReadOnly = IsReadOnly(property, PropertyType);
 
             View view;
             if (isReadOnly)
@@ -132,7 +132,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _photoIndicatorView = view.FindViewById<ImageView>(Resource.Id.photoIndicatorViewProperty);
             var photoLayout = view.FindViewById<ViewGroup>(Resource.Id.photoLayout);
 
-            if (ArePhotosAvailable(property))
+            if (ArePhotosAvailable(property, PropertyType))
             {
                 _propertyPhotoView = new PropertyPhotoView(Activity, ContextId, UserId, SheetId, PropertyId, ObservationRoundId, isReadOnly);
                 photoLayout.AddView(_propertyPhotoView);
@@ -175,7 +175,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             }
             else
             {
-                _txtReadOnlyText.Text = GetReadOnlyText();
+                _txtReadOnlyText.Text = GetReadOnlyText(Presenter, PropertyId);
             }
 
             if (_propertyPhotoView != null)
@@ -208,12 +208,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             return focusedView != null && _propertyValueView != null && _propertyValueView.RequestsFocusInDialogView == focusedView;
         }
 
-        private bool IsReadOnly(SheetPropertyView property)
+        internal static bool IsReadOnly(SheetPropertyView property, int propertyType)
         {
             var isReadOnlyForItems = property.IsReadOnlyItems == true;
             var isReadOnlyForSubitems = property.IsReadOnlySubitems == true;
 
-            switch (PropertyType)
+            switch (propertyType)
             {
                 case PropertyFragmentPropertyType.ItemProperty:
                     return isReadOnlyForItems;
@@ -224,12 +224,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             }
         }
 
-        private bool ArePhotosAvailable(SheetPropertyView property)
+        internal static bool ArePhotosAvailable(SheetPropertyView property, int propertyType)
         {
             var photosAvailableForItems = property.PhotosAvailableItems == true;
             var photosAvailableForSubitems = property.PhotosAvailableSubitems == true;
 
-            switch (PropertyType)
+            switch (propertyType)
             {
                 case PropertyFragmentPropertyType.ItemProperty:
                     return photosAvailableForItems;
@@ -243,16 +243,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         /// <summary>
         /// The current item's value as text; a code table value shows its display value.
         /// </summary>
-        private string GetReadOnlyText()
+        internal static string GetReadOnlyText(IObservationPresenterBase presenter, string propertyId)
         {
-            var currentItemId = Presenter.CurrentItemId;
+            var currentItemId = presenter.CurrentItemId;
             if (currentItemId == null)
             {
                 return string.Empty;
             }
 
             TempPropertyValue tempPropertyValue;
-            if (!Presenter.TryGetPropertyValue(currentItemId, PropertyId, out tempPropertyValue) || tempPropertyValue.PropertyValue.Value == null)
+            if (!presenter.TryGetPropertyValue(currentItemId, propertyId, out tempPropertyValue) || tempPropertyValue.PropertyValue.Value == null)
             {
                 return string.Empty;
             }
@@ -261,14 +261,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             var codeTableValue = value as CodeTableValueValue;
             if (codeTableValue != null)
             {
-                var constraints = Presenter.GetProperty(PropertyId).Constraints as CodeTableValueConstraints;
+                var constraints = presenter.GetProperty(propertyId).Constraints as CodeTableValueConstraints;
                 if (constraints == null)
                 {
-                    Log.Warn(m => m("GetReadOnlyText - no code table constraints for property '{0}'", PropertyId));
+                    Log.Warn(m => m("GetReadOnlyText - no code table constraints for property '{0}'", propertyId));
                     return string.Empty;
                 }
 
-                var displayValue = Presenter.GetCodeTableValues(constraints.CodeTableId)
+                var displayValue = presenter.GetCodeTableValues(constraints.CodeTableId)
                     .FirstOrDefault(c => c.CodeTableValueId == codeTableValue.CodeTableValueId);
                 return displayValue != null ? displayValue.DisplayValue : string.Empty;
             }

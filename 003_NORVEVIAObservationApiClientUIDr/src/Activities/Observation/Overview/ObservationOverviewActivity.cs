@@ -1387,6 +1387,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
         public void RefreshViewsAfterPhotosChangedWhenDialogIsVisisble()
         {
+            GetCurrentPropertyPhotoView()?.ReloadPhotos();
         }
 
         public void SetDefaultsButtonActive(bool isActive)
