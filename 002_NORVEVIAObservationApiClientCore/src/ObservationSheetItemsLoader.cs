@@ -38,7 +38,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		/// The value cache is keyed by item id, then property id. It is concurrent because range
 		/// loads fill it from a background task.
 		/// </summary>
-		private readonly IDictionary<string, IDictionary<string, TempPropertyValue>> _itemPropertyValueCache = new ConcurrentDictionary<string, IDictionary<string, TempPropertyValue>>();
+		private readonly ConcurrentDictionary<string, IDictionary<string, TempPropertyValue>> _itemPropertyValueCache = new ConcurrentDictionary<string, IDictionary<string, TempPropertyValue>>();
 		private readonly IDictionary<string, IDictionary<string, List<Photo>>> _itemPropertyPhotosCache = new ConcurrentDictionary<string, IDictionary<string, List<Photo>>>();
 		private SheetPropertyView[] _refinableItemProperties;
 		private SheetPropertyView[] _refinableSubitemProperties;
@@ -528,8 +528,8 @@ namespace NORVEVIA.ObservationApi.Client.Core
 					Log.Debug(m => m("- property: '{0}', item: '{1}', value: '{2}'", tempKeyValuePair.Key, tempKeyValuePair.Value.PropertyValue.ItemId, tempKeyValuePair.Value.PropertyValue.Value));
 				}
 
-				// Add throws if this id is already cached; the TryGet above is the only guard.
-				_itemPropertyValueCache.Add(itemId, map);
+				// A range load may have cached this id since the TryGet above; its map is kept.
+				_itemPropertyValueCache.TryAdd(itemId, map);
 			}
 			else
 			{
@@ -569,7 +569,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			}
 
 			var itemId = Guid.NewGuid().ToString();
-			var item = new Item {ItemId = itemId, ParentItemId = parentItemId, DisplayValue = displayValue, Description = description, Barcode = barcode, IsNewItem = true, ETag = DateTime.UtcNow.ToString("o")};
+			var item = new Item {ItemId = itemId, ParentItemId = parentItemId, DisplayValue = displayValue, Description = description, Barcode = barcode, IsNewItem = true, HasSubitems = true, ETag = DateTime.UtcNow.ToString("o")};
 
 			using (var ctx = Context.DbContextFactory.Create())
 			{
@@ -677,12 +677,12 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			{
 				// The key is taken from _selectedListViewSheetItem again, which matches
 				// SelectedItemId read above.
-				_itemPropertyValueCache.Add(_selectedListViewSheetItem.Item.ItemId, itemPropertyValues);
+				_itemPropertyValueCache.TryAdd(_selectedListViewSheetItem.Item.ItemId, itemPropertyValues);
 			}
 
 			if (defaultPropertyValues != null)
 			{
-				_itemPropertyValueCache.Add(defaultsContainerId, defaultPropertyValues);
+				_itemPropertyValueCache.TryAdd(defaultsContainerId, defaultPropertyValues);
 			}
 
 			if (itemPropertyPhotos != null)
@@ -907,9 +907,9 @@ namespace NORVEVIA.ObservationApi.Client.Core
 								{
 									var tempItemId = itemId;
 									var propertyValueMap = Properties.ToDictionary(p => p.PropertyId, p => GetTempPropertyValue(view.UserId, tempItemId, p.PropertyId, Sheet.ObservationRoundId, propertyValues));
-									// Add throws on a duplicate key. An id cached by another path
-									// between the Except filter and this line makes the task fail.
-									_itemPropertyValueCache.Add(itemId, propertyValueMap);
+									// An id cached by another path between the Except filter and
+									// this line keeps the map it has.
+									_itemPropertyValueCache.TryAdd(itemId, propertyValueMap);
 
 									Log.Debug(m => m("LoadPropertyValuesAndPhotosForItems[{0}] - Cached property values for item {1}", Sheet.SheetId, tempItemId, propertyValues.Length));
 
@@ -927,6 +927,10 @@ namespace NORVEVIA.ObservationApi.Client.Core
 												// faulted, so the flag is always released and the
 												// view is always told.
 												Interlocked.Exchange(ref _isLoadingItemRange, 0);
+												if (t.IsFaulted)
+												{
+													Log.Error(m => m("LoadPropertyValuesAndPhotosForItems - loading failed"), t.Exception);
+												}
 												view.ItemsLoaded(firstItemPositionToLoad, lastItemPositionToLoad, filteredItemsIndexes);
 											});
 		}

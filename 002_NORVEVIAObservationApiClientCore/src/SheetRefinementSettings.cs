@@ -74,14 +74,14 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
 		public override int GetHashCode()
 		{
-			// Each step multiplies by 397 and XORs the next field; overflow wraps in the default
-			// unchecked context.
+			// Each step multiplies by 397 and XORs the next field; the id arrays are hashed by their
+			// contents, as Equals compares them. Overflow wraps in the default unchecked context.
 			int hashCode = (int) ItemRefinement;
 			hashCode = (hashCode * 397) ^ (ItemSortOptions != null ? ItemSortOptions.GetHashCode() : 0);
 			hashCode = (hashCode * 397) ^ (SubitemSortOptions != null ? SubitemSortOptions.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (VisibleItemPropertyIds != null ? VisibleItemPropertyIds.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (VisibleSubitemPropertyIds != null ? VisibleSubitemPropertyIds.GetHashCode() : 0);
-			hashCode = (hashCode * 397) ^ (VisibleOverviewPropertyIds != null ? VisibleOverviewPropertyIds.GetHashCode() : 0);
+			hashCode = (hashCode * 397) ^ (VisibleItemPropertyIds != null ? VisibleItemPropertyIds.Aggregate(0, (hash, id) => (hash * 397) ^ (id != null ? id.GetHashCode() : 0)) : 0);
+			hashCode = (hashCode * 397) ^ (VisibleSubitemPropertyIds != null ? VisibleSubitemPropertyIds.Aggregate(0, (hash, id) => (hash * 397) ^ (id != null ? id.GetHashCode() : 0)) : 0);
+			hashCode = (hashCode * 397) ^ (VisibleOverviewPropertyIds != null ? VisibleOverviewPropertyIds.Aggregate(0, (hash, id) => (hash * 397) ^ (id != null ? id.GetHashCode() : 0)) : 0);
 
 			return hashCode;
 		}

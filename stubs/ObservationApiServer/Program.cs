@@ -82,14 +82,16 @@ namespace ObservationApiServer
             app.MapGet("/serviceinformation", ctx => KeyValid(ctx, store)
                 ? Json(ctx, store.Serialize(store.GetServiceInformation()))
                 : Unauthorized(ctx));
-            app.MapPost("/v2/signin", ctx =>
+            app.MapPost("/v2/signin", async ctx =>
             {
                 if (!KeyValid(ctx, store))
                 {
-                    return Unauthorized(ctx);
+                    await Unauthorized(ctx);
+                    return;
                 }
-                var user = store.SignIn(ctx.Request.Query["username"].ToString(), ctx.Request.Query["password"].ToString());
-                return user == null ? Unauthorized(ctx) : Json(ctx, store.Serialize(user));
+                var form = await ctx.Request.ReadFormAsync();
+                var user = store.SignIn(form["username"].ToString(), form["password"].ToString());
+                await (user == null ? Unauthorized(ctx) : Json(ctx, store.Serialize(user)));
             });
 
             foreach (var resource in new[] { "propertytypes", "propertysets", "properties", "codetables", "observationrounds", "sheets", "items", "photos" })

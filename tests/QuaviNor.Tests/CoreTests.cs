@@ -165,6 +165,45 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
+        public void FileSystemMovesATreeUnderItsNewRootAndCopiesOverAWholeFile()
+        {
+            using (var core = new CoreContext())
+            {
+                var source = System.IO.Path.Combine(core.Folder, "pictures");
+                var deeper = System.IO.Path.Combine(source, source.TrimStart('/'));
+                System.IO.Directory.CreateDirectory(deeper);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(source, "one.jpg"), "1");
+                System.IO.File.WriteAllText(System.IO.Path.Combine(deeper, "two.jpg"), "2");
+                var target = System.IO.Path.Combine(core.Folder, "photos");
+
+                core.Context.FileSystem.MoveDirectory(source + "/", target);
+
+                Assert.False(System.IO.Directory.Exists(source));
+                Assert.Equal("1", System.IO.File.ReadAllText(System.IO.Path.Combine(target, "one.jpg")));
+                Assert.Equal("2", System.IO.File.ReadAllText(System.IO.Path.Combine(target, source.TrimStart('/'), "two.jpg")));
+
+                System.IO.File.WriteAllText(System.IO.Path.Combine(target, "one.jpg"), "a longer old content");
+                core.Context.FileSystem.CopyTo(System.IO.Path.Combine(target, "one.jpg"), new System.IO.MemoryStream(new byte[] { (byte)'3' }));
+                Assert.Equal("3", System.IO.File.ReadAllText(System.IO.Path.Combine(target, "one.jpg")));
+            }
+        }
+
+        [Fact]
+        public void EqualRefinementSettingsFindEachOtherInAHashSet()
+        {
+            Func<SheetRefinementSettings> settings = () => new SheetRefinementSettings
+            {
+                ItemSortOptions = new SheetRefinementItemSortOptions(),
+                SubitemSortOptions = new SheetRefinementSubitemSortOptions(),
+                VisibleItemPropertyIds = new[] { "p1", "p2" },
+                VisibleSubitemPropertyIds = new[] { "p1" },
+                VisibleOverviewPropertyIds = new string[0],
+            };
+
+            Assert.Contains(settings(), new HashSet<SheetRefinementSettings> { settings() });
+        }
+
+        [Fact]
         public void TranslatorUsesTheAppsTextsThenTheDefaultOnesThenTheKey()
         {
             Assert.Equal("Items", new Translator("DalmeLiaField").Translate("items", true));

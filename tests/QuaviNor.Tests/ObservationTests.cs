@@ -120,6 +120,14 @@ namespace QuaviNor.Tests
                 Assert.Contains("TextView#currentItemTextView \"Plant 001.302\"", device.Do("tap btnOk"));
                 Assert.Contains("Are you sure you want to delete 'Plant 001.302'", device.Do("menu Delete subitem"));
                 Assert.DoesNotContain("Plant 001.302", device.Do("dialog Yes"));
+
+                device.Do("menu Refine");
+                device.Do("tap btnPropertySortNoSubitems");
+                device.Do("tap btnSave");
+                device.Do("menu Add subitem");
+                device.Do("type etxtDisplayValue 303");
+                device.Do("tap btnOk");
+                Assert.Contains("TextView#currentItemTextView \"Plant 001 (0001)\"", device.Do("row rvItems 0"));
             }
         }
 

@@ -38,6 +38,14 @@ namespace QuaviNor.Tests
                 device.Do("tap loginButton");
                 Assert.True(File.Exists(database));
 
+                var backups = Path.Combine(DataFolder, "sdcard", "ebridafieldapp", "backups");
+                File.WriteAllText(backups, "a file where the backup folder goes");
+                device.Do("open http://ebridafield/?url=http://127.0.0.1:1&key=other");
+                Assert.Contains("The database could not be backed up", device.Do("dialog Delete all data and continue"));
+                device.Do("dialog OK");
+                Assert.True(File.Exists(database));
+                File.Delete(backups);
+
                 Assert.Contains("You are about to change the endpoint address", device.Do("open http://ebridafield/?url=http://127.0.0.1:1&key=other"));
                 Assert.Contains("Successfully configured", device.Do("dialog Delete all data and continue"));
                 Assert.False(File.Exists(database));

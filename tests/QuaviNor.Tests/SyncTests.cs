@@ -133,6 +133,17 @@ namespace QuaviNor.Tests
             }
         }
 
+        [Fact]
+        public void APhotoTheServerDoesNotHoldIsNotWrittenAsAFile()
+        {
+            using (var server = new TestServer())
+            using (var core = SignedIn(server))
+            {
+                Assert.ThrowsAny<Exception>(() => core.Context.SynchronizationService.DownloadPhoto("no-such-photo", "u-alice", null).Wait());
+                Assert.False(System.IO.File.Exists(System.IO.Path.Combine(core.Settings.PhotoDirectory, "no-such-photo.jpg")));
+            }
+        }
+
         private static CoreContext SignedIn(TestServer server)
         {
             var core = new CoreContext(server.Uri, TestServer.ApiKey);

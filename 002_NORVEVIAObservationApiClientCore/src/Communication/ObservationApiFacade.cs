@@ -19,9 +19,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 		{
 			return Task.Run(() =>
 			{
-				var resource = string.Format("{0}?username={1}&password={2}", "v2/signin", Uri.EscapeDataString(username ?? string.Empty), Uri.EscapeDataString(password ?? string.Empty));
 				var httpClient = crc.CreateHttpClient();
-				var request = new HttpRequestMessage(HttpMethod.Post, resource);
+				var request = new HttpRequestMessage(HttpMethod.Post, "v2/signin");
+				request.Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "username", username ?? string.Empty }, { "password", password ?? string.Empty } });
 				Log.Debug(m => m("Executing REST request with base url: '{0}'", httpClient.BaseAddress));
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to sign in.", true);
 				return JsonConvert.DeserializeObject<User>(result.Content.ReadAsStringAsync().Result, DeserializeSettings);
@@ -40,7 +40,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 				var httpClient = crc.CreateHttpClient();
 				var resource = string.Format("{0}/{1}", "v2/photos", photoId);
 				var request = new HttpRequestMessage(HttpMethod.Get, resource);
-				var restRequest = httpClient.SendAsync(request).Result;
+				var restRequest = ExecuteRequestImpl(httpClient, request, () => "Unable to download photo.");
 				var photo = restRequest.Content.ReadAsByteArrayAsync();
 				return photo;
 			});

@@ -578,11 +578,15 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                 {
                                                     ProcessItemPropertyPhotosResponse(dbContext, itemPropertyPhoto, photo, response);
                                                 }
+                                                // Explicitly request for GC
+                                                request.EncodedBytes = null;
+                                                // Explicitly request for GC
+                                                request = null;
                                             }
-                                            // Explicitly request for GC
-                                            request.EncodedBytes = null;
-                                            // Explicitly request for GC
-                                            request = null;
+                                            else
+                                            {
+                                                photosWithErrorCount++;
+                                            }
                                         }
                                         catch (Exception e)
                                         {
@@ -736,21 +740,25 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
             // This is a specific call to an url, that could be designated, which isn't related to
             // the backend url.
-            var client = CreateUnauthenticatedHttpClientFactory(Settings.LogManagerUri, Settings.ConnectionTimeout, null).CreateHttpClient();
-            var request = new HttpRequestMessage(HttpMethod.Post, "logentries");
-            var jsonRequest = JsonConvert.SerializeObject(logEntriesForPost);
-            request.Content = new StringContent(jsonRequest, System.Text.Encoding.UTF8, "application/json");
-            // This blocks on .Result inside the sync task. A transport failure surfaces as
-            // AggregateException, which the caller catches.
-            var response = client.SendAsync(request).Result;
-            var success = response.IsSuccessStatusCode;
-
-            Log.Debug(m => m("POST logentries response: {0} - '{1}'", (int) response.StatusCode, response.ReasonPhrase));
-            if (!response.IsSuccessStatusCode)
+            using (var client = CreateUnauthenticatedHttpClientFactory(Settings.LogManagerUri, Settings.ConnectionTimeout, null).CreateHttpClient())
+            using (var request = new HttpRequestMessage(HttpMethod.Post, "logentries"))
             {
-                Log.Debug(m => m("POST logentries error message: '{0}'", response.ReasonPhrase));
+                var jsonRequest = JsonConvert.SerializeObject(logEntriesForPost);
+                request.Content = new StringContent(jsonRequest, System.Text.Encoding.UTF8, "application/json");
+                // This blocks on .Result inside the sync task. A transport failure surfaces as
+                // AggregateException, which the caller catches.
+                using (var response = client.SendAsync(request).Result)
+                {
+                    var success = response.IsSuccessStatusCode;
+
+                    Log.Debug(m => m("POST logentries response: {0} - '{1}'", (int) response.StatusCode, response.ReasonPhrase));
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        Log.Debug(m => m("POST logentries error message: '{0}'", response.ReasonPhrase));
+                    }
+                    return success;
+                }
             }
-            return success;
         }
 
         private List<Item> GetItemsToSynchronize(string userId)

@@ -877,22 +877,26 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             lock (LockObject)
             {
                 this._connection.Execute("PRAGMA foreign_keys=OFF;");
-
-                using (LogUtils.TimedDebugLog(Log, ms => $"begin process property values in {ms} ms"))
+                try
                 {
-                    this.BeginProcessPropertyValues(userId);
+                    using (LogUtils.TimedDebugLog(Log, ms => $"begin process property values in {ms} ms"))
+                    {
+                        this.BeginProcessPropertyValues(userId);
+                    }
+
+                    this.ProcessPropertyValuesImpl(userId, propertyValues);
+
+                    using (LogUtils.TimedDebugLog(Log, ms => $"end process property values in {ms} ms"))
+                    {
+                        this.EndProcessPropertyValues(userId);
+                    }
                 }
-
-                this.ProcessPropertyValuesImpl(userId, propertyValues);
-
-                using (LogUtils.TimedDebugLog(Log, ms => $"end process property values in {ms} ms"))
+                finally
                 {
-                    this.EndProcessPropertyValues(userId);
+                    // Switches enforcement back on for the rest of the connection's life, also after
+                    // a failure. Every later write in this class expects foreign keys to be on.
+                    this._connection.Execute("PRAGMA foreign_keys=ON;");
                 }
-
-                // Switches enforcement back on for the rest of the connection's life. Every later
-                // write in this class expects foreign keys to be on.
-                this._connection.Execute("PRAGMA foreign_keys=ON;");
             }
         }
 
@@ -1324,18 +1328,21 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         /// <returns>The number of deleted users.</returns>
         public int DeleteUser(string userId)
         {
-            if (this.GetUser(userId) == null)
+            lock (LockObject)
             {
-                return 0;
+                if (this.GetUser(userId) == null)
+                {
+                    return 0;
+                }
+
+                this.InsertOrReplaceProxyUserImpl(new ProxyUser
+                {
+                    ProxyUserId = userId,
+                    UserId = null
+                });
+
+                return this._connection.Execute("DELETE FROM User WHERE UserId = ?", userId);
             }
-
-            this.InsertOrReplaceProxyUserImpl(new ProxyUser
-            {
-                ProxyUserId = userId,
-                UserId = null
-            });
-
-            return this._connection.Execute("DELETE FROM User WHERE UserId = ?", userId);
         }
         #endregion
 
@@ -1535,7 +1542,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         {
             lock (LockObject)
             {
-                return this._connection.Table<Sheet>().Where(x => x.UserId == userId);
+                return this._connection.Table<Sheet>().Where(x => x.UserId == userId).ToList();
             }
         }
 

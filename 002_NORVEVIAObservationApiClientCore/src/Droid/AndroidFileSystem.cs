@@ -40,18 +40,18 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
         /// </summary>
         public void MoveDirectory(string sourcePath, string destinationPath)
         {
-            // Trailing backslashes and spaces are trimmed so the plain string Replace below
-            // matches the start of each enumerated directory. Example: "a/src " becomes "a/src".
-            var trimmedSourcePath = sourcePath.TrimEnd('\\', ' ');
-            var trimmedTargetPath = destinationPath.TrimEnd('\\', ' ');
+            // Trailing slashes, backslashes and spaces are trimmed so the source path is a prefix
+            // of each enumerated directory. Example: "a/src/ " becomes "a/src".
+            var trimmedSourcePath = sourcePath.TrimEnd('\\', '/', ' ');
+            var trimmedTargetPath = destinationPath.TrimEnd('\\', '/', ' ');
 
             var files = from file in Directory.EnumerateFiles(trimmedSourcePath, "*", SearchOption.AllDirectories)
                         group file by Path.GetDirectoryName(file);
             foreach (var folder in files)
             {
-                // Replace acts on every occurrence, so a source path that appears again deeper in
-                // the tree is rewritten there too.
-                var targetFolder = folder.Key.Replace(trimmedSourcePath, trimmedTargetPath);
+                // Only the leading source path is replaced, so the same text deeper in the tree
+                // stays.
+                var targetFolder = trimmedTargetPath + folder.Key.Substring(trimmedSourcePath.Length);
                 EnsureDirectoryExists(targetFolder, pathIsDirectory: true);
 
                 foreach (var file in folder)
@@ -144,9 +144,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
         public void CopyTo(string targetPath, Stream inputStream)
         {
             EnsureDirectoryExists(targetPath, false);
-            // OpenWrite does not truncate, so a longer existing file keeps its trailing bytes past
-            // the copied data.
-            using (var fileStream = File.OpenWrite(targetPath))
+            // Create truncates an existing file, so no old bytes stay past the copied data.
+            using (var fileStream = File.Create(targetPath))
             {
                 inputStream.CopyTo(fileStream);
             }

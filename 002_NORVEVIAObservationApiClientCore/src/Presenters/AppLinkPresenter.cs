@@ -97,8 +97,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 		public void RemoveAllDataAndSaveNewSettings(IAppLinkView view)
 		{
 			// The backup is made before anything is deleted so the data can still be recovered
-			// afterwards.
-			ObservationApiContext.BackupDatabase();
+			// afterwards; an existing database that could not be backed up is not deleted.
+			if (!ObservationApiContext.BackupDatabase() && System.IO.File.Exists(ObservationApiContext.DatabasePath))
+			{
+				view.ShowError("The database could not be backed up. Please try again later");
+				return;
+			}
 			try
 			{
 				ObservationApiContext.FileSystem.DeleteFile(ObservationApiContext.DatabasePath);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -1191,7 +1192,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             return _photosBeingDownloaded.TryGetValue(photoId, out var isBeingDownloaded) && isBeingDownloaded;
         }
 
-        protected readonly IDictionary<string, bool> _photosBeingDownloaded = new Dictionary<string, bool>();
+        protected readonly IDictionary<string, bool> _photosBeingDownloaded = new ConcurrentDictionary<string, bool>();
         protected int _isDownloadingPhoto;
 
         public List<List<Photo>> GetPhotosGroupedByDayForProperty(string propertyId)
@@ -1253,7 +1254,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         /// <summary>
         /// Each connect replaces the connector with a new one and subscribes fresh handlers. A
-        /// failure thrown by ConnectDevice is only logged, and the connector stays in place.
+        /// failure thrown by ConnectDevice is logged and shown, and the connector is dropped.
         /// </summary>
         public void ConnectBluetoothScanner()
         {
@@ -1280,6 +1281,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                         Log.Warn(m => m(
                             "Exception during connect device with mac address {0}",
                             SelectedBluetoothScannerMacAddress), ex);
+                        _connector = null;
+                        ShowBluetoothErrorMessage(ex.Message, null, null);
                     }
                 }
             }

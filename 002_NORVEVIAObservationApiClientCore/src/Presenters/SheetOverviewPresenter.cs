@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
@@ -45,7 +46,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         /// and after OnPause.
         /// </summary>
         private Sheet[] _sheets = new Sheet[0];
-        private readonly IDictionary<string, bool> _sheetIsChangedMap = new Dictionary<string, bool>();
+        private readonly IDictionary<string, bool> _sheetIsChangedMap = new ConcurrentDictionary<string, bool>();
         private ObservationRound[] _observationRounds = new ObservationRound[0];
         private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
 
@@ -168,7 +169,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
             if (startDateTime.HasValue && endDateTime.HasValue)
             {
-                if (startDateTime == endDateTime)
+                if (startDateTime.Value.Date == endDateTime.Value.Date)
                 {
                     return startDateTime.Value.ToShortDateString();
                 }
@@ -259,9 +260,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 return;
             }
             
-            // A non-null task means a run is still going; the continuation resets it to null when
-            // the run ends, however it ends.
-            if (_synchronizeTask != null)
+            // A non-null, unfinished task means a run is still going; the continuation resets it
+            // to null when the run ends, however it ends, which may be before it is assigned.
+            if (_synchronizeTask != null && !_synchronizeTask.IsCompleted)
             {
                 view.ShowUnableToSynchronize("Unable to synchronize, Synchronization process still running. Please wait for it to finish");
                 Log.Warn(m => m("ExecuteSynchronisation - User attempted to start synchronization while _synchronizeTask still exists"));

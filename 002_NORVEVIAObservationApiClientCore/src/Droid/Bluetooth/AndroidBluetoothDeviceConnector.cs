@@ -71,8 +71,8 @@ namespace Norvevia.ObservationApi.Client.Core.Droid.Bluetooth
 
             if (bluetoothDevice == null)
             {
-                // Only reached for a null or empty address; other addresses go to the adapter's
-                // GetRemoteDevice call.
+                // Only reached for a null or empty address, or when there is no Bluetooth adapter;
+                // other addresses go to the adapter's GetRemoteDevice call.
                 throw new BluetoothException($"No device found with mac address {macAddress}");
             }
 
@@ -228,11 +228,10 @@ namespace Norvevia.ObservationApi.Client.Core.Droid.Bluetooth
                 return null;
             }
 
-            // DefaultAdapter is null on hardware without Bluetooth, and the next call would then
-            // fail.
+            // DefaultAdapter is null on hardware without Bluetooth, and then no device is found.
             var adapter = Android.Bluetooth.BluetoothAdapter.DefaultAdapter;
 
-            var device = adapter.GetRemoteDevice(macAddress);
+            var device = adapter?.GetRemoteDevice(macAddress);
 
             return device;
         }
