@@ -27,6 +27,9 @@ namespace QuaviNor.Tests
                 screen = device.Do("tap tabProperties");
                 Assert.Contains("TextView#propertyNameText \"Height (cm)\"\n          TextView#propertyValueText \"42\"\n          ImageView#photoIndicatorView drawable/obsapi_photo_indicator\n", screen);
                 Assert.Contains("TextView#pagingTextView \"2 / 2\"", device.Do("row rvProperties 6"));
+                device.Do("swipe itemViewPager 0");
+                device.Do("tap tabProperties");
+                Assert.Contains("TextView#pagingTextView \"2 / 2\"", device.Do("row rvProperties 6"));
                 Assert.Contains("TextView#txtKey \"Label ID\"\n        TextView#txtValue \"0001\"", device.Do("menu Show item info"));
             }
         }

@@ -107,6 +107,14 @@ namespace Android.Support.V4.View
 
         public virtual void SetCurrentItem(int item, bool smoothScroll)
         {
+            SelectPage(item);
+        }
+
+        /// <summary>
+        /// A swipe selects its page here, as Android's does, not through SetCurrentItem.
+        /// </summary>
+        private void SelectPage(int item)
+        {
             if (_adapter == null || _adapter.Count == 0)
                 return;
             item = Math.Max(0, Math.Min(item, _adapter.Count - 1));
@@ -126,7 +134,7 @@ namespace Android.Support.V4.View
                 return;
             var from = page > _currentItem ? _currentItem : page;
             PageScrolled?.Invoke(this, new PageScrolledEventArgs(from, 0.5f, Width / 2));
-            SetCurrentItem(page, true);
+            SelectPage(page);
             PageScrolled?.Invoke(this, new PageScrolledEventArgs(page, 0f, 0));
         }
 

@@ -92,7 +92,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
 			// Asking again for the page that is already current does nothing, so the adapter logic
 			// is not triggered a second time.
-			if (item == _index)
+			if (item == _index && item == CurrentItem)
 			{
                 Log.Debug(m => m("SetCurrentItem - skip"));
 				return;
