@@ -49,6 +49,7 @@ namespace QuaviNor.Tests
             using (var device = NorthField())
             {
                 device.Do("menu Overview");
+                Assert.StartsWith("activity ObservationOverviewActivity", device.Do("tap btnFind"));
                 Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 003\"", device.Do("type etSearch 003"));
                 device.Do("menu Scan barcode");
                 Assert.Contains("LinearLayout#llSelectedItemIndicator\n              LinearLayout#llContent\n                TextView#observationItemsListItemDisplayValue \"Plant 002\"", device.Do("scan 0002"));

@@ -245,8 +245,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
             ObservationOverviewPresenter.JumpToNextMatch(this, _searchBox.Text);
 
             var imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
-            // Window.CurrentFocus is null when no view has focus, which would throw here.
-            imm.HideSoftInputFromWindow(Window.CurrentFocus.WindowToken, 0);
+            // Window.CurrentFocus is null when no view has focus; there is then no keyboard to hide.
+            imm.HideSoftInputFromWindow(Window.CurrentFocus?.WindowToken, 0);
         }
 
         private void BtnFindOnClick(object sender, EventArgs eventArgs)
