@@ -912,10 +912,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
                     SetSelectedItemIndexInItemsList(0);
                 }
 
-                // The upper clamp uses the row count itself, which is one past the last row index.
-                if (this.SelectedItemIndex > this.CurrentValuesRecyclerViewItemCount)
+                // The upper clamp is the last row (the first one while the list has no rows).
+                if (this.SelectedItemIndex >= this.CurrentValuesRecyclerViewItemCount)
                 {
-                    SetSelectedItemIndexInItemsList(this.CurrentValuesRecyclerViewItemCount);
+                    SetSelectedItemIndexInItemsList(Math.Max(0, this.CurrentValuesRecyclerViewItemCount - 1));
                 }
 
                 ((LinearLayoutManager)this.CurrentValuesRecyclerView.GetLayoutManager()).ScrollToPositionWithOffset(this.SelectedItemIndex, 0);
