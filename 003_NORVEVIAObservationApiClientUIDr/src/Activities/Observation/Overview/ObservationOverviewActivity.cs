@@ -1101,9 +1101,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
             // The values list drives the item list: its first visible row and that row's top
             // offset are copied so both columns scroll in lockstep.
             int position = linearLayoutManager.FindFirstVisibleItemPosition();
-            // FindViewByPosition returns null when position is NoPosition, for example on an empty
-            // list, which would throw here.
-            int top = linearLayoutManager.FindViewByPosition(position).Top;
+            // FindViewByPosition returns null when no row is shown, for example on an empty list;
+            // there is then no row to line the item list up with.
+            var firstVisibleView = linearLayoutManager.FindViewByPosition(position);
+            if (firstVisibleView == null)
+                return;
+            int top = firstVisibleView.Top;
 
 
             _itemsLayoutManager.ScrollToPositionWithOffset(position, top);
