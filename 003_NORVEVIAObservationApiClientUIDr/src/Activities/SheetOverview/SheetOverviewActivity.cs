@@ -327,7 +327,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 			_searchView = searchMenu.JavaCast<SearchView>();
 
 			// register listeners
-			_searchView.QueryTextChange += (s, e) => _sheetArrayAdapter.Filter.InvokeFilter(e.NewText);
+			_searchView.QueryTextChange += (s, e) => _sheetArrayAdapter?.Filter.InvokeFilter(e.NewText);
 			_searchView.QueryTextSubmit += (s, e) =>
 			{
 				_searchView.ClearFocus();
