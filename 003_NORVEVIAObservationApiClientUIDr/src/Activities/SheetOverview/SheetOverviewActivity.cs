@@ -576,7 +576,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 				// The leading newline puts the cancellation notice on its own line under the
 				// progress message.
 				_currentCancellationText = string.Format("\n{0}", cancellingText);
-				UpdateMessage(_currentMessage);
+				UpdateMessage("{0}", _currentMessage);
 			}
 
 			private void SetCancelButtonEnabled(bool enabled)
