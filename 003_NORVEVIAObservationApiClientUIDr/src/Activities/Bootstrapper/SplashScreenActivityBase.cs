@@ -67,11 +67,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bootstrapper
 
         /// <summary>
         /// Permission checking runs on each resume. When everything is already granted, the
-        /// callback starts the presenter and opens login.
+        /// callback starts the presenter and opens login. The resume that follows a grant finds
+        /// the splash already finishing, as OnRequestPermissionsResult has opened login.
         /// </summary>
         protected override void OnResume()
         {
             base.OnResume();
+            if (IsFinishing)
+                return;
 
             ObsApiPermissionsChecker.CheckRequiredRuntimePermissions(this, () =>
                                                                          {
