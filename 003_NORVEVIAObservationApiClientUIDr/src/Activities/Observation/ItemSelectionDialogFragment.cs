@@ -37,8 +37,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             args.PutString(ArgsContextId, contextId);
             args.PutString(ArgsBarcode, barcode);
             // _items is kept only in a field, not in Arguments, so it is gone if the system
-            // recreates the fragment. In that case the count in the title and the adapter would
-            // get null.
+            // recreates the fragment. OnCreate then closes the recreated dialog.
             return new ItemSelectionDialogFragment() { _items = items, Arguments = args };
         }
 
@@ -91,6 +90,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             base.OnCreate(savedInstanceState);
             SetStyle(DialogFragment.StyleNoTitle, Theme);
+            if (_items == null)
+            {
+                _items = new List<ListViewSheetItem>();
+                Dismiss();
+            }
         }
 
         public override void OnStart()
