@@ -77,8 +77,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             base.OnActivityCreated(savedInstanceState);
             _propertiesLayoutManager = new LinearLayoutManager(Activity);
             _propertiesRecyclerView.SetLayoutManager(_propertiesLayoutManager);
-            // The adapter starts with no items. SetItems fills it later.
-            _propertiesRecyclerAdapter = new PropertyRecyclerAdapter(Presenter, null);
+            // The adapter starts with no items, unless SetItems came first and made it already.
+            _propertiesRecyclerAdapter = _propertiesRecyclerAdapter ?? new PropertyRecyclerAdapter(Presenter, null);
             _propertiesRecyclerAdapter.OnListViewPropertyItemClicked += OnListViewPropertyItemClicked;
             _propertiesRecyclerView.SetAdapter(_propertiesRecyclerAdapter);
         }
