@@ -73,7 +73,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             ThumbImageView.SetImageResource(Resource.Drawable.placeholder);
             
             // Each bind starts a new load, and nothing cancels the earlier one. A slower earlier
-            // load can therefore finish last on a reused holder.
+            // load that finishes last on a reused holder is dropped, as the holder shows another
+            // photo by then.
             var thumbLoadTask = new LoadPhotoAsyncTask(this, pictureUtility);
             thumbLoadTask.Execute(photo);
         }
@@ -85,11 +86,13 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             /// Held weakly so a pending load does not keep a discarded holder alive.
             /// </summary>
             private readonly WeakReference _imageViewWeak;
+            private readonly Photo _photo;
 
             public LoadPhotoAsyncTask(ThumbnailViewHolder imageView, AndroidPictureUtility pictureUtility)
             {
                 _pictureUtility = pictureUtility;
                 _imageViewWeak = new WeakReference(imageView);
+                _photo = imageView.Photo;
             }
 
             protected override Bitmap RunInBackground(params Photo[] @params)
@@ -108,7 +111,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
                 if (_imageViewWeak != null)
                 {
                     var holder = _imageViewWeak.Get() as ThumbnailViewHolder;
-                    if (holder != null)
+                    if (holder != null && holder.Photo == _photo)
                     {
                         holder.SetImageBitmap(result);
                     }
