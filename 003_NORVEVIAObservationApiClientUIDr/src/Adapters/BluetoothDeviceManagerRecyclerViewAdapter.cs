@@ -71,7 +71,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             // This is ugly with Xamarin, but how do you get the index position in the click handler?
             BluetoothDeviceViewHolder holder = v.Tag as BluetoothDeviceViewHolder;
 
-            if (holder != null)
+            // A row tapped again before the rebinding layout pass has no adapter position yet.
+            if (holder != null && holder.AdapterPosition != RecyclerView.NoPosition)
             {
                 OnPostionClicked(holder.AdapterPosition);
             }
