@@ -175,7 +175,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
 
         /// <summary>
         /// Position 0 gets a fixed height. The trailing placeholder fills the rest of the visible
-        /// area, or collapses to 0 when content is taller than the view plus one placeholder.
+        /// area, or collapses to 0 when content is taller than the view.
         /// Example: view height 1000, content 700 gives 300.
         /// </summary>
         private int CalculatePlaceHolderHeight(int position)
@@ -193,7 +193,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
                 return 0;
             }
 
-            return listViewHeight - _contentHeight;
+            return Math.Max(0, listViewHeight - _contentHeight);
         }
 
         public override void OnAttachedToRecyclerView(RecyclerView recyclerView)
