@@ -217,7 +217,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
                 if (resultCode == Result.Ok && data != null)
                 {
                     var uri = data.Data;
-                    var inputStream = Context.ContentResolver.OpenInputStream(uri);
+                    using var inputStream = Context.ContentResolver.OpenInputStream(uri);
 
                     var photoIdentifier = _pictureStack.Pop();
                     var fileName = System.IO.Path.Combine(ObservationApiContext.Settings.PhotoDirectory,
