@@ -212,8 +212,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
         {
             try
             {
-                // A cancelled pick leaves its photo on the stack, so the next result pops that
-                // older entry.
+                // A cancelled pick pops its photo too, so the next result gets its own entry.
                 if (resultCode == Result.Ok && data != null)
                 {
                     var uri = data.Data;
@@ -226,6 +225,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
                     // when the pick was started.
                     ObservationApiContext.FileSystem.CopyTo(fileName, inputStream);
                     PictureTaken(photoIdentifier);
+                }
+                else if (_pictureStack.Any())
+                {
+                    _pictureStack.Pop();
                 }
             }
             catch (Java.IO.IOException ex)
