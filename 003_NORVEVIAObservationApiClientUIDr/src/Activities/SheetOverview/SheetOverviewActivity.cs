@@ -327,7 +327,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 			_searchView = searchMenu.JavaCast<SearchView>();
 
 			// register listeners
-			_searchView.QueryTextChange += (s, e) => _sheetArrayAdapter.Filter.InvokeFilter(e.NewText);
+			_searchView.QueryTextChange += (s, e) => _sheetArrayAdapter?.Filter.InvokeFilter(e.NewText);
 			_searchView.QueryTextSubmit += (s, e) =>
 			{
 				_searchView.ClearFocus();
@@ -576,7 +576,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 				// The leading newline puts the cancellation notice on its own line under the
 				// progress message.
 				_currentCancellationText = string.Format("\n{0}", cancellingText);
-				UpdateMessage(_currentMessage);
+				UpdateMessage("{0}", _currentMessage);
 			}
 
 			private void SetCancelButtonEnabled(bool enabled)

@@ -245,8 +245,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
             ObservationOverviewPresenter.JumpToNextMatch(this, _searchBox.Text);
 
             var imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
-            // Window.CurrentFocus is null when no view has focus, which would throw here.
-            imm.HideSoftInputFromWindow(Window.CurrentFocus.WindowToken, 0);
+            // Window.CurrentFocus is null when no view has focus; there is then no keyboard to hide.
+            imm.HideSoftInputFromWindow(Window.CurrentFocus?.WindowToken, 0);
         }
 
         private void BtnFindOnClick(object sender, EventArgs eventArgs)
@@ -912,10 +912,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
                     SetSelectedItemIndexInItemsList(0);
                 }
 
-                // The upper clamp uses the row count itself, which is one past the last row index.
-                if (this.SelectedItemIndex > this.CurrentValuesRecyclerViewItemCount)
+                // The upper clamp is the last row (the first one while the list has no rows).
+                if (this.SelectedItemIndex >= this.CurrentValuesRecyclerViewItemCount)
                 {
-                    SetSelectedItemIndexInItemsList(this.CurrentValuesRecyclerViewItemCount);
+                    SetSelectedItemIndexInItemsList(Math.Max(0, this.CurrentValuesRecyclerViewItemCount - 1));
                 }
 
                 ((LinearLayoutManager)this.CurrentValuesRecyclerView.GetLayoutManager()).ScrollToPositionWithOffset(this.SelectedItemIndex, 0);
@@ -1101,9 +1101,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
             // The values list drives the item list: its first visible row and that row's top
             // offset are copied so both columns scroll in lockstep.
             int position = linearLayoutManager.FindFirstVisibleItemPosition();
-            // FindViewByPosition returns null when position is NoPosition, for example on an empty
-            // list, which would throw here.
-            int top = linearLayoutManager.FindViewByPosition(position).Top;
+            // FindViewByPosition returns null when no row is shown, for example on an empty list;
+            // there is then no row to line the item list up with.
+            var firstVisibleView = linearLayoutManager.FindViewByPosition(position);
+            if (firstVisibleView == null)
+                return;
+            int top = firstVisibleView.Top;
 
 
             _itemsLayoutManager.ScrollToPositionWithOffset(position, top);
