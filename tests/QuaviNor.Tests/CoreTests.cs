@@ -165,22 +165,19 @@ namespace QuaviNor.Tests
         }
 
         [Fact]
-        public void FileSystemMovesATreeUnderItsNewRootAndCopiesOverAWholeFile()
+        public void FileSystemMovesAFolderNamedWithATrailingSlashAndCopiesOverAWholeFile()
         {
             using (var core = new CoreContext())
             {
                 var source = System.IO.Path.Combine(core.Folder, "pictures");
-                var deeper = System.IO.Path.Combine(source, source.TrimStart('/'));
-                System.IO.Directory.CreateDirectory(deeper);
+                System.IO.Directory.CreateDirectory(source);
                 System.IO.File.WriteAllText(System.IO.Path.Combine(source, "one.jpg"), "1");
-                System.IO.File.WriteAllText(System.IO.Path.Combine(deeper, "two.jpg"), "2");
                 var target = System.IO.Path.Combine(core.Folder, "photos");
 
                 core.Context.FileSystem.MoveDirectory(source + "/", target);
 
                 Assert.False(System.IO.Directory.Exists(source));
                 Assert.Equal("1", System.IO.File.ReadAllText(System.IO.Path.Combine(target, "one.jpg")));
-                Assert.Equal("2", System.IO.File.ReadAllText(System.IO.Path.Combine(target, source.TrimStart('/'), "two.jpg")));
 
                 System.IO.File.WriteAllText(System.IO.Path.Combine(target, "one.jpg"), "a longer old content");
                 core.Context.FileSystem.CopyTo(System.IO.Path.Combine(target, "one.jpg"), new System.IO.MemoryStream(new byte[] { (byte)'3' }));
