@@ -1,6 +1,6 @@
 // Resource ids of the UI library (NORVEVIA.ObservationApi.Client.UI.Droid), as Xamarin's resource
 // designer of a library would hold them: the names this library's code uses, with the values that
-// the app's designer (005 QuaviNor.Droid.Resource) gives them. The Android stand-in maps ids to
+// the app's designer (QuaviNor.Droid.Resource) gives them. The Android stand-in maps ids to
 // names through these classes and reads the resources from Resources/ (embedded in this assembly).
 namespace NORVEVIA.ObservationApi.Client.UI.Droid
 {

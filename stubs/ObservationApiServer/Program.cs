@@ -1,6 +1,6 @@
 // A replacement for the servers the app talks to (the Observation API and the log manager),
 // written for running the app here. It follows ../shared/gaps/server.md: paths, headers,
-// statuses and JSON shapes are the ones the client in 002 uses.
+// statuses and JSON shapes are the ones the client in the core library uses.
 using System;
 using System.IO;
 using System.Text;

@@ -2,7 +2,7 @@
 // looks them up by id; here the ids come from the Resource designer classes of the app's
 // assemblies (found by reflection: a class named Resource with nested kinds such as Layout, Id,
 // String), and the resource files are the XML files each app assembly embeds under the logical
-// name "Resources/<kind>/<name>.xml" (its csproj embeds Resources/**/*.xml, and 005 its
+// name "Resources/<kind>/<name>.xml" (its csproj embeds Resources/**/*.xml, and the app its
 // Properties/AndroidManifest.xml as "AndroidManifest.xml").
 using System;
 using System.Collections.Generic;
