@@ -128,8 +128,7 @@ namespace QuaviNor.Droid
         private static string GetDatabasePath()
         {
             var personalFolder = GetPersonalFolderPath();
-            string databasePath = System.IO.Path.Combine(personalFolder, "ebridafield.db3");
-            return databasePath;
+            return System.IO.Path.Combine(personalFolder, "ebridafield.db3");
         }
 
         private static string GetPersonalFolderPath()
