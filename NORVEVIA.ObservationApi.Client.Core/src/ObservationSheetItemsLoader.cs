@@ -865,7 +865,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
 			// Single-value properties use one fixed round id instead of the sheet's round.
 			// Lookups, sorting and photo permissions must use this same rule.
-			return property.IsSingleValueProperty ? "d7b5e0f6-c858-414b-bf24-cb24029f45b1" : sheetObservationRoundId;
+			return property.IsSingleValueProperty ? DbContext.SingleValuePropertyContainerId : sheetObservationRoundId;
 		}
 
 		public void LoadPropertyValuesAndPhotosForItems(IObservationOverviewView view, int firstItemPositionToLoad, int lastItemPositionToLoad)
@@ -1584,7 +1584,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			}
 
 			// This mirrors GetPropertyObservationRoundId and must stay in step with it.
-			var observationRound = property.IsSingleValueProperty ? "d7b5e0f6-c858-414b-bf24-cb24029f45b1" : Sheet.ObservationRoundId;
+			var observationRound = property.IsSingleValueProperty ? DbContext.SingleValuePropertyContainerId : Sheet.ObservationRoundId;
 			List<PropertyValue> propertyValues;
 
 			using (var ctx = Context.DbContextFactory.Create())
