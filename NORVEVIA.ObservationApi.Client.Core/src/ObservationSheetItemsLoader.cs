@@ -352,7 +352,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			_codeTableValueIdDisplayNameMap = new Dictionary<string, string>();
 
 			var codeTableIds = Properties
-				.Where(p => p.PropertyTypeId == "codetablevalue")
+				.Where(p => p.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 				.Select(p =>
 				{
 					var codeTableValueConstraints = p.Constraints as CodeTableValueConstraints;
@@ -1496,7 +1496,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
 			var value = propertyValue.Value.ToValueString();
 
-			if (property.PropertyTypeId == "codetablevalue")
+			if (property.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 			{
 				// Unknown code table value ids show as empty text.
 				var displayValue = CodeTableValueIdDisplayNameMap.ContainsKey(value) ? CodeTableValueIdDisplayNameMap[value] : string.Empty;
@@ -1612,7 +1612,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		private IEnumerable<CodeTableValue> GetCodeTableValuesForProperty(SheetPropertyView property)
 		{
 			var codeTableValues = new CodeTableValue[0];
-			if (property.PropertyTypeId == "codetablevalue")
+			if (property.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 			{
 				var codeTableValueConstraints = property.Constraints as CodeTableValueConstraints;
 				if (codeTableValueConstraints == null)
