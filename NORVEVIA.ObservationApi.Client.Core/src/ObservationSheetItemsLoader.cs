@@ -351,7 +351,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		{
 			_codeTableValueIdDisplayNameMap = new Dictionary<string, string>();
 
-			var codeTableIds = Properties
+			var codeTableValues = Properties
 				.Where(p => p.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 				.Select(p =>
 				{
@@ -368,7 +368,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 				.Distinct()
 				.ToArray()
 				.Select(GetCodeTableValues).SelectMany(codetablevalues => codetablevalues);
-			foreach (var codeTableValue in codeTableIds)
+			foreach (var codeTableValue in codeTableValues)
 			{
 				// Add throws if two code tables share a value id.
 				_codeTableValueIdDisplayNameMap.Add(codeTableValue.CodeTableValueId, codeTableValue.DisplayValue);
