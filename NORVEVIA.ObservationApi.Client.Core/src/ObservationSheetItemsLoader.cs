@@ -1369,7 +1369,6 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		// virtual so testcases can overload it so the systemclock doesn't mess with the resultset....
 		protected virtual DateTime GetObservationDateTime(string sheetId, string itemId, string propertyId)
 		{
-			// Virtual so tests can set a fixed time.
 			return DateTime.UtcNow;
 		}
 
