@@ -341,7 +341,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
                 serviceInformation = context.GetServiceInformation();
             }
 
-            if (int.TryParse(serviceInformation.GetAppSettingValue("item.displayvalue.maxlength"), out int maxlength))
+            if (int.TryParse(serviceInformation.GetAppSettingValue(DataTransferObjects.AppSettingsConstants.ItemDisplayValueMaxLength), out int maxlength))
             {
                 return maxlength;
             }
@@ -510,7 +510,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
             // The length limit applies only when the service setting parses as an integer. A
             // missing or non-numeric setting means no limit.
-            if (int.TryParse(serviceInformation.GetAppSettingValue("item.displayvalue.maxlength"), out int maxlength)
+            if (int.TryParse(serviceInformation.GetAppSettingValue(DataTransferObjects.AppSettingsConstants.ItemDisplayValueMaxLength), out int maxlength)
                 && view.CalculatedDisplayValue.Length > maxlength)
             {
                 validationErrors.Add($"{Translator.Translate("subitem", true)} id length must be less than or equal to {maxlength} characters");
@@ -1027,8 +1027,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         /// Both the server feature and the sheet must allow sub-items. Reading
         /// Sheet.AllowAddSubitems requires a loaded sheet.
         /// </summary>
-        public bool IsAddSubitemEnabled => SelectedListViewSheetItem != null && IsFeatureSupported("subitems.add") && Sheet.AllowAddSubitems;
-        public bool IsSubitemsSupported => IsFeatureSupported("subitems.add") && Sheet.AllowAddSubitems;
+        public bool IsAddSubitemEnabled => SelectedListViewSheetItem != null && IsFeatureSupported(DataTransferObjects.SupportedFeatureConstants.AddSubitems) && Sheet.AllowAddSubitems;
+        public bool IsSubitemsSupported => IsFeatureSupported(DataTransferObjects.SupportedFeatureConstants.AddSubitems) && Sheet.AllowAddSubitems;
 
         /// <summary>
         /// Only new, locally created items can be edited or deleted.
