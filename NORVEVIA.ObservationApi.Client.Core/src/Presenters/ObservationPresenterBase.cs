@@ -1090,12 +1090,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         {
             Log.Debug(m => m("Looking for items containing: {0}", searchTerm));
 
-            var su = new SearchUtility();
-            var result = su.FindNextStringWithMatch(SheetItemLoader.RefinedListViewSheetItems, SelectedListViewSheetItem, searchTerm, 
+            var searchUtility = new SearchUtility();
+            var result = searchUtility.FindNextStringWithMatch(SheetItemLoader.RefinedListViewSheetItems, SelectedListViewSheetItem, searchTerm, 
                 sheetItem => sheetItem.Item.DisplayValue);
             if (result == null)
             {
-                result = su.FindNextStringWithMatch(SheetItemLoader.RefinedListViewSheetItems, SelectedListViewSheetItem, searchTerm,
+                result = searchUtility.FindNextStringWithMatch(SheetItemLoader.RefinedListViewSheetItems, SelectedListViewSheetItem, searchTerm,
                     sheetItem => sheetItem.Item.Barcode ?? "");
             }
 
