@@ -369,12 +369,10 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         protected override void UpdateRefineButtonText()
         {
-            // This updates the observation view, not the items view, despite the local variable's
-            // name.
-            var activeItemsView = ActiveObservationView;
-            if (activeItemsView != null)
+            var observationView = ActiveObservationView;
+            if (observationView != null)
             {
-                activeItemsView.SetRefineButtonActive(SheetItemLoader.IsRefinementActive);
+                observationView.SetRefineButtonActive(SheetItemLoader.IsRefinementActive);
             }
             else
             {
@@ -386,10 +384,10 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         protected override void AfterSubitemDeletedImpl(ObservationSheetItemsLoader.SubitemActionResult deleteResult)
         {
-            var activeItemsView = ActiveObservationView;
-            if (activeItemsView != null)
+            var observationView = ActiveObservationView;
+            if (observationView != null)
             {
-                NavigateToItem(activeItemsView, deleteResult.ListViewSheetItem);
+                NavigateToItem(observationView, deleteResult.ListViewSheetItem);
             }
             else
             {
@@ -399,12 +397,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
 
         protected override void AfterSubitemUpdatedImpl(ObservationSheetItemsLoader.SubitemUpdateResult result)
         {
-            var activeItemsView = ActiveObservationView;
-            if (activeItemsView != null)
+            var observationView = ActiveObservationView;
+            if (observationView != null)
             {
-                activeItemsView.NotifyItemsChanged(result.StartIndex, result.UpdatedListViewSheetItems);
+                observationView.NotifyItemsChanged(result.StartIndex, result.UpdatedListViewSheetItems);
 
-                NavigateToItem(activeItemsView, result.UpdatedListViewSheetItem);
+                NavigateToItem(observationView, result.UpdatedListViewSheetItem);
             }
             else
             {
