@@ -411,8 +411,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
         {
             if (ActiveObservationOverviewView != null)
             {
-                ((IHasBluetoothDeviceSelectorOptionView) ActiveObservationOverviewView)
-                    .ShowBluetoothErrorMessage(message, actionText, buttonAction);
+                ActiveObservationOverviewView.ShowBluetoothErrorMessage(message, actionText, buttonAction);
             }
         }
 
@@ -486,8 +485,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
         {
             if (ActiveObservationOverviewView != null)
             {
-                ((IRefinableView) ActiveObservationOverviewView)
-                    .ShowMessageToUser(title, message, ReopenLastPropertyDialog);
+                ActiveObservationOverviewView.ShowMessageToUser(title, message, ReopenLastPropertyDialog);
             }
         }
 
