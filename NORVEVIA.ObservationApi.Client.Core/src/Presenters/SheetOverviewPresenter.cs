@@ -37,8 +37,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         private const string MessageTimeout =
             "A connection timeout occured while downloading the data. Try increasing the 'Connection timeout' value in the 'Settings' screen.";
 
-        private NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView _activeSheetOverviewView;
-        private NORVEVIA.ObservationApi.Client.Core.Interfaces.ISynchronisationDialog _synchronisationDialog;
+        private ISheetOverviewView _activeSheetOverviewView;
+        private ISynchronisationDialog _synchronisationDialog;
         private Task _synchronizeTask;
         private CancellationTokenSource _cancellationToken;
         /// <summary>
@@ -50,7 +50,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         private ObservationRound[] _observationRounds = new ObservationRound[0];
         private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
 
-        protected NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView ActiveSheetOverviewView
+        protected ISheetOverviewView ActiveSheetOverviewView
         {
             get { return _activeSheetOverviewView; }
             set { _activeSheetOverviewView = value; }
@@ -62,7 +62,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             Log.Debug(m => m("SheetOverviewPresenter"));           
         }
 
-        public void OnResume(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view)
+        public void OnResume(ISheetOverviewView view)
         {
             Log.Debug(m => m("OnResume"));
             
@@ -98,7 +98,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
         /// Throws ApplicationException when no view is active, before any online or running-task
         /// check.
         /// </summary>
-        public void Synchronize(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view)
+        public void Synchronize(ISheetOverviewView view)
         {
             EnsureActiveSheetOverviewViewIsNotNull();
             Log.Debug(m => m("Synchronize"));
@@ -215,7 +215,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             }
         }
 
-        public void OnPause(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view)
+        public void OnPause(ISheetOverviewView view)
         {
             Log.Debug(m => m("OnPause"));
 
@@ -228,7 +228,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             _observationRounds = new ObservationRound[0];
             _sheetIsChangedMap.Clear();
         }
-        public void OnDestroy(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view)
+        public void OnDestroy(ISheetOverviewView view)
         {
             ActiveSheetOverviewView = null;
         }
@@ -252,7 +252,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             _synchronizeTask?.Wait();
         }
         
-        private void ExecuteSynchronisation(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view)
+        private void ExecuteSynchronisation(ISheetOverviewView view)
         {
             if (!ObservationApiContext.Settings.IsOnline)
             {
@@ -373,7 +373,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             });
         }
 
-        private void HandleSynchronisationException(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view, string message, Exception e)
+        private void HandleSynchronisationException(ISheetOverviewView view, string message, Exception e)
         {
             var isOnline = ObservationApiContext.Settings.IsOnline;
             var exceptionToCheck = e;
@@ -400,7 +400,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             Log.Error(m => m("{0}. user is online: {1}", message, isOnline), e);
         }
 
-        private void HandleUnauthorizedException(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view, string message, Exception e)
+        private void HandleUnauthorizedException(ISheetOverviewView view, string message, Exception e)
         {
             Log.Info(m => m("{0}. user is no longer authorized: {1}",
                     message,
@@ -447,7 +447,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters
             get { return _observationRounds; }
         }
 
-        private void InitializeSheets(NORVEVIA.ObservationApi.Client.Core.Interfaces.Views.ISheetOverviewView view)
+        private void InitializeSheets(ISheetOverviewView view)
         {
             using (var db = ObservationApiContext.DbContextFactory.Create())
             {
