@@ -18,8 +18,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Presenters {
         public void OnCreate(ITipsView view) {
             Log.Info(m => m("TipsPresenter - OnCreate"));
 
-            TipsCollection c = TipsLoader.GetTipsCollection();
-            view.SetTips(c);
+            TipsCollection tips = TipsLoader.GetTipsCollection();
+            view.SetTips(tips);
         }
     }
 }
