@@ -35,7 +35,6 @@ namespace NORVEVIA.ObservationApi.Client.Core
             get
             {
                 // The refusal message is discarded. Only the yes/no answer is needed here.
-                string _;
                 return SheetItemLoader.IsItemRefinementAllowed(ItemRefinement.Subitems, out _);
             }
         }
