@@ -351,8 +351,8 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		{
 			_codeTableValueIdDisplayNameMap = new Dictionary<string, string>();
 
-			var codeTableIds = Properties
-				.Where(p => p.PropertyTypeId == "codetablevalue")
+			var codeTableValues = Properties
+				.Where(p => p.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 				.Select(p =>
 				{
 					var codeTableValueConstraints = p.Constraints as CodeTableValueConstraints;
@@ -368,7 +368,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 				.Distinct()
 				.ToArray()
 				.Select(GetCodeTableValues).SelectMany(codetablevalues => codetablevalues);
-			foreach (var codeTableValue in codeTableIds)
+			foreach (var codeTableValue in codeTableValues)
 			{
 				// Add throws if two code tables share a value id.
 				_codeTableValueIdDisplayNameMap.Add(codeTableValue.CodeTableValueId, codeTableValue.DisplayValue);
@@ -865,7 +865,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
 			// Single-value properties use one fixed round id instead of the sheet's round.
 			// Lookups, sorting and photo permissions must use this same rule.
-			return property.IsSingleValueProperty ? "d7b5e0f6-c858-414b-bf24-cb24029f45b1" : sheetObservationRoundId;
+			return property.IsSingleValueProperty ? DbContext.SingleValuePropertyContainerId : sheetObservationRoundId;
 		}
 
 		public void LoadPropertyValuesAndPhotosForItems(IObservationOverviewView view, int firstItemPositionToLoad, int lastItemPositionToLoad)
@@ -1369,7 +1369,6 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		// virtual so testcases can overload it so the systemclock doesn't mess with the resultset....
 		protected virtual DateTime GetObservationDateTime(string sheetId, string itemId, string propertyId)
 		{
-			// Virtual so tests can set a fixed time.
 			return DateTime.UtcNow;
 		}
 
@@ -1496,7 +1495,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 
 			var value = propertyValue.Value.ToValueString();
 
-			if (property.PropertyTypeId == "codetablevalue")
+			if (property.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 			{
 				// Unknown code table value ids show as empty text.
 				var displayValue = CodeTableValueIdDisplayNameMap.ContainsKey(value) ? CodeTableValueIdDisplayNameMap[value] : string.Empty;
@@ -1584,7 +1583,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 			}
 
 			// This mirrors GetPropertyObservationRoundId and must stay in step with it.
-			var observationRound = property.IsSingleValueProperty ? "d7b5e0f6-c858-414b-bf24-cb24029f45b1" : Sheet.ObservationRoundId;
+			var observationRound = property.IsSingleValueProperty ? DbContext.SingleValuePropertyContainerId : Sheet.ObservationRoundId;
 			List<PropertyValue> propertyValues;
 
 			using (var ctx = Context.DbContextFactory.Create())
@@ -1612,7 +1611,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
 		private IEnumerable<CodeTableValue> GetCodeTableValuesForProperty(SheetPropertyView property)
 		{
 			var codeTableValues = new CodeTableValue[0];
-			if (property.PropertyTypeId == "codetablevalue")
+			if (property.PropertyTypeId == PropertyTypeConstants.Codetablevalue)
 			{
 				var codeTableValueConstraints = property.Constraints as CodeTableValueConstraints;
 				if (codeTableValueConstraints == null)
