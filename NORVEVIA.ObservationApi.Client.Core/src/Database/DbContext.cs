@@ -3405,48 +3405,48 @@ WHERE EXISTS (
         /// </summary>
         private class SqliteVersionHolder
         {
-            private readonly int _x;
-            private readonly int _y;
-            private readonly int _z;
+            private readonly int _major;
+            private readonly int _minor;
+            private readonly int _patch;
 
-            private int X
+            private int Major
             {
                 get
                 {
-                    return this._x;
+                    return this._major;
                 }
             }
 
-            private int Y
+            private int Minor
             {
                 get
                 {
-                    return this._y;
+                    return this._minor;
                 }
             }
 
-            private int Z
+            private int Patch
             {
                 get
                 {
-                    return this._z;
+                    return this._patch;
                 }
             }
 
             /// <summary>
-            /// Splits a packed version number: 3008002 gives x = 3, y = 3008 - 3000 = 8, z =
-            /// 3008002 - 3000000 - 8000 = 2, shown as "3.8.2".
+            /// Splits a packed version number: 3008002 gives major = 3, minor = 3008 - 3000 = 8,
+            /// patch = 3008002 - 3000000 - 8000 = 2, shown as "3.8.2".
             /// </summary>
             public SqliteVersionHolder(int sqliteVersionNumber)
             {
-                this._x = sqliteVersionNumber / 1000000;
-                this._y = (sqliteVersionNumber / 1000) - (this._x * 1000);
-                this._z = sqliteVersionNumber - (this._x * 1000000) - (this._y * 1000);
+                this._major = sqliteVersionNumber / 1000000;
+                this._minor = (sqliteVersionNumber / 1000) - (this._major * 1000);
+                this._patch = sqliteVersionNumber - (this._major * 1000000) - (this._minor * 1000);
             }
 
             public override string ToString()
             {
-                return string.Format("{0}.{1}.{2}", this.X, this.Y, this.Z);
+                return string.Format("{0}.{1}.{2}", this.Major, this.Minor, this.Patch);
             }
         }
 
