@@ -87,11 +87,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
 
             // Subclasses fill a separate dictionary, so they can add or override entries but
             // cannot remove built-in ones.
-            var tmp = new Dictionary<string, IGetValueStrategy>();
-            this.RegisterCustomValueStrategies(tmp);
-            foreach (var tmpPair in tmp)
+            var customStrategyMap = new Dictionary<string, IGetValueStrategy>();
+            this.RegisterCustomValueStrategies(customStrategyMap);
+            foreach (var customStrategy in customStrategyMap)
             {
-                strategyMap[tmpPair.Key] = tmpPair.Value;
+                strategyMap[customStrategy.Key] = customStrategy.Value;
             }
 
             return strategyMap;
@@ -113,11 +113,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                 {"codetablevalue", new GenericGetPropertyConstraintsStrategy<CodeTableValueConstraints>(true)},
             };
 
-            var tmp = new Dictionary<string, IGetPropertyConstraintsStrategy>();
-            this.RegisterCustomConstraintsStrategies(tmp);
-            foreach (var tmpPair in tmp)
+            var customStrategyMap = new Dictionary<string, IGetPropertyConstraintsStrategy>();
+            this.RegisterCustomConstraintsStrategies(customStrategyMap);
+            foreach (var customStrategy in customStrategyMap)
             {
-                strategyMap[tmpPair.Key] = tmpPair.Value;
+                strategyMap[customStrategy.Key] = customStrategy.Value;
             }
 
             return strategyMap;
@@ -854,12 +854,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         /// The message combines the result name with the connection's last SQLite error text, which
         /// is read right after the failed step while it still describes that step.
         /// </summary>
-        private void RaiseErrorException(string errorMessage, SQLite3.Result insertResult)
+        private void RaiseErrorException(string errorMessage, SQLite3.Result result)
         {
             var message = string.Format(
                 "{0}: {1} - '{2}'",
                 errorMessage,
-                Enum.GetName(typeof(SQLite3.Result), insertResult),
+                Enum.GetName(typeof(SQLite3.Result), result),
                 SQLite3.GetErrmsg(this._connection.Handle));
 
             Log.Error(m => m(message));
@@ -995,9 +995,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             // also bind propertyvalueid for where clause
             SQLite3.BindText(updateStatement, ++bindingIndex, propertyValue.PropertyValueId, -1, new IntPtr(-1));
 
-            var insertResult = SQLite3.Step(updateStatement);
+            var updateResult = SQLite3.Step(updateStatement);
             SQLite3.Reset(updateStatement);
-            return insertResult;
+            return updateResult;
         }
 
         /// <summary>
@@ -2374,7 +2374,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                 var primaryKeyColumnMap = this.GetPrimaryKeyColumnNames(objType);
                 var map = this._connection.GetMapping(objType);
                 var pkValues = primaryKeyColumnMap.PrimaryKeyColumns.Select(x => x.GetValue(obj));
-                var q = string.Format(
+                var command = string.Format(
                     "delete from [{0}] where {1} ",
                     map.TableName,
                     string.Join(" and ", primaryKeyColumnMap.PrimaryKeyColumns.Select(x => string.Format("[{0}] = ?", x.Name))));
@@ -2382,7 +2382,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                 int count;
                 try
                 {
-                    count = this._connection.Execute(q, pkValues.ToArray());
+                    count = this._connection.Execute(command, pkValues.ToArray());
                 }
                 catch (SQLiteException ex)
                 {
