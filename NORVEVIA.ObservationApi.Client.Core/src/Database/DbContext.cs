@@ -744,7 +744,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             Log.Warn(m => m("InsertPropertyValueWrapperImpl - unable to insert property value, ext. error code: {0} - '{1}'", (int)extendedResult, extendedResultName));
 
             // Constraint (unique) violation?
-            if ((int)extendedResult == 2067 || string.IsNullOrWhiteSpace(extendedResultName))
+            if (extendedResult == SQLite3.ExtendedResult.ConstraintUnique || string.IsNullOrWhiteSpace(extendedResultName))
             {
                 var findPropertyValueByNaturalKeyResult =
                     this._connection.Query<InsertPropertyValueCheckItemPropertyObservationRoundConstraintResult>(
