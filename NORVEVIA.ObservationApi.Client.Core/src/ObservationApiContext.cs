@@ -310,8 +310,8 @@ namespace NORVEVIA.ObservationApi.Client.Core
             {
                 connection.InsertOrReplace(new ApplicationInfo
                 {
-                    Name = "IsRestoredDatabase",
-                    Value = "1"
+                    Name = ApplicationInfoConstants.IsRestoredDatabaseString,
+                    Value = ApplicationInfoConstants.BooleanStringTrue
                 });
             }
         }
@@ -422,7 +422,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
         private static bool IsRestoredDatabase(string databasePath)
         {
             string isRestoredDatabaseValue;
-            return DbContext.TryGetApplicationInfoValue(databasePath, "IsRestoredDatabase", out isRestoredDatabaseValue) && isRestoredDatabaseValue == "1";
+            return DbContext.TryGetApplicationInfoValue(databasePath, ApplicationInfoConstants.IsRestoredDatabaseString, out isRestoredDatabaseValue) && isRestoredDatabaseValue == ApplicationInfoConstants.BooleanStringTrue;
         }
 
         /// <summary>

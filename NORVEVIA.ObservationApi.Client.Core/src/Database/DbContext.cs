@@ -3129,7 +3129,7 @@ WHERE EXISTS (
         /// <returns></returns>
         public static bool TryGetVersionString(string databasePath, out string versionString)
         {
-            return TryGetApplicationInfoValue(databasePath, "VersionString", out versionString);
+            return TryGetApplicationInfoValue(databasePath, ApplicationInfoConstants.VersionString, out versionString);
         }
 
         /// <summary>
@@ -3140,7 +3140,7 @@ WHERE EXISTS (
         /// <returns></returns>
         public static bool TryGetDBVersionString(string databasePath, out string dbVersionString)
         {
-            return TryGetApplicationInfoValue(databasePath, "DBVersionString", out dbVersionString);
+            return TryGetApplicationInfoValue(databasePath, ApplicationInfoConstants.DBVersionString, out dbVersionString);
         }
 
         /// <summary>
