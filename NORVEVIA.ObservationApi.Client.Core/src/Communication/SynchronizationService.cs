@@ -831,7 +831,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                 var photoBytes = Convert.ToBase64String(FileSystem.ReadAllBytes(photoPath));
                 var observationRoundId = ipp.ObservationRoundId;
 
-                if (observationRoundId == "d7b5e0f6-c858-414b-bf24-cb24029f45b1")
+                if (observationRoundId == DbContext.SingleValuePropertyContainerId)
                 {
                     observationRoundId = null;
                 }
@@ -883,7 +883,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                                               // A round id equal to the fixed id set for null
                                                                               // rounds during download goes to the backend as
                                                                               // null, the same way as in the photo request.
-                                                                              if (observationRoundId == "d7b5e0f6-c858-414b-bf24-cb24029f45b1")
+                                                                              if (observationRoundId == DbContext.SingleValuePropertyContainerId)
                                                                               {
                                                                                   observationRoundId = null;
                                                                               }
@@ -1386,7 +1386,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                 // turned back into null when requests are built for
                                                 // upload, so the local store and the backend each
                                                 // see their own form of "no round".
-                                                ipp.ObservationRoundId = ipp.ObservationRoundId ?? "d7b5e0f6-c858-414b-bf24-cb24029f45b1";
+                                                ipp.ObservationRoundId = ipp.ObservationRoundId ?? DbContext.SingleValuePropertyContainerId;
                                             }
                                             // The bracketing Begin and End calls around the
                                             // per-photo processing are done on the same context,
