@@ -69,7 +69,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			if (_apiKey != null)
 			{
 				Log.Debug (m => m ("CreateRestClient - setting API-key", new object[] { }));
-				httpClient.DefaultRequestHeaders.Add ("X-Api-Key", _apiKey);
+				httpClient.DefaultRequestHeaders.Add (CreateRestClientConstants.HttpHeaderApiKey, _apiKey);
 			}
 
 			httpClient.DefaultRequestHeaders.Accept.Add (

@@ -22,14 +22,14 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
 		public void Initialize(HttpClient httpClient)
 		{
-			httpClient.DefaultRequestHeaders.Add("X-Session-Id", _sessionId);
+			httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderSessionId, _sessionId);
 			if (_partIndex != null)
 			{
-				httpClient.DefaultRequestHeaders.Add("X-Part-Index", string.Format("{0}", _partIndex));
+				httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderPartIndex, string.Format("{0}", _partIndex));
 			}
 			if (_totalPartCount != null)
 			{
-				httpClient.DefaultRequestHeaders.Add("X-Total-Part-Count", string.Format("{0}", _totalPartCount));
+				httpClient.DefaultRequestHeaders.Add(CreateRestClientConstants.HttpHeaderTotalPartCount, string.Format("{0}", _totalPartCount));
 			}
 		}
 	}

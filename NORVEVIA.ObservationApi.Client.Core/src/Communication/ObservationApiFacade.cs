@@ -20,7 +20,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var request = new HttpRequestMessage(HttpMethod.Post, "v2/signin");
+				var request = new HttpRequestMessage(HttpMethod.Post, ResourceNames.Signin);
 				request.Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "username", username ?? string.Empty }, { "password", password ?? string.Empty } });
 				Log.Debug(m => m("Executing REST request with base url: '{0}'", httpClient.BaseAddress));
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to sign in.", true);
@@ -30,7 +30,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
 		public Task<IEnumerable<Item>> Items(ICreateHttpClient crc)
 		{
-			return Get<Item>(crc, "v2/items");
+			return Get<Item>(crc, ResourceNames.Items);
 		}
 
 		public Task<byte[]> Photo(ICreateHttpClient crc, string photoId)
@@ -38,7 +38,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var resource = string.Format("{0}/{1}", "v2/photos", photoId);
+				var resource = string.Format("{0}/{1}", ResourceNames.Photos, photoId);
 				var request = new HttpRequestMessage(HttpMethod.Get, resource);
 				var restRequest = ExecuteRequestImpl(httpClient, request, () => "Unable to download photo.");
 				var photo = restRequest.Content.ReadAsByteArrayAsync();
@@ -48,32 +48,32 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
 		public Task<IEnumerable<Property>> Properties(ICreateHttpClient crc)
 		{
-			return Get<Property>(crc, "v2/properties");
+			return Get<Property>(crc, ResourceNames.Properties);
 		}
 
 		public Task<IEnumerable<PropertySet>> PropertySets(ICreateHttpClient crc)
 		{
-			return Get<PropertySet>(crc, "v2/propertysets");
+			return Get<PropertySet>(crc, ResourceNames.PropertySets);
 		}
 
 		public Task<IEnumerable<PropertyType>> PropertyTypes(ICreateHttpClient crc)
 		{
-			return Get<PropertyType>(crc, "v2/propertytypes");
+			return Get<PropertyType>(crc, ResourceNames.PropertyTypes);
 		}
 
 		public Task<IEnumerable<ObservationRound>> ObservationRounds(ICreateHttpClient crc)
 		{
-			return Get<ObservationRound>(crc, "v2/observationrounds");
+			return Get<ObservationRound>(crc, ResourceNames.ObservationRounds);
 		}
 
 		public Task<IEnumerable<Sheet>> Sheets(ICreateHttpClient crc)
 		{
-			return Get<Sheet>(crc, "v2/sheets");
+			return Get<Sheet>(crc, ResourceNames.Sheets);
 		}
 
 		public Task<IEnumerable<CodeTable>> CodeTables(ICreateHttpClient crc)
 		{
-			return Get<CodeTable>(crc, "v2/codetables");
+			return Get<CodeTable>(crc, ResourceNames.CodeTables);
 		}
 
 		public Task<IsAliveResult> IsAlive(ICreateHttpClient crc)
@@ -83,7 +83,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 				var httpClient = crc.CreateHttpClient();
 				httpClient.Timeout = new TimeSpan(0, 0, 0, 0, IsAliveTimeoutInMilliseconds);
 
-				var request = new HttpRequestMessage(HttpMethod.Get, "isalive");
+				var request = new HttpRequestMessage(HttpMethod.Get, ResourceNames.IsAlive);
 				try
 				{
 					var response = ExecuteRequestImpl(httpClient, request, () => "Unable to reach IsAlive endpoint.", true);
@@ -111,7 +111,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var request = new HttpRequestMessage(HttpMethod.Get, "serviceinformation");
+				var request = new HttpRequestMessage(HttpMethod.Get, ResourceNames.ServiceInformation);
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to download service information.");
 				return JsonConvert.DeserializeObject<ServiceInformation>(result.Content.ReadAsStringAsync().Result, DeserializeSettings);
 			});
@@ -122,7 +122,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var request = new HttpRequestMessage(HttpMethod.Post, "v2/propertyvalues");
+				var request = new HttpRequestMessage(HttpMethod.Post, ResourceNames.PropertyValues);
 				var json = JsonConvert.SerializeObject(requestContent);
 				request.Content = new StringContent(json, Encoding.UTF8, "application/json");
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to upload property values.");
@@ -135,7 +135,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var request = new HttpRequestMessage(HttpMethod.Post, "v2/items");
+				var request = new HttpRequestMessage(HttpMethod.Post, ResourceNames.Items);
 				var json = JsonConvert.SerializeObject(requestContent);
 				request.Content = new StringContent(json, Encoding.UTF8, "application/json");
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to upload items.");
@@ -148,7 +148,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var request = new HttpRequestMessage(HttpMethod.Post, "v2/itempropertyphotos");
+				var request = new HttpRequestMessage(HttpMethod.Post, ResourceNames.ItemPropertyPhotos);
 				var json = JsonConvert.SerializeObject(requestContent);
 				request.Content = new StringContent(json, Encoding.UTF8, "application/json");
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to upload photo.");
@@ -161,7 +161,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 			return Task.Run(() =>
 			{
 				var httpClient = crc.CreateHttpClient();
-				var resource = string.Format("{0}/{1}", "v2/sheets", sheetId);
+				var resource = string.Format("{0}/{1}", ResourceNames.Sheets, sheetId);
 				var request = new HttpRequestMessage(HttpMethod.Delete, resource);
 				var result = ExecuteRequestImpl(httpClient, request, () => "Unable to mark sheet as final.");
 				return JsonConvert.DeserializeObject<Sheet>(result.Content.ReadAsStringAsync().Result, DeserializeSettings);
@@ -170,7 +170,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
 		public Task<IEnumerable<Photo>> Photos(ICreateHttpClient crc)
 		{
-			return Get<Photo>(crc, "v2/photos");
+			return Get<Photo>(crc, ResourceNames.Photos);
 		}
 
 		private HttpResponseMessage ExecuteRequestImpl(HttpClient httpClient, HttpRequestMessage restRequest, Func<string> errorMessageFunc, bool returnUnauthorizedRespone = false)
