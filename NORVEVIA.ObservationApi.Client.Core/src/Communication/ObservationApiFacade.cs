@@ -40,9 +40,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 				var httpClient = crc.CreateHttpClient();
 				var resource = string.Format("{0}/{1}", ResourceNames.Photos, photoId);
 				var request = new HttpRequestMessage(HttpMethod.Get, resource);
-				var restRequest = ExecuteRequestImpl(httpClient, request, () => "Unable to download photo.");
-				var photo = restRequest.Content.ReadAsByteArrayAsync();
-				return photo;
+				var response = ExecuteRequestImpl(httpClient, request, () => "Unable to download photo.");
+				return response.Content.ReadAsByteArrayAsync();
 			});
 		}
 

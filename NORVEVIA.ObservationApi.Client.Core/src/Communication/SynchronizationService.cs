@@ -340,8 +340,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
         {
             var facade = CreateObservationApiFacade();
             var crc = CreateUnauthenticatedHttpClientFactory(Settings.BackendUri, Settings.ConnectionTimeout, Settings.ApiKey);
-            var user = await facade.Signin(crc, username, password);
-            return user;
+            return await facade.Signin(crc, username, password);
         }
 
         /// <summary>
@@ -706,7 +705,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
         private Norvevia.LogManager.DataTransferObjects.LogEntry CreateLogEntry(LogEntry logEntry)
         {
             var logLevel = (Norvevia.LogManager.DataTransferObjects.LogLevel) logEntry.LevelId;
-            var logEntryForPost = new Norvevia.LogManager.DataTransferObjects.LogEntry
+            return new Norvevia.LogManager.DataTransferObjects.LogEntry
                                   {
                                       LogEntryId = logEntry.LogEntryGuid,
                                       ParentLogEntryId = logEntry.ParentLogEntryGuid,
@@ -730,7 +729,6 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                                                  Value = x.Value
                                                                              }).ToArray()
                                   };
-            return logEntryForPost;
         }
 
         private bool PostLogEntries(IEnumerable<LogEntry> logEntries)
@@ -856,7 +854,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
 
         private PostItemsRequest CreatePostItemsRequest(IEnumerable<Item> itemsToSynchronize)
         {
-            var request = new PostItemsRequest
+            return new PostItemsRequest
                           {
                               Values = itemsToSynchronize.Select(item => new PostItemsRequestItem
                                                                          {
@@ -868,12 +866,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                                              ETag = item.ETag
                                                                          }).ToArray()
                           };
-            return request;
         }
 
         private PostPropertyValuesRequest CreatePostPropertyValuesRequest(IEnumerable<PropertyValue> propertyValuesToSynchronize)
         {
-            var request = new PostPropertyValuesRequest
+            return new PostPropertyValuesRequest
                           {
                               Values = propertyValuesToSynchronize.Select(
                                                                           propertyValue =>
@@ -903,7 +900,6 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                                                      };
                                                                           }).ToArray()
                           };
-            return request;
         }
 
         private void ProcessErrors(DbContext ctx, IEnumerable<PostItemsResponseErrorItem> errors)
@@ -1526,12 +1522,10 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
                                                 Expression<Func<T, bool>>> findPredicate)
             where T : class, IHasETag, new()
         {
-            var item = itemToInsertOrUpdate;
-
             T itemInDb;
             try
             {
-                itemInDb = dbContext.Find(findPredicate(item));
+                itemInDb = dbContext.Find(findPredicate(itemToInsertOrUpdate));
             }
             catch (Exception e)
             {
@@ -1652,8 +1646,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
         {
             ValidateBackendUri();
 
-            var unauthenticatedHttpClientFactory = new UnauthenticatedHttpClientFactory(backendUri, connectionTimeout, apiKey);
-            return unauthenticatedHttpClientFactory;
+            return new UnauthenticatedHttpClientFactory(backendUri, connectionTimeout, apiKey);
         }
 
         /// <summary>
@@ -1689,13 +1682,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Communication
             var decryptedPassword = RijndaelManagedEncryption.Decrypt(user.Password,
                                                                       user.Username, Settings.DeviceId);
 
-            var crc = new BasicHttpAuthenticationHttpClientFactory(
+            return new BasicHttpAuthenticationHttpClientFactory(
                                                                    Settings.BackendUri,
                                                                    Settings.ConnectionTimeout,
                                                                    user.Username,
                                                                    decryptedPassword,
                                                                    Settings.ApiKey);
-            return crc;
         }
 
         protected virtual IObservationApiFacade CreateObservationApiFacade()
