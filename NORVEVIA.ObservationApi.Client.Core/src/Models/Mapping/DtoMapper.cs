@@ -14,8 +14,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
 
     public User FromDto(DataTransferObjects.User userDto)
     {
-      var user = Mapper.Map<DataTransferObjects.User, User>(userDto);
-      return user;
+      return Mapper.Map<DataTransferObjects.User, User>(userDto);
     }
 
     public ServiceInformation FromDto(DataTransferObjects.ServiceInformation serviceInformationDto)
@@ -63,8 +62,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
     {
       // Deferred: the map runs each time the result is enumerated, and on the caller's sequence as
       // given.
-      var localPropertyTypes = propertyTypes.Select(Mapper.Map<DataTransferObjects.PropertyType, PropertyType>);
-      return localPropertyTypes;
+      return propertyTypes.Select(Mapper.Map<DataTransferObjects.PropertyType, PropertyType>);
     }
 
     public PropertySetsMappingResult FromDto(IEnumerable<DataTransferObjects.PropertySet> propertySets)
@@ -76,8 +74,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
       var localPropertySetProperties =
         propertySetsList.SelectMany(x => x.PropertySetProperties).Select(
           Mapper.Map<DataTransferObjects.PropertySetProperty, PropertySetProperty>);
-      var mappingResult = new PropertySetsMappingResult {PropertySets = localPropertySets, PropertySetProperties = localPropertySetProperties};
-      return mappingResult;
+      return new PropertySetsMappingResult {PropertySets = localPropertySets, PropertySetProperties = localPropertySetProperties};
     }
 
     public PropertiesMappingResult FromDto(IEnumerable<DataTransferObjects.Property> properties)
@@ -88,8 +85,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
       var localPropertyConstraints =
         propertiesList.Select(x => x.Constraints).Select(Mapper.Map<DataTransferObjects.PropertyConstraints, PropertyConstraints>);
 
-      var propertiesMappingResult = new PropertiesMappingResult() {Properties = localProperties, PropertyConstraints = localPropertyConstraints};
-      return propertiesMappingResult;
+      return new PropertiesMappingResult() {Properties = localProperties, PropertyConstraints = localPropertyConstraints};
     }
 
     public ObservationRoundsMappingResult FromDto(IEnumerable<DataTransferObjects.ObservationRound> observationRounds)
@@ -97,9 +93,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
       var observationRoundsList = observationRounds.ToList();
       var localObservationRounds =
         observationRoundsList.Select(Mapper.Map<DataTransferObjects.ObservationRound, ObservationRound>);
-      var observationRoundsMappingResult = new ObservationRoundsMappingResult()
+      return new ObservationRoundsMappingResult()
                                            {ObservationRounds = localObservationRounds};
-      return observationRoundsMappingResult;
     }
 
     public SheetsMappingResult FromDto(IEnumerable<DataTransferObjects.Sheet> sheets)
@@ -113,12 +108,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
           .SelectMany(x => x.SheetItems)
           .Select(Mapper.Map<DataTransferObjects.SheetItem, SheetItem>);
       // Arrays here, so the mapping runs now rather than when the result is read.
-      var mappingResult = new SheetsMappingResult()
+      return new SheetsMappingResult()
                           {
                             Sheets = localSheets.ToArray(),
                             SheetItems = localSheetItems.ToArray()
                           };
-      return mappingResult;
     }
 
     public ItemsMappingResult FromDto(DataTransferObjects.Item[] items)
@@ -188,8 +182,8 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
 
       using (LogUtils.TimedDebugLog(Log, ms => $"assigned original JSON values in {ms} ms"))
       {
-        var pvCount2 = localPropertyValues.Length;
-        for (var i = 0; i < pvCount2; i++)
+        var localPropertyValuesCount = localPropertyValues.Length;
+        for (var i = 0; i < localPropertyValuesCount; i++)
         {
           // Every local property value has an entry here, since both come from the same
           // PropertyValues sequences.
@@ -265,7 +259,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
                 }).ToArray();
 
 
-      var mappingResult = new ItemsMappingResult
+      return new ItemsMappingResult
                           {
                             Items = localItems,
                             ItemPropertyPhotos = localPropertyPhotos,
@@ -274,13 +268,11 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
                             ExtraInfos = extraInfos,
                             Users = localUsers.ToArray()
                           };
-      return mappingResult;
     }
 
     public DataTransferObjects.Value ToDto(Value value)
     {
-      var result = Mapper.Map<Value, DataTransferObjects.Value>(value);
-      return result;
+      return Mapper.Map<Value, DataTransferObjects.Value>(value);
     }
 
     public CodeTableMappingResult FromDto(IEnumerable<DataTransferObjects.CodeTable> codeTables)
@@ -293,8 +285,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Models.Mapping
         codeTablesList
           .SelectMany(x => x.Values)
           .Select(Mapper.Map<DataTransferObjects.CodeTableValue, CodeTableValue>);
-      var mappingResult = new CodeTableMappingResult {CodeTables = localCodeTables, CodeTableValues = localCodeTableValues};
-      return mappingResult;
+      return new CodeTableMappingResult {CodeTables = localCodeTables, CodeTableValues = localCodeTableValues};
     }
 
     public PhotosMappingsResult FromDto(IEnumerable<DataTransferObjects.Photo> photos)
