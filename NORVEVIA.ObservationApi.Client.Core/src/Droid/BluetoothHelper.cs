@@ -61,8 +61,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
             if (bluetoothAdapter == null || !bluetoothAdapter.IsEnabled)
                 return null;
 
-            var device = bluetoothAdapter.BondedDevices.FirstOrDefault(d => d.Address == macAdress);
-            return device;
+            return bluetoothAdapter.BondedDevices.FirstOrDefault(d => d.Address == macAdress);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Droid
         /// </summary>
         public static void CheckRequiredRuntimePermissions(Activity activity, Action onPermissionsOkAction, string[] permissionsToCheck = null)
         {
-            if (((int)Build.VERSION.SdkInt) >= 23)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 var permissionsToUse = permissionsToCheck ?? RequiredRuntimePermissions;
                 var hasAllPermissions = true;

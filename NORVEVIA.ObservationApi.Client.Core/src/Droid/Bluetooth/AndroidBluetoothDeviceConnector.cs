@@ -231,9 +231,7 @@ namespace Norvevia.ObservationApi.Client.Core.Droid.Bluetooth
             // DefaultAdapter is null on hardware without Bluetooth, and then no device is found.
             var adapter = Android.Bluetooth.BluetoothAdapter.DefaultAdapter;
 
-            var device = adapter?.GetRemoteDevice(macAddress);
-
-            return device;
+            return adapter?.GetRemoteDevice(macAddress);
         }
 
         #endregion
