@@ -169,12 +169,12 @@ namespace NORVEVIA.ObservationApi.Client.Core
 // ReSharper disable RedundantBaseQualifier
             var strategyMap = new Dictionary<string, IValidatorStrategy>
             {
-                {"integer", new IntegerValidatorStrategy()},
-                {"string", new StringValidatorStrategy()},
-                {"boolean", new NullValidatorStrategy()},
-                {"datetime", new NullValidatorStrategy()},
-                {"decimal", new DecimalValidatorStrategy()},
-                {"codetablevalue", new NullValidatorStrategy()}
+                {PropertyTypeConstants.Integer, new IntegerValidatorStrategy()},
+                {PropertyTypeConstants.String, new StringValidatorStrategy()},
+                {PropertyTypeConstants.Boolean, new NullValidatorStrategy()},
+                {PropertyTypeConstants.Datetime, new NullValidatorStrategy()},
+                {PropertyTypeConstants.Decimal, new DecimalValidatorStrategy()},
+                {PropertyTypeConstants.Codetablevalue, new NullValidatorStrategy()}
             };
 // ReSharper restore RedundantBaseQualifier
             var customStrategyMap = new Dictionary<string, IValidatorStrategy>();

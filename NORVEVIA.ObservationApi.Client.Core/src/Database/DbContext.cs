@@ -77,12 +77,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         {
             var strategyMap = new Dictionary<string, IGetValueStrategy>
             {
-                {"integer", new GenericGetValueStrategy<IntegerValue>()},
-                {"string", new GenericGetValueStrategy<StringValue>()},
-                {"boolean", new GenericGetValueStrategy<BooleanValue>()},
-                {"datetime", new GenericGetValueStrategy<DatetimeValue>()},
-                {"decimal", new GenericGetValueStrategy<DecimalValue>()},
-                {"codetablevalue", new GenericGetValueStrategy<CodeTableValueValue>()},
+                {PropertyTypeConstants.Integer, new GenericGetValueStrategy<IntegerValue>()},
+                {PropertyTypeConstants.String, new GenericGetValueStrategy<StringValue>()},
+                {PropertyTypeConstants.Boolean, new GenericGetValueStrategy<BooleanValue>()},
+                {PropertyTypeConstants.Datetime, new GenericGetValueStrategy<DatetimeValue>()},
+                {PropertyTypeConstants.Decimal, new GenericGetValueStrategy<DecimalValue>()},
+                {PropertyTypeConstants.Codetablevalue, new GenericGetValueStrategy<CodeTableValueValue>()},
             };
 
             // Subclasses fill a separate dictionary, so they can add or override entries but
@@ -105,12 +105,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         {
             var strategyMap = new Dictionary<string, IGetPropertyConstraintsStrategy>
             {
-                {"integer", new GenericGetPropertyConstraintsStrategy<IntegerConstraints>(false)},
-                {"string", new GenericGetPropertyConstraintsStrategy<StringConstraints>(false)},
-                {"decimal", new GenericGetPropertyConstraintsStrategy<DecimalConstraints>(false)},
-                {"boolean", NullGetPropertyConstraintsStrategy.Instance},
-                {"datetime", NullGetPropertyConstraintsStrategy.Instance},
-                {"codetablevalue", new GenericGetPropertyConstraintsStrategy<CodeTableValueConstraints>(true)},
+                {PropertyTypeConstants.Integer, new GenericGetPropertyConstraintsStrategy<IntegerConstraints>(false)},
+                {PropertyTypeConstants.String, new GenericGetPropertyConstraintsStrategy<StringConstraints>(false)},
+                {PropertyTypeConstants.Decimal, new GenericGetPropertyConstraintsStrategy<DecimalConstraints>(false)},
+                {PropertyTypeConstants.Boolean, NullGetPropertyConstraintsStrategy.Instance},
+                {PropertyTypeConstants.Datetime, NullGetPropertyConstraintsStrategy.Instance},
+                {PropertyTypeConstants.Codetablevalue, new GenericGetPropertyConstraintsStrategy<CodeTableValueConstraints>(true)},
             };
 
             var customStrategyMap = new Dictionary<string, IGetPropertyConstraintsStrategy>();
