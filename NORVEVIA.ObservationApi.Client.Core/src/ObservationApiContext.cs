@@ -354,7 +354,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
                 if (BackupDatabase())
                 {
                     string dbVersion;
-                    var result = DbContext.TryGetDBVersionString(DatabasePath, out dbVersion);
+                    DbContext.TryGetDBVersionString(DatabasePath, out dbVersion);
                     // A missing or empty version is treated as 0, so every script from
                     // upgrade-1.sql is applied.
                     if (string.IsNullOrEmpty(dbVersion))
