@@ -169,12 +169,12 @@ namespace NORVEVIA.ObservationApi.Client.Core
 // ReSharper disable RedundantBaseQualifier
             var strategyMap = new Dictionary<string, IValidatorStrategy>
             {
-                {"integer", new IntegerValidatorStrategy()},
-                {"string", new StringValidatorStrategy()},
-                {"boolean", new NullValidatorStrategy()},
-                {"datetime", new NullValidatorStrategy()},
-                {"decimal", new DecimalValidatorStrategy()},
-                {"codetablevalue", new NullValidatorStrategy()}
+                {PropertyTypeConstants.Integer, new IntegerValidatorStrategy()},
+                {PropertyTypeConstants.String, new StringValidatorStrategy()},
+                {PropertyTypeConstants.Boolean, new NullValidatorStrategy()},
+                {PropertyTypeConstants.Datetime, new NullValidatorStrategy()},
+                {PropertyTypeConstants.Decimal, new DecimalValidatorStrategy()},
+                {PropertyTypeConstants.Codetablevalue, new NullValidatorStrategy()}
             };
 // ReSharper restore RedundantBaseQualifier
             var customStrategyMap = new Dictionary<string, IValidatorStrategy>();
@@ -310,8 +310,8 @@ namespace NORVEVIA.ObservationApi.Client.Core
             {
                 connection.InsertOrReplace(new ApplicationInfo
                 {
-                    Name = "IsRestoredDatabase",
-                    Value = "1"
+                    Name = ApplicationInfoConstants.IsRestoredDatabaseString,
+                    Value = ApplicationInfoConstants.BooleanStringTrue
                 });
             }
         }
@@ -354,7 +354,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
                 if (BackupDatabase())
                 {
                     string dbVersion;
-                    var result = DbContext.TryGetDBVersionString(DatabasePath, out dbVersion);
+                    DbContext.TryGetDBVersionString(DatabasePath, out dbVersion);
                     // A missing or empty version is treated as 0, so every script from
                     // upgrade-1.sql is applied.
                     if (string.IsNullOrEmpty(dbVersion))
@@ -422,7 +422,7 @@ namespace NORVEVIA.ObservationApi.Client.Core
         private static bool IsRestoredDatabase(string databasePath)
         {
             string isRestoredDatabaseValue;
-            return DbContext.TryGetApplicationInfoValue(databasePath, "IsRestoredDatabase", out isRestoredDatabaseValue) && isRestoredDatabaseValue == "1";
+            return DbContext.TryGetApplicationInfoValue(databasePath, ApplicationInfoConstants.IsRestoredDatabaseString, out isRestoredDatabaseValue) && isRestoredDatabaseValue == ApplicationInfoConstants.BooleanStringTrue;
         }
 
         /// <summary>

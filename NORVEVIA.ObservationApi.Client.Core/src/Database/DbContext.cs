@@ -77,21 +77,21 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         {
             var strategyMap = new Dictionary<string, IGetValueStrategy>
             {
-                {"integer", new GenericGetValueStrategy<IntegerValue>()},
-                {"string", new GenericGetValueStrategy<StringValue>()},
-                {"boolean", new GenericGetValueStrategy<BooleanValue>()},
-                {"datetime", new GenericGetValueStrategy<DatetimeValue>()},
-                {"decimal", new GenericGetValueStrategy<DecimalValue>()},
-                {"codetablevalue", new GenericGetValueStrategy<CodeTableValueValue>()},
+                {PropertyTypeConstants.Integer, new GenericGetValueStrategy<IntegerValue>()},
+                {PropertyTypeConstants.String, new GenericGetValueStrategy<StringValue>()},
+                {PropertyTypeConstants.Boolean, new GenericGetValueStrategy<BooleanValue>()},
+                {PropertyTypeConstants.Datetime, new GenericGetValueStrategy<DatetimeValue>()},
+                {PropertyTypeConstants.Decimal, new GenericGetValueStrategy<DecimalValue>()},
+                {PropertyTypeConstants.Codetablevalue, new GenericGetValueStrategy<CodeTableValueValue>()},
             };
 
             // Subclasses fill a separate dictionary, so they can add or override entries but
             // cannot remove built-in ones.
-            var tmp = new Dictionary<string, IGetValueStrategy>();
-            this.RegisterCustomValueStrategies(tmp);
-            foreach (var tmpPair in tmp)
+            var customStrategyMap = new Dictionary<string, IGetValueStrategy>();
+            this.RegisterCustomValueStrategies(customStrategyMap);
+            foreach (var customStrategy in customStrategyMap)
             {
-                strategyMap[tmpPair.Key] = tmpPair.Value;
+                strategyMap[customStrategy.Key] = customStrategy.Value;
             }
 
             return strategyMap;
@@ -105,19 +105,19 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         {
             var strategyMap = new Dictionary<string, IGetPropertyConstraintsStrategy>
             {
-                {"integer", new GenericGetPropertyConstraintsStrategy<IntegerConstraints>(false)},
-                {"string", new GenericGetPropertyConstraintsStrategy<StringConstraints>(false)},
-                {"decimal", new GenericGetPropertyConstraintsStrategy<DecimalConstraints>(false)},
-                {"boolean", NullGetPropertyConstraintsStrategy.Instance},
-                {"datetime", NullGetPropertyConstraintsStrategy.Instance},
-                {"codetablevalue", new GenericGetPropertyConstraintsStrategy<CodeTableValueConstraints>(true)},
+                {PropertyTypeConstants.Integer, new GenericGetPropertyConstraintsStrategy<IntegerConstraints>(false)},
+                {PropertyTypeConstants.String, new GenericGetPropertyConstraintsStrategy<StringConstraints>(false)},
+                {PropertyTypeConstants.Decimal, new GenericGetPropertyConstraintsStrategy<DecimalConstraints>(false)},
+                {PropertyTypeConstants.Boolean, NullGetPropertyConstraintsStrategy.Instance},
+                {PropertyTypeConstants.Datetime, NullGetPropertyConstraintsStrategy.Instance},
+                {PropertyTypeConstants.Codetablevalue, new GenericGetPropertyConstraintsStrategy<CodeTableValueConstraints>(true)},
             };
 
-            var tmp = new Dictionary<string, IGetPropertyConstraintsStrategy>();
-            this.RegisterCustomConstraintsStrategies(tmp);
-            foreach (var tmpPair in tmp)
+            var customStrategyMap = new Dictionary<string, IGetPropertyConstraintsStrategy>();
+            this.RegisterCustomConstraintsStrategies(customStrategyMap);
+            foreach (var customStrategy in customStrategyMap)
             {
-                strategyMap[tmpPair.Key] = tmpPair.Value;
+                strategyMap[customStrategy.Key] = customStrategy.Value;
             }
 
             return strategyMap;
@@ -744,7 +744,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             Log.Warn(m => m("InsertPropertyValueWrapperImpl - unable to insert property value, ext. error code: {0} - '{1}'", (int)extendedResult, extendedResultName));
 
             // Constraint (unique) violation?
-            if ((int)extendedResult == 2067 || string.IsNullOrWhiteSpace(extendedResultName))
+            if (extendedResult == SQLite3.ExtendedResult.ConstraintUnique || string.IsNullOrWhiteSpace(extendedResultName))
             {
                 var findPropertyValueByNaturalKeyResult =
                     this._connection.Query<InsertPropertyValueCheckItemPropertyObservationRoundConstraintResult>(
@@ -854,12 +854,12 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
         /// The message combines the result name with the connection's last SQLite error text, which
         /// is read right after the failed step while it still describes that step.
         /// </summary>
-        private void RaiseErrorException(string errorMessage, SQLite3.Result insertResult)
+        private void RaiseErrorException(string errorMessage, SQLite3.Result result)
         {
             var message = string.Format(
                 "{0}: {1} - '{2}'",
                 errorMessage,
-                Enum.GetName(typeof(SQLite3.Result), insertResult),
+                Enum.GetName(typeof(SQLite3.Result), result),
                 SQLite3.GetErrmsg(this._connection.Handle));
 
             Log.Error(m => m(message));
@@ -995,9 +995,9 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
             // also bind propertyvalueid for where clause
             SQLite3.BindText(updateStatement, ++bindingIndex, propertyValue.PropertyValueId, -1, new IntPtr(-1));
 
-            var insertResult = SQLite3.Step(updateStatement);
+            var updateResult = SQLite3.Step(updateStatement);
             SQLite3.Reset(updateStatement);
-            return insertResult;
+            return updateResult;
         }
 
         /// <summary>
@@ -2374,7 +2374,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                 var primaryKeyColumnMap = this.GetPrimaryKeyColumnNames(objType);
                 var map = this._connection.GetMapping(objType);
                 var pkValues = primaryKeyColumnMap.PrimaryKeyColumns.Select(x => x.GetValue(obj));
-                var q = string.Format(
+                var command = string.Format(
                     "delete from [{0}] where {1} ",
                     map.TableName,
                     string.Join(" and ", primaryKeyColumnMap.PrimaryKeyColumns.Select(x => string.Format("[{0}] = ?", x.Name))));
@@ -2382,7 +2382,7 @@ namespace NORVEVIA.ObservationApi.Client.Core.Database
                 int count;
                 try
                 {
-                    count = this._connection.Execute(q, pkValues.ToArray());
+                    count = this._connection.Execute(command, pkValues.ToArray());
                 }
                 catch (SQLiteException ex)
                 {
@@ -3129,7 +3129,7 @@ WHERE EXISTS (
         /// <returns></returns>
         public static bool TryGetVersionString(string databasePath, out string versionString)
         {
-            return TryGetApplicationInfoValue(databasePath, "VersionString", out versionString);
+            return TryGetApplicationInfoValue(databasePath, ApplicationInfoConstants.VersionString, out versionString);
         }
 
         /// <summary>
@@ -3140,7 +3140,7 @@ WHERE EXISTS (
         /// <returns></returns>
         public static bool TryGetDBVersionString(string databasePath, out string dbVersionString)
         {
-            return TryGetApplicationInfoValue(databasePath, "DBVersionString", out dbVersionString);
+            return TryGetApplicationInfoValue(databasePath, ApplicationInfoConstants.DBVersionString, out dbVersionString);
         }
 
         /// <summary>
@@ -3405,48 +3405,48 @@ WHERE EXISTS (
         /// </summary>
         private class SqliteVersionHolder
         {
-            private readonly int _x;
-            private readonly int _y;
-            private readonly int _z;
+            private readonly int _major;
+            private readonly int _minor;
+            private readonly int _patch;
 
-            private int X
+            private int Major
             {
                 get
                 {
-                    return this._x;
+                    return this._major;
                 }
             }
 
-            private int Y
+            private int Minor
             {
                 get
                 {
-                    return this._y;
+                    return this._minor;
                 }
             }
 
-            private int Z
+            private int Patch
             {
                 get
                 {
-                    return this._z;
+                    return this._patch;
                 }
             }
 
             /// <summary>
-            /// Splits a packed version number: 3008002 gives x = 3, y = 3008 - 3000 = 8, z =
-            /// 3008002 - 3000000 - 8000 = 2, shown as "3.8.2".
+            /// Splits a packed version number: 3008002 gives major = 3, minor = 3008 - 3000 = 8,
+            /// patch = 3008002 - 3000000 - 8000 = 2, shown as "3.8.2".
             /// </summary>
             public SqliteVersionHolder(int sqliteVersionNumber)
             {
-                this._x = sqliteVersionNumber / 1000000;
-                this._y = (sqliteVersionNumber / 1000) - (this._x * 1000);
-                this._z = sqliteVersionNumber - (this._x * 1000000) - (this._y * 1000);
+                this._major = sqliteVersionNumber / 1000000;
+                this._minor = (sqliteVersionNumber / 1000) - (this._major * 1000);
+                this._patch = sqliteVersionNumber - (this._major * 1000000) - (this._minor * 1000);
             }
 
             public override string ToString()
             {
-                return string.Format("{0}.{1}.{2}", this.X, this.Y, this.Z);
+                return string.Format("{0}.{1}.{2}", this.Major, this.Minor, this.Patch);
             }
         }
 
