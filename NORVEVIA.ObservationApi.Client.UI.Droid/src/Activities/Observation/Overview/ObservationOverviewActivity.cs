@@ -266,32 +266,32 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
         {
             switch (item.ItemId)
             {
-                case 2454:
+                case ObservationMenuBuilder.MenuItemShowItemInfo:
                     ObservationOverviewPresenter.OnShowItemInfoClicked(this);
                     return true;
-                case 2455:
+                case ObservationMenuBuilder.MenuItemAddSubitem:
                     ObservationOverviewPresenter.OnAddSubitemClicked(this);
                     return true;
-                case 2456:
+                case ObservationMenuBuilder.MenuItemEditSubitem:
                     ObservationOverviewPresenter.OnEditSubitemClicked(this);
                     return true;
-                case 2457:
+                case ObservationMenuBuilder.MenuItemDeleteSubitem:
                     ObservationOverviewPresenter.OnDeleteSubitemClicked(this);
                     return true;
 
-                case 2460:
+                case ObservationMenuBuilder.MenuItemSelectBluetoothDevice:
                     ObservationOverviewPresenter.OnSelectBluetoothDeviceClicked(this);
                     return true;
-                case 2461:
+                case ObservationMenuBuilder.MenuItemConnectLastBluetoothDevice:
                     ObservationOverviewPresenter.OnConnectBluetoothDeviceClicked(this);
                     return true;
-                case 2462:
+                case ObservationMenuBuilder.MenuItemScanBarcode:
                     Task.Run(() => ScanForNavigation());
                     return true;
 
-                case 2458:
+                case ObservationMenuBuilder.MenuItemOverview:
                     break;
-                case 2459:
+                case ObservationMenuBuilder.MenuItemRefine:
                     break;
                 default:
                     if (item.ItemId == Android.Resource.Id.Home)
@@ -576,13 +576,13 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            if (requestCode == 43981)
+            if (requestCode == AndroidPictureUtility.DispatchTakePictureIntentActionCode)
             {
                 ((AndroidPictureUtility)this.PictureUtility).OnAndroidPictureTaken(resultCode);
                 this.ObservationOverviewPresenter.OnAfterPictureTakenFromDialog(GetCurrentPropertyPhotoView());
                 return;
             }
-            else if (requestCode == 44476)
+            else if (requestCode == AndroidPictureUtility.DispatchChoosePictureIntentActionCode)
             {
                 ((AndroidPictureUtility)this.PictureUtility).OnAndroidPictureSelected(resultCode, data);
                 this.ObservationOverviewPresenter.OnAfterPictureTakenFromDialog(GetCurrentPropertyPhotoView());
@@ -604,9 +604,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
             
             if (requestCode ==RequestCodeFullscreenPhoto)
             {
-                if (data != null && data.Action == "ActionDeletePhoto")
+                if (data != null && data.Action == FullscreenPhotoActivity.ActionDeletePhoto)
                 {
-                    string photoId = data.GetStringExtra("ExtrasPhotoId");
+                    string photoId = data.GetStringExtra(FullscreenPhotoActivity.ExtrasPhotoId);
                     ObservationOverviewPresenter.DeletePhoto(null, this.PictureUtility, photoId);
                 }
                 return;
@@ -741,8 +741,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
         private void SendSortingItemsFinishedBroadcast(int selectedItemIndex)
         {
-            var notifyIntent = new Intent("local_intent_OnSortingItemsFinished");
-            notifyIntent.PutExtra("local_intent_extra_SelectedItemIndex", selectedItemIndex);
+            var notifyIntent = new Intent(ObservationOverviewValuesFragment.ActionSortingItemsFinished);
+            notifyIntent.PutExtra(ObservationOverviewValuesFragment.ExtraSelectedItemIndex, selectedItemIndex);
 
             Android.Support.V4.Content.LocalBroadcastManager.GetInstance(this).SendBroadcast(notifyIntent);
 

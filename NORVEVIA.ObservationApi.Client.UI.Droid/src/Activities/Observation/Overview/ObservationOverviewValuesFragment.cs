@@ -40,8 +40,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
         /// <summary>
         /// Sent by ObservationOverviewActivity after the items were set, sorted or refined.
         /// </summary>
-        private const string ActionSortingItemsFinished = "local_intent_OnSortingItemsFinished";
-        private const string ExtraSelectedItemIndex = "local_intent_extra_SelectedItemIndex";
+        internal const string ActionSortingItemsFinished = "local_intent_OnSortingItemsFinished";
+        internal const string ExtraSelectedItemIndex = "local_intent_extra_SelectedItemIndex";
 
         private LinearLayout _llHeadersContent;
         private RecyclerView _recyclerView;
