@@ -167,7 +167,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _btnOk.Click += OnBtnOkClick;
             // On API 21 and up the title's margins are cleared. This applies only when the title
             // sits in a LinearLayout.
-            if ((int) Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var parms = _txtTitle.LayoutParameters as LinearLayout.LayoutParams;
                 if (parms != null)

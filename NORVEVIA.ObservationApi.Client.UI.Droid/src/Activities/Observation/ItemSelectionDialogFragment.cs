@@ -60,7 +60,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _itemsRecyclerView = view.FindViewById<RecyclerViewNoAnimations>(Resource.Id.rvItems);
 
             var txtTitle = view.FindViewById<TextView>(Resource.Id.txtTitle);
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var parms = txtTitle.LayoutParameters as LinearLayout.LayoutParams;
                 if (parms != null)
