@@ -157,7 +157,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities
         {
             // The link is processed only for this request code and only when the checker accepts
             // the grant results. Otherwise nothing happens.
-            if (requestCode == 1001)
+            if (requestCode == ObsApiPermissionsChecker.RequestPermissionsId)
             {
                 if (ObsApiPermissionsChecker.CheckPermissionGrantResults(grantResults, this))
                 {

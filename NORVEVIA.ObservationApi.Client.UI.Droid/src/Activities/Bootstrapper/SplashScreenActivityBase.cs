@@ -95,13 +95,13 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bootstrapper
         }
 
         /// <summary>
-        /// Request code 1001 is assumed to be the one used by the permission checker; other codes
+        /// Only the permission checker's request code is handled; other codes
         /// are ignored. When a grant is denied, the screen stays open and nothing more happens
         /// here.
         /// </summary>
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
         {
-            if (requestCode != 1001)
+            if (requestCode != ObsApiPermissionsChecker.RequestPermissionsId)
                 return;
 
             var grantSucceeded = ObsApiPermissionsChecker.CheckPermissionGrantResults(grantResults, this);
