@@ -240,8 +240,8 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             var titlePositions = new List<int>();
             // Adds one title per day, so the title list length equals the day count, which the
             // index lookups rely on.
-            titlePositions.Add(_isReadOnly ? 0 : 2); // Pos 0 (read only) or Pos 2 (add) for title
-            var previousPosition = _isReadOnly ? 0 : 2; // position readonly 0, position admin 2
+            titlePositions.Add(_isReadOnly ? 0 : FixedButtonCount); // Pos 0 (read only) or Pos 2 (add) for title
+            var previousPosition = _isReadOnly ? 0 : FixedButtonCount; // position readonly 0, position admin 2
             int totalCount = 0;
 
             for (int  i = 0;  i < PhotosGroupedPerDay.Count;  i++)

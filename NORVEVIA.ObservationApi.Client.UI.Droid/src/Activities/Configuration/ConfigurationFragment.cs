@@ -120,7 +120,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Configuration
         private void HandleTestBluetoothDevicePreferenceClick(object sender, Preference.PreferenceClickEventArgs e)
         {
             var intent = new Intent(Activity, typeof(BluetoothDeviceTestActivity));
-            intent.PutExtra("ContextId", ContextId);
+            intent.PutExtra(BluetoothDeviceTestActivity.ParameterContextId, ContextId);
             StartActivity(intent);
         }
 

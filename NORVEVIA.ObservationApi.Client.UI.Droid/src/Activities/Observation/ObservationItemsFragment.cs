@@ -182,8 +182,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _searchBox = new EditText(Activity);
 
             // A width of 0 with Weight 1 lets the box fill whatever space the FIND button leaves.
-            // -2 is WRAP_CONTENT.
-            var layoutParams = new LinearLayout.LayoutParams(0, -2);
+            var layoutParams = new LinearLayout.LayoutParams(0, ViewGroup.LayoutParams.WrapContent);
 
             layoutParams.SetMargins(0, (int)DpConverter.DpToPixels(2), 0, (int)DpConverter.DpToPixels(2));
 
@@ -223,7 +222,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _searchButton.SetTextSize(ComplexUnitType.Sp, 18);
 
             // The button is WRAP_CONTENT wide and 40 dp tall.
-            var layoutParams2 = new LinearLayout.LayoutParams(-2, (int)DpConverter.DpToPixels(40));
+            var layoutParams2 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, (int)DpConverter.DpToPixels(40));
 
             layoutParams2.SetMargins((int)DpConverter.DpToPixels(5), (int)DpConverter.DpToPixels(5), 0, (int)DpConverter.DpToPixels(5));
 

@@ -236,7 +236,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             Activity.RunOnUiThread(() =>
             {
                 InitializePhotos();
-                var dialogFragment = Activity.SupportFragmentManager.FindFragmentByTag("PropertyDialog") as PropertyDialogFragment;
+                var dialogFragment = Activity.SupportFragmentManager.FindFragmentByTag(PropertyDialogFragment.TagPropertyDialog) as PropertyDialogFragment;
                 if (dialogFragment != null)
                     dialogFragment.UpdateHasPhotoIndicator();
             });

@@ -357,7 +357,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 			// Checking position -1 (ListView.InvalidPosition) in MultipleModal mode starts the
 			// action mode even when no sheet has local changes. The -1 entry is skipped when
 			// positions are read back.
-			_sheetListView.SetItemChecked(-1, true);
+			_sheetListView.SetItemChecked(ListView.InvalidPosition, true);
 		}
 
 		public void ShowTipsView()
