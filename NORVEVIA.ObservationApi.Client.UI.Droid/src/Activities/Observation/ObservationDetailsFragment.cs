@@ -49,17 +49,17 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         public string ContextId
         {
-            get { return Activity.Intent.GetStringExtra("ContextId"); }
+            get { return Activity.Intent.GetStringExtra(ObservationActivity.ParameterContextId); }
         }
 
         public string UserId
         {
-            get { return Activity.Intent.GetStringExtra("UserId"); }
+            get { return Activity.Intent.GetStringExtra(ObservationActivity.ParameterUserId); }
         }
 
         public string SheetId
         {
-            get { return Activity.Intent.GetStringExtra("SheetId"); }
+            get { return Activity.Intent.GetStringExtra(ObservationActivity.ParameterSheetId); }
         }
 
         private ObservationViewPager CurrentViewPager

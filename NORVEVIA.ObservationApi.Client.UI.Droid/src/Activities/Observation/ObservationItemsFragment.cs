@@ -49,8 +49,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             get
             {
-                var activity = Activity;
-                return activity.Intent.GetStringExtra("ContextId");
+                return Activity.Intent.GetStringExtra(ObservationActivity.ParameterContextId);
             }
         }
 
@@ -58,16 +57,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             get
             {
-                var activity = Activity;
-                return activity.Intent.GetStringExtra("UserId");
+                return Activity.Intent.GetStringExtra(ObservationActivity.ParameterUserId);
             }
         }
         public string SheetId
         {
             get
             {
-                var activity = Activity;
-                return activity.Intent.GetStringExtra("SheetId");
+                return Activity.Intent.GetStringExtra(ObservationActivity.ParameterSheetId);
             }
         }
 

@@ -37,16 +37,16 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 
         private string ContextId
         {
-            get { return Activity.Intent.GetStringExtra("ContextId"); }
+            get { return Activity.Intent.GetStringExtra(ObservationActivity.ParameterContextId); }
         }
         public string UserId
         {
-            get { return Activity.Intent.GetStringExtra("UserId"); }
+            get { return Activity.Intent.GetStringExtra(ObservationActivity.ParameterUserId); }
         }
 
         public string SheetId
         {
-            get { return Activity.Intent.GetStringExtra("SheetId"); }
+            get { return Activity.Intent.GetStringExtra(ObservationActivity.ParameterSheetId); }
         }
         public List<ListViewPropertyItem> Properties { get; set; }
 
