@@ -247,7 +247,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             for (int  i = 0;  i < PhotosGroupedPerDay.Count;  i++)
             {
                 // for each day
-                var photos = PhotosGroupedPerDay[i] as List<Photo>;
+                var photos = PhotosGroupedPerDay[i];
 
                 totalCount += photos.Count;
 

@@ -135,7 +135,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         /// </summary>
         public override int GetItemPosition(Java.Lang.Object @object)
         {
-            return (int)PositionNone;
+            return PositionNone;
         }
 
         public override int Count
