@@ -306,10 +306,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Configuration
 			
             string value = sharedPreferences.GetString(key, "200"); //200
 			
-            string[] titles = Resources.GetTextArray(Resource.Array.configuration_min_property_view_width_values);
-            string[] entries = Resources.GetTextArray(Resource.Array.configuration_min_property_view_width_titles);
+            string[] widthValues = Resources.GetTextArray(Resource.Array.configuration_min_property_view_width_values);
+            string[] widthTitles = Resources.GetTextArray(Resource.Array.configuration_min_property_view_width_titles);
 			
-            var index = Array.IndexOf<string>(titles, value);
+            var index = Array.IndexOf<string>(widthValues, value);
 			
 			if (index == -1)
             {
@@ -317,7 +317,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Configuration
 			    return;
 			}
 
-            preference.Summary = entries[index];
+            preference.Summary = widthTitles[index];
         }
 
         /// <summary>

@@ -130,10 +130,10 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             var propertyValueEditText = MainView.FindViewById<EditText>(Resource.Id.propertyInteger);
             if (HasCurrentValue)
             {
-                var decimalValue = GetCurrentValue<IntegerValue>();
+                var integerValue = GetCurrentValue<IntegerValue>();
                 // Written with the current culture, so a negative value gets that culture's minus
                 // sign.
-                propertyValueEditText.Text = Convert.ToString(decimalValue.Integer);
+                propertyValueEditText.Text = Convert.ToString(integerValue.Integer);
             }
             else
             {
