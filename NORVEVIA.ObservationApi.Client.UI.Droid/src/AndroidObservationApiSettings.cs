@@ -472,9 +472,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             {
                 var settings = PreferenceManager
                     .GetDefaultSharedPreferences(_applicationContext);
-                var actionDefault = _applicationContext.GetString(Resource.String.configuration_scan_intent_extra_barcode_name_default);
+                var extraBarcodeDefault = _applicationContext.GetString(Resource.String.configuration_scan_intent_extra_barcode_name_default);
 
-                return settings.GetString("config_scan_intent_extra_barcode", actionDefault);
+                return settings.GetString("config_scan_intent_extra_barcode", extraBarcodeDefault);
             }
         }
 

@@ -150,7 +150,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             protected override FilterResults PerformFiltering(Java.Lang.ICharSequence constraint)
             {
                 var results = new FilterResults();
-                var newSheetName = new System.Collections.Generic.List<Sheet>();
+                var matchingSheets = new System.Collections.Generic.List<Sheet>();
 
                 // A null constraint returns empty results with null Values, which PublishResults
                 // rejects, so the list is left as it was.
@@ -163,15 +163,15 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
                     // string, so it matches everything.
                     string[] searchTexts = (constraint.ToString() ?? "").Trim().Split(' ');
 
-                    newSheetName.AddRange(_adapter._originalSheets.Where(sheet =>
+                    matchingSheets.AddRange(_adapter._originalSheets.Where(sheet =>
                         searchTexts.All(searchText => MatchFunc(sheet, searchText))));
                 }
 
                 // Results cross into Java as wrapped objects and are unwrapped again in
                 // PublishResults.
-                results.Values = Java.Lang.Object.FromArray(newSheetName
+                results.Values = Java.Lang.Object.FromArray(matchingSheets
                     .Select(r => r.ToJavaObject()).ToArray());
-                results.Count = newSheetName.Count;
+                results.Count = matchingSheets.Count;
 
                 constraint.Dispose();
 

@@ -85,14 +85,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             /// <summary>
             /// Held weakly so a pending load does not keep a discarded holder alive.
             /// </summary>
-            private readonly WeakReference _imageViewWeak;
+            private readonly WeakReference _holderWeak;
             private readonly Photo _photo;
 
-            public LoadPhotoAsyncTask(ThumbnailViewHolder imageView, AndroidPictureUtility pictureUtility)
+            public LoadPhotoAsyncTask(ThumbnailViewHolder holder, AndroidPictureUtility pictureUtility)
             {
                 _pictureUtility = pictureUtility;
-                _imageViewWeak = new WeakReference(imageView);
-                _photo = imageView.Photo;
+                _holderWeak = new WeakReference(holder);
+                _photo = holder.Photo;
             }
 
             protected override Bitmap RunInBackground(params Photo[] @params)
@@ -108,9 +108,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
                     result = null;
                 }
 
-                if (_imageViewWeak != null)
+                if (_holderWeak != null)
                 {
-                    var holder = _imageViewWeak.Get() as ThumbnailViewHolder;
+                    var holder = _holderWeak.Get() as ThumbnailViewHolder;
                     if (holder != null && holder.Photo == _photo)
                     {
                         holder.SetImageBitmap(result);

@@ -219,11 +219,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _searchButton.SetTextSize(ComplexUnitType.Sp, 18);
 
             // The button is WRAP_CONTENT wide and 40 dp tall.
-            var layoutParams2 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, (int)DpConverter.DpToPixels(40));
+            var searchButtonLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, (int)DpConverter.DpToPixels(40));
 
-            layoutParams2.SetMargins((int)DpConverter.DpToPixels(5), (int)DpConverter.DpToPixels(5), 0, (int)DpConverter.DpToPixels(5));
+            searchButtonLayoutParams.SetMargins((int)DpConverter.DpToPixels(5), (int)DpConverter.DpToPixels(5), 0, (int)DpConverter.DpToPixels(5));
 
-            _searchButton.LayoutParameters = layoutParams2;
+            _searchButton.LayoutParameters = searchButtonLayoutParams;
 
             _searchHolder.AddView(_searchButton);
 

@@ -581,17 +581,17 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 
 			private void SetCancelButtonEnabled(bool enabled)
 			{
-				var b = _dialog.GetButton((int) DialogButtonType.Neutral);
+				var cancelButton = _dialog.GetButton((int) DialogButtonType.Neutral);
 				if (enabled)
 				{
 					_activity.RunOnUiThread(() => {
-						b.Enabled = true;
+						cancelButton.Enabled = true;
 					});
 				}
 				else
 				{
 					_activity.RunOnUiThread(() => {
-						b.Enabled = false;
+						cancelButton.Enabled = false;
 					});
 				}
 			}
