@@ -34,11 +34,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.CustomViews
         {
             get
             {
-                IHasObservationPresenter presenter = Context as IHasObservationPresenter;
+                IHasObservationPresenter hasObservationPresenter = Context as IHasObservationPresenter;
 
-                if (presenter != null)
+                if (hasObservationPresenter != null)
                 {
-                    return presenter.ObservationPresenter;
+                    return hasObservationPresenter.ObservationPresenter;
                 }
 
                 throw new ApplicationException("ObservationItemNavigationView should be used in an activity that implements IHasObservationPresenter");

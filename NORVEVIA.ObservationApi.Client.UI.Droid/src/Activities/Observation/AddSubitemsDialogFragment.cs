@@ -79,12 +79,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             get
             {
-                var observationActivity = Activity as IHasObservationPresenter;
-                if (observationActivity == null)
+                var hasObservationPresenter = Activity as IHasObservationPresenter;
+                if (hasObservationPresenter == null)
                 {
                     throw new ApplicationException("AddSubitemsDialogFragment can only be used within an activity that implements IHasObservationPresenter");
                 }
-                return observationActivity.ObservationPresenterBase;
+                return hasObservationPresenter.ObservationPresenterBase;
             }
         }
 

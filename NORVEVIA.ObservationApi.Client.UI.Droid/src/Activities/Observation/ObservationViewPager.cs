@@ -44,14 +44,14 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
 		{
 			get
 			{
-				var pager = Adapter as PropertyViewPagerAdapter;
+				var adapter = Adapter as PropertyViewPagerAdapter;
 
-				if (pager == null)
+				if (adapter == null)
 				{
 					throw new System.ApplicationException("adapter is not a property view pager adapter");
 				}
 
-                return pager;
+                return adapter;
 			}
 		}
 
