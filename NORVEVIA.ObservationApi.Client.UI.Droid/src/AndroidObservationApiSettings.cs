@@ -66,8 +66,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 	            var completeKey = $"{BackendUri}:{apikey}";
 	            // Falls back to "appdata" until GenerateConnectionDependentDirectory has stored a
 	            // name for this connection.
-	            var remoteName = settings.GetString(completeKey, "appdata");
-	            return remoteName;
+	            return settings.GetString(completeKey, "appdata");
 	        }
 	    }
 

@@ -67,10 +67,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
         {
             get
             {
-                var context = _ownerIsFragment ? 
+                return _ownerIsFragment ? 
                         this._fragment.Context.ApplicationContext : 
                         this._activity.ApplicationContext;
-                return context;
             }
         }
 
@@ -153,8 +152,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             var context = Context;
             var path = System.IO.Path.Combine(ObservationApiContext.Settings.PhotoDirectory, imageName);
             var file = new Java.IO.File(path);
-            var uri = FileProvider.GetUriForFile(context, context.PackageName + ".provider",  file);
-            return uri;
+            return FileProvider.GetUriForFile(context, context.PackageName + ".provider",  file);
         }
 
         /// <summary>
@@ -284,8 +282,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             // matched.
             options.InSampleSize = CalculateInSampleSize(options, requestedHeight);
             options.InJustDecodeBounds = false;
-            var bitmap = BitmapFactory.DecodeFile(path, options);
-            return bitmap;
+            return BitmapFactory.DecodeFile(path, options);
         }
 
         public bool GetPhotoThumbBitmap(Photo photo, int requestedHeight, ImageView imageView)

@@ -90,9 +90,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Adapters
             }
 
             // Create rowholder and bind textviews to row holder
-            var rowViewHolder = new ObservationOverviewRecyclerViewHolder(view, valueViewHolders);
-
-            return rowViewHolder;
+            return new ObservationOverviewRecyclerViewHolder(view, valueViewHolders);
         }
 
         private ObservationOverviewPropertyValueViewHolder CreateValueViewAndViewHolder(ViewGroup parent)

@@ -77,13 +77,11 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth
             var args = new Bundle();
             args.PutString(ArgsContextId, contextId);
 
-            var instance = new BluetoothDeviceSelectorDialogFragment
+            return new BluetoothDeviceSelectorDialogFragment
             {
                 Arguments = args,
                 _connectedBluetoothDevice = connectedBluetoothDevice,
             };
-
-            return instance;
         }
 
         #endregion
@@ -245,11 +243,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Bluetooth
                 connectedDeviceMacAddress = _connectedBluetoothDevice.MacAddress;
             }
 
-            var filteredPairedDevices = pairedDevices
+            return pairedDevices
                 .Where(device => device.Address != connectedDeviceMacAddress) // Remove the connected device from the drop-down list.
                 .ToList();
-
-            return filteredPairedDevices;
         }
 
         /// <summary>
