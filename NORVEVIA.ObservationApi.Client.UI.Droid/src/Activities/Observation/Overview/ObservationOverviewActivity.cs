@@ -246,7 +246,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation.Overvie
 
             var imm = (InputMethodManager)GetSystemService(Context.InputMethodService);
             // Window.CurrentFocus is null when no view has focus; there is then no keyboard to hide.
-            imm.HideSoftInputFromWindow(Window.CurrentFocus?.WindowToken, 0);
+            imm.HideSoftInputFromWindow(Window.CurrentFocus?.WindowToken, HideSoftInputFlags.None);
         }
 
         private void BtnFindOnClick(object sender, EventArgs eventArgs)
