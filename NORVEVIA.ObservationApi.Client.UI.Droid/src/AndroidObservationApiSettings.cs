@@ -66,8 +66,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
 	            var completeKey = $"{BackendUri}:{apikey}";
 	            // Falls back to "appdata" until GenerateConnectionDependentDirectory has stored a
 	            // name for this connection.
-	            var remoteName = settings.GetString(completeKey, "appdata");
-	            return remoteName;
+	            return settings.GetString(completeKey, "appdata");
 	        }
 	    }
 
@@ -472,9 +471,9 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid
             {
                 var settings = PreferenceManager
                     .GetDefaultSharedPreferences(_applicationContext);
-                var actionDefault = _applicationContext.GetString(Resource.String.configuration_scan_intent_extra_barcode_name_default);
+                var extraBarcodeDefault = _applicationContext.GetString(Resource.String.configuration_scan_intent_extra_barcode_name_default);
 
-                return settings.GetString("config_scan_intent_extra_barcode", actionDefault);
+                return settings.GetString("config_scan_intent_extra_barcode", extraBarcodeDefault);
             }
         }
 

@@ -79,12 +79,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             get
             {
-                var observationActivity = Activity as IHasObservationPresenter;
-                if (observationActivity == null)
+                var hasObservationPresenter = Activity as IHasObservationPresenter;
+                if (hasObservationPresenter == null)
                 {
                     throw new ApplicationException("AddSubitemsDialogFragment can only be used within an activity that implements IHasObservationPresenter");
                 }
-                return observationActivity.ObservationPresenterBase;
+                return hasObservationPresenter.ObservationPresenterBase;
             }
         }
 
@@ -167,7 +167,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _btnOk.Click += OnBtnOkClick;
             // On API 21 and up the title's margins are cleared. This applies only when the title
             // sits in a LinearLayout.
-            if ((int) Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var parms = _txtTitle.LayoutParameters as LinearLayout.LayoutParams;
                 if (parms != null)

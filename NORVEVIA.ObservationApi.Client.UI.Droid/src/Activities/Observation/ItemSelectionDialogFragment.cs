@@ -45,12 +45,12 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             get
             {
-                var observationActivity = Activity as IHasObservationPresenter;
-                if (observationActivity == null)
+                var hasObservationPresenter = Activity as IHasObservationPresenter;
+                if (hasObservationPresenter == null)
                 {
                     throw new ApplicationException("AddSubitemsDialogFragment can only be used within an activity that implements IHasObservationPresenter");
                 }
-                return observationActivity.ObservationPresenterBase;
+                return hasObservationPresenter.ObservationPresenterBase;
             }
         }
 
@@ -60,7 +60,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
             _itemsRecyclerView = view.FindViewById<RecyclerViewNoAnimations>(Resource.Id.rvItems);
 
             var txtTitle = view.FindViewById<TextView>(Resource.Id.txtTitle);
-            if ((int)Build.VERSION.SdkInt >= 21)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
             {
                 var parms = txtTitle.LayoutParameters as LinearLayout.LayoutParams;
                 if (parms != null)

@@ -357,7 +357,7 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 			// Checking position -1 (ListView.InvalidPosition) in MultipleModal mode starts the
 			// action mode even when no sheet has local changes. The -1 entry is skipped when
 			// positions are read back.
-			_sheetListView.SetItemChecked(-1, true);
+			_sheetListView.SetItemChecked(ListView.InvalidPosition, true);
 		}
 
 		public void ShowTipsView()
@@ -581,17 +581,17 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.SheetOverview
 
 			private void SetCancelButtonEnabled(bool enabled)
 			{
-				var b = _dialog.GetButton((int) DialogButtonType.Neutral);
+				var cancelButton = _dialog.GetButton((int) DialogButtonType.Neutral);
 				if (enabled)
 				{
 					_activity.RunOnUiThread(() => {
-						b.Enabled = true;
+						cancelButton.Enabled = true;
 					});
 				}
 				else
 				{
 					_activity.RunOnUiThread(() => {
-						b.Enabled = false;
+						cancelButton.Enabled = false;
 					});
 				}
 			}
