@@ -12,22 +12,22 @@ namespace NORVEVIA.ObservationApi.Client.UI.Droid.Activities.Observation
         {
             switch (propertyTypeId)
             {
-                case "integer":
+                case PropertyTypeConstants.Integer:
                     return typeof(IntegerView);
 
-                case "string":
+                case PropertyTypeConstants.String:
                     return typeof(StringView);
 
-                case "decimal":
+                case PropertyTypeConstants.Decimal:
                     return typeof(DecimalView);
 
-                case "boolean":
+                case PropertyTypeConstants.Boolean:
                     return typeof(BooleanView);
 
-                case "datetime":
+                case PropertyTypeConstants.Datetime:
                     return typeof(DatetimeView);
 
-                case "codetablevalue":
+                case PropertyTypeConstants.Codetablevalue:
                     return typeof(CodeTableValueView);
 
                 default:
